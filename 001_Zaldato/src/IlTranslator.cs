@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+
+public partial class IlTranslator
+{
+	private void EmitCompare()
+	{
+		StackValue right = this.stack.Pop();
+		StackValue left = this.stack.Pop();
+		// Bit 0x40 of the flag byte selects unsigned or unordered comparison; the operands were
+		// pushed left first, so right pops first.
+		bool unsignedCompare = (this.reader.ReadByte() & 0x40) != 0;
+		TypeCode typeCode = GetCommonTypeCode(left, right);
+		switch (typeCode)
+		{
+		case TypeCode.Object:
+			this.stack.Add(ConstantExpression.CompareValues(left, right));
+			return;
+		case TypeCode.Int32:
+			this.stack.Add(Int32Value.Minimum(left, right, unsignedCompare));
+			return;
+		case TypeCode.UInt32:
+		case TypeCode.UInt64:
+			this.stack.Add(CastFactory.CompareConvertible(left, right, unsignedCompare));
+			return;
+		case TypeCode.Int64:
+			this.stack.Add(Int64Value.Compare(left, right, unsignedCompare));
+			return;
+		case TypeCode.Single:
+			this.stack.Add(SingleValue.Compare(left, right, unsignedCompare));
+			return;
+		case TypeCode.Double:
+			this.stack.Add(DoubleValue.Compare(left, right, unsignedCompare));
+			return;
+		default:
+			throw new InvalidOperationException();
+		}
+	}
+
+	private void EmitBoxedValue()
+	{
+		// A null box cannot be unboxed and fails like the runtime does. A value type must match
+		// the boxed type exactly; primitives fall through to a per-type-code cast, which also
+		// throws on mismatch.
+		Type targetType = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
+		object obj = this.stack.Pop().GetBoxedValue();
+		if (obj == null)
+		{
+			throw new NullReferenceException();
+		}
+		if (targetType.IsValueType)
+		{
+			if (targetType != obj.GetType())
+			{
+				throw new InvalidCastException();
+			}
+			this.stack.Add(this.CreateStackValue(obj, targetType));
+			return;
+		}
+		TypeCode typeCode = Type.GetTypeCode(targetType);
+		switch (typeCode)
+		{
+		case TypeCode.Boolean:
+			this.stack.Add(new BoolValue((bool)obj));
+			return;
+		case TypeCode.Char:
+			this.stack.Add(new CharValue((char)obj));
+			return;
+		case TypeCode.SByte:
+			this.stack.Add(new SByteValue((sbyte)obj));
+			return;
+		case TypeCode.Byte:
+			this.stack.Add(new ByteValue((byte)obj));
+			return;
+		case TypeCode.Int16:
+			this.stack.Add(new Int16Value((short)obj));
+			return;
+		case TypeCode.UInt16:
+			this.stack.Add(new UInt16Value((ushort)obj));
+			return;
+		case TypeCode.Int32:
+			this.stack.Add(new Int32Value((int)obj));
+			return;
+		case TypeCode.UInt32:
+			this.stack.Add(new UInt32Value((uint)obj));
+			return;
+		case TypeCode.Int64:
+			this.stack.Add(new Int64Value((long)obj));
+			return;
+		case TypeCode.UInt64:
+			this.stack.Add(new UInt64Value((ulong)obj));
+			return;
+		case TypeCode.Single:
+			this.stack.Add(new SingleValue((float)obj));
+			return;
+		case TypeCode.Double:
+			this.stack.Add(new DoubleValue((double)obj));
+			return;
+		default:
+			throw new InvalidCastException();
+		}
+	}
+
+	private void EmitThrowState()
+	{
+		// Nonzero filter result means this handler accepts the exception: drop its region, push
+		// the exception for the handler body and jump to its start. Zero keeps searching outer
+		// handlers.
+		if (this.stack.Pop().ToInt322() != 0)
+		{
+			this.handlerTable.Pop();
+			this.stack.Add(new ConstantExpression(this.pendingException));
+			this.reader.Set(this.activeScope.GetStart());
+			this.activeScope = null;
+			return;
+		}
+		this.ProcessExceptionHandlers();
+	}
+
+	private void EmitArrayFromObject()
+	{
+		StackValue index = this.stack.Pop();
+		Array array2 = this.stack.Pop().GetBoxedValue() as Array;
+		if (array2 == null)
+		{
+			throw new ArgumentException();
+		}
+		this.stack.Add(new ArrayAccess(array2, index.ToInt322()));
+	}
+
+	private void ThrowException()
+	{
+		Exception ex = this.stack.Pop().GetBoxedValue() as Exception;
+		Exception ex2 = ex;
+		if (ex2 == null)
+		{
+			throw new ArgumentException();
+		}
+		throw ex2;
+	}
+
+	private unsafe void EmitPointerLoad()
+	{
+		Type elementType = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
+		StackValue oar;
+		// A null stays null; a boxed Pointer is unwrapped to its address, anything else is read as
+		// a native integer, then the element type is applied.
+		if (!(oar = this.stack.Pop()).IsNullValue())
+		{
+			object obj = oar.GetBoxedValue();
+			if (!(obj is Pointer))
+			{
+				oar = new PointerValue(oar.ToIntPtr(), elementType);
+			}
+			else
+			{
+				oar = new PointerValue(new IntPtr(Pointer.Unbox(oar.GetBoxedValue())), elementType);
+			}
+		}
+		this.stack.Add(this.CreateStackValue(oar, elementType));
+	}
+
+	private void EmitCheckedCast()
+	{
+		Type left = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
+		StackValue oar = this.stack.Pop();
+		// On success the original value is pushed back unchanged, not a converted copy.
+		if (!this.IsInstanceOfType(oar.GetBoxedValue(), left))
+		{
+			throw new InvalidCastException();
+		}
+		this.stack.Add(oar);
+	}
+
+	private void EmitBinaryOp()
+	{
+		StackValue oar = this.stack.Pop();
+		StackValue other = this.stack.Pop();
+		byte flags = this.reader.ReadByte();
+		// Bit 0x40 and bit 0x20 of the flag byte are read independently, so both may be set at
+		// once.
+		bool forceUnordered = (flags & 0x40) != 0;
+		bool forceUnsigned = (flags & 0x20) != 0;
+		TypeCode typeCode = GetCommonTypeCode(oar, other);
+		switch (typeCode)
+		{
+		case TypeCode.Int32:
+			this.stack.Add(Int32Value.Add(oar, other, forceUnsigned, forceUnordered));
+			return;
+		case TypeCode.UInt32:
+		case TypeCode.UInt64:
+			this.stack.Add(CastFactory.AddValues(oar, other, forceUnsigned, forceUnordered));
+			return;
+		case TypeCode.Int64:
+			this.stack.Add(Int64Value.Add(oar, other, forceUnsigned, forceUnordered));
+			return;
+		case TypeCode.Single:
+			this.stack.Add(SingleValue.Add(oar, other, forceUnsigned, forceUnordered));
+			return;
+		case TypeCode.Double:
+			this.stack.Add(DoubleValue.Add(oar, other, forceUnsigned, forceUnordered));
+			return;
+		default:
+			throw new InvalidOperationException();
+		}
+	}
+
+	private void Rethrow()
+	{
+		if (this.pendingException == null)
+		{
+			throw new InvalidOperationException();
+		}
+		throw this.pendingException;
+	}
+
+	/// <summary>
+	/// Cache is shared by every instance and thread, so each lookup and insert runs under the
+	/// dictionary's lock; a token resolves against the module only once.
+	/// </summary>
+	private Type ResolveTypeToken(int n)
+	{
+		Dictionary<int, object> dictionary = IlTranslator.boxedConstants;
+		bool flag = false;
+		Monitor.Enter(dictionary, ref flag);
+		Type result2;
+		try
+		{
+			object obj;
+			Type ty;
+			if (!IlTranslator.boxedConstants.TryGetValue(n, out obj))
+			{
+				Module module = IlTranslator.module;
+				int metadataToken = n;
+				ty = module.ResolveType(metadataToken);
+				IlTranslator.boxedConstants.Add(n, ty);
+				result2 = ty;
+			}
+			else
+			{
+				result2 = (Type)obj;
+			}
+		}
+		finally
+		{
+			if (flag)
+			{
+				Monitor.Exit(dictionary);
+			}
+		}
+		return result2;
+	}
+
+	private void EmitArrayStore()
+	{
+		Type type = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
+		StackValue oar = this.stack.Pop();
+		StackValue oar2 = this.stack.Pop();
+		// Pop order is value, then index, then array, the reverse of push order.
+		Array array = this.stack.Pop().GetBoxedValue() as Array;
+		Array array2 = array;
+		if (array2 == null)
+		{
+			throw new ArgumentException();
+		}
+		Array array3 = array2;
+		// Converts twice: first to the token's type, then to the array's actual element type, so
+		// SetValue receives a matching boxed object.
+		StackValue converted = this.CreateStackValue(oar, type);
+		Type elementType = array2.GetType().GetElementType();
+		array3.SetValue(this.CreateStackValue(converted, elementType).GetBoxedValue(), oar2.ToInt322());
+	}
+
+	private void EmitUnbox()
+	{
+		Type type = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
+		object value = this.stack.Pop().ConvertTo(type, true);
+		this.stack.Add(this.CreateStackValue(value, type));
+	}
+
+	private void EmitCallArguments()
+	{
+		// Target offset comes from the instruction; the popped value is saved as the resume point
+		// and restored last.
+		int target = this.reader.ReadIntAtOffset();
+		this.reader.Save(this.stack.Pop().ToInt322());
+		List<int> finallyStarts = new List<int>();
+		// Pop every protected region whose key is below the target, since leaving jumps out of
+		// them; each finally handler found must run before reaching the target.
+		while (this.handlerTable.GetDepth() != 0 && target > this.handlerTable.Peek().GetKey())
+		{
+			List<ExceptionHandler> handlers = this.handlerTable.Pop().GetSegments();
+			for (int i = 0; i < handlers.Count; i++)
+			{
+				ExceptionHandler handler = handlers[i];
+				if (handler.GetFlags() == 2)
+				{
+					finallyStarts.Add(handler.GetStart());
+				}
+			}
+		}
+		// Saved in reverse so the innermost finally, collected first, is restored first and outer
+		// ones follow in order.
+		for (int i = finallyStarts.Count; i > 0; i--)
+		{
+			this.reader.Save(finallyStarts[i - 1]);
+		}
+		// Leaving a protected block ends any exception being handled, so it is cleared before
+		// resuming.
+		this.pendingException = null;
+		this.stack.RemoveAtIndex();
+		this.reader.Restore();
+	}
+
+	private void EmitLoadInt()
+	{
+		this.stack.Add(new Int32Value(this.reader.ReadIntAtOffset()));
+	}
+
+	private void EmitStoreField()
+	{
+		short index = this.reader.ReadShort();
+		StackValue target = this.stack.GetItem(index);
+		StackValue value = this.stack.Pop();
+		// An existing slot keeps its type and the value is converted into it; an empty slot only
+		// accepts null.
+		if (target != null)
+		{
+			target.SetValueObject(this.CreateStackValue(value, target.GetValueType()).GetBoxedValue());
+			return;
+		}
+		if (!value.IsNullValue())
+		{
+			throw new ArgumentException();
+		}
+		this.stack.SetItem(index, value);
+	}
+
+	private void EmitLoadElement()
+	{
+		short index = this.reader.ReadShort();
+		// Cloned so later stores to the slot do not change the pushed copy.
+		this.stack.Add(this.stack.GetItem(index).Clone());
+	}
+
+	private void EmitNewArrayInstance()
+	{
+		Type elementType = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
+		// Array length is the popped value; a negative length makes Array.CreateInstance throw.
+		this.stack.Add(new ArrayValue(Array.CreateInstance(elementType, this.stack.Pop().ToInt322())));
+	}
+
+	private void EmitConvert()
+	{
+		StackValue value = this.stack.Pop();
+		TypeCode typeCode = value.GetStackTypeCode();
+		// Only 32- and 64-bit integers support bitwise complement; other stack types fail.
+		if (typeCode == TypeCode.Int32)
+		{
+			this.stack.Add(Int32Value.OnesComplement(value));
+			return;
+		}
+		if (typeCode == TypeCode.Int64)
+		{
+			this.stack.Add(Int64Value.BitwiseNot(value));
+			return;
+		}
+		throw new InvalidOperationException();
+	}
+}

@@ -1,0 +1,50 @@
+using Imo.CommonAssets.Svgs;
+using Imo.Dispatcher.Constants;
+using Zaldato.Main.Helper;
+using System.Windows;
+using System.Windows.Media;
+using SvgImage;
+using Svg;
+using WPFUI.Controls;
+
+namespace Zaldato.Main.Controls.ImoNavigationControl
+{
+    public partial class ImoNavigationItem : NavigationItem
+    {
+        /// <summary>
+        /// Registered as an attached property while also exposed on the item. It holds the SVG
+        /// element currently displayed.
+        /// </summary>
+        public static readonly DependencyProperty SvgPathProperty =
+           DependencyProperty.RegisterAttached(
+               nameof(SvgPath),
+               typeof(SvgElement),
+               typeof(ImoNavigationItem));
+
+        /// <summary>
+        /// Fill brush applied to the displayed SVG.
+        /// </summary>
+        public static readonly DependencyProperty SvgFillBrushProperty =
+          DependencyProperty.RegisterAttached(
+              nameof(SvgFillBrush),
+              typeof(Brush),
+              typeof(ImoNavigationItem));
+
+        /// <summary>
+        /// SVG shown while the item is selected.
+        /// </summary>
+        public static readonly DependencyProperty ActiveSvgPathProperty =
+           DependencyProperty.RegisterAttached(
+               nameof(ActiveSvgPath),
+               typeof(SvgElement),
+               typeof(ImoNavigationItem));
+        /// <summary>
+        /// SVG shown while the item is not selected.
+        /// </summary>
+        public static readonly DependencyProperty IdleSvgPathProperty =
+            DependencyProperty.RegisterAttached(
+               nameof(IdleSvgPath),
+               typeof(SvgElement),
+               typeof(ImoNavigationItem));
+    }
+}

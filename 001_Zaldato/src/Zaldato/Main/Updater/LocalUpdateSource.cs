@@ -1,0 +1,22 @@
+using Dispatcher.Interfaces;
+using DispatchProcessor;
+using Imo.Dispatcher;
+using Imo.Dispatcher.Base;
+using Imo.Dispatcher.CommonHelper;
+using Imo.Dispatcher.CommonModel;
+using NAppUpdate.Framework;
+using NAppUpdate.Framework.Common;
+using NAppUpdate.Framework.Model;
+using NAppUpdate.Framework.Sources;
+using System;
+
+namespace Zaldato.Main.Updater
+{
+    internal partial class LocalUpdateSource : IUpdateSource
+    {
+        /// <summary>
+        /// Raised after the feed content has been fetched successfully.
+        /// </summary>
+        public event EventHandler<GetFeedContentSuccessArgs>? GetFeedContentSuccessEvent;
+    }
+}

@@ -1,0 +1,25 @@
+using Imo.AppCenterHelper;
+using Imo.CommonHelper;
+using Imo.CommonHelper.LogHelpers;
+using Imo.DataModel.Models;
+using Imo.Dispatcher;
+using Imo.Dispatcher.CommonHelper;
+using Imo.Dispatcher.ImoTitleBar;
+using Zaldato.Main.Helper;
+using Zaldato.Main.Updater;
+using Microsoft.WindowsAPICodePack.Dialogs;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Zaldato.Main.Views.DevTools;
+
+/// <summary>
+/// DevToolWindow.xaml 的交互逻辑
+/// </summary>
+public partial class DevToolWindow : Window
+{
+}

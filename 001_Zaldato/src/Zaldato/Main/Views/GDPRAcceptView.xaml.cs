@@ -1,0 +1,20 @@
+using Dispatcher.Controls.Buttons;
+using Dispatcher.Interfaces;
+using Imo.Dispatcher.Buttons;
+using Imo.Dispatcher.CommonHelper;
+using Imo.Dispatcher.CommonUserControls;
+using Imo.Dispatcher.ImoTitleBar;
+using System.Windows;
+
+namespace Zaldato.Main.Views;
+
+/// <summary>
+/// GDPRAcceptView.xaml 的交互逻辑
+/// </summary>
+public partial class GDPRAcceptView : Window
+{
+    /// <summary>
+    /// Records whether the window closed because Accept was clicked or for some other reason.
+    /// </summary>
+    bool acceptClicked = false;
+}

@@ -1,0 +1,22 @@
+using DispatchProcessor;
+using DispatchProcessor.Modules.System.Environment.General;
+using DispatchProcessor.Services;
+using Imo.CommonHelper;
+using Imo.Dispatcher;
+using Imo.Dispatcher.CommonHelper;
+using Imo.Dispatcher.CommonUserControls;
+using Imo.Dispatcher.ImoTitleBar;
+using Zaldato.Main.ViewModels;
+using Org.BouncyCastle.Tls;
+using System.Runtime.Remoting.Contexts;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Zaldato.Main.Views;
+
+/// <summary>
+/// SendFeedbackWindow.xaml 的交互逻辑
+/// </summary>
+public partial class SendFeedbackWindow : Window
+{
+}

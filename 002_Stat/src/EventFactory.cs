@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Stat
+{
+    /** A factory convert event to SingleEvent and MergedEvent. */
+    public interface EventFactory
+    {
+        SingleEvent createSingleEvent(String appId, String eventId, Dictionary<String, String> evnetInfo, StatInfoProvider infoProvider);
+        MergedEvent createMergedEvent(String appId, List<SingleEvent> eventList, StatInfoProvider infoProvider);
+    }
+}
