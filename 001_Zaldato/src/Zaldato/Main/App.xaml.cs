@@ -1,7 +1,3 @@
-using Dispatcher.Interfaces;
-using DispatchProcessor;
-using DispatchProcessor.Modules.System.Logging;
-using DispatchProcessor.Modules.System.Networking.ChannelNetwork;
 using Imo.Dispatcher;
 using Imo.Dispatcher.Base;
 using Zaldato.Main.Helper;
@@ -16,6 +12,18 @@ namespace Zaldato.Main
     /// </summary>
     public partial class App : Application
     {
+        /// <summary>
+        /// Hooks the exception handlers first, then shows the main window.
+        /// </summary>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            AppDomain.CurrentDomain.UnhandledException += ExceptionHandle;
+            DispatcherUnhandledException += ExceptionGuiHandle;
+            base.OnStartup(e);
+            CheckRepairDll();
+            new MainWindow().Show();
+        }
+
         /// <summary>
         /// Only defers to the base implementation, so the Exit event is still raised for any
         /// subscribers.

@@ -1,43 +1,11 @@
-using Dispatcher.Interfaces;
-using DispatchProcessor;
-using DispatchProcessor.Infrastructure.Ipc.Channel;
-using DispatchProcessor.Infrastructure.Ipc.Message;
-using DispatchProcessor.Infrastructure.ModuleIntegration;
-using DispatchProcessor.Modules.Infrastructure.Contract;
-using DispatchProcessor.Modules.Infrastructure.Instruction;
-using DispatchProcessor.Modules.System.Environment.Application;
-using DispatchProcessor.Modules.System.Environment.Channel;
-using DispatchProcessor.Modules.System.Environment.Command;
-using DispatchProcessor.Modules.System.Environment.Core;
-using DispatchProcessor.Modules.System.Environment.File;
-using DispatchProcessor.Modules.System.Environment.General;
-using DispatchProcessor.Modules.System.Environment.SignIn;
-using DispatchProcessor.Modules.System.Logging;
-using DispatchProcessor.Modules.System.Logging.Session;
-using DispatchProcessor.Modules.System.Networking.ChannelNetwork;
-using DispatchProcessor.Modules.System.Networking.Connection;
-using DispatchProcessor.Modules.System.Networking.Connection.IPv4;
-using DispatchProcessor.Modules.System.Networking.Connection.IPv6;
-using DispatchProcessor.Modules.System.Networking.ProxyConnection;
-using DispatchProcessor.Modules.System.ProductPolicy.Application;
-using DispatchProcessor.Modules.System.ProductPolicy.Global;
-using DispatchProcessor.Modules.System.ProductPolicy.Service;
-using Dispatcher.Interfaces.Modules.System.Logging;
-using Dispatcher.Interfaces.Modules.System.Workers;
-using DispatchProcessor.Modules.System.Workers;
-using DispatchProcessor.Modules.System.Workers.Instruction;
 using Imo.CommonHelper;
 using Imo.Dispatcher;
 using Imo.Dispatcher.Base;
-using Imo.Dispatcher.CommonModel;
 using Zaldato.Main;
 using Zaldato.Main.Helper;
 using Zaldato.Main.Views;
-using log4net;
-using log4net.Appender;
-using log4net.Core;
-using log4net.Repository.Hierarchy;
-using Microsoft.WindowsAPICodePack.Dialogs;
+using System;
+using System.Diagnostics;
 using System.Windows;
 
 namespace Zaldato.Main
@@ -51,6 +19,35 @@ namespace Zaldato.Main
         /// Wait limit for the parent process during a restart: 5000 ms, which is 5 s.
         /// </summary>
         private const int RestartParentWaitTimeoutMilliseconds = 5000;
+
+        /// <summary>
+        /// On a restart the old process passes its id, and it is given time to exit before this
+        /// instance runs. Then the single-instance host starts the App.
+        /// </summary>
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            foreach (string arg in args)
+            {
+                if (arg.StartsWith(AppHelper.RestartParentPidArgumentPrefix, StringComparison.Ordinal)
+                    && int.TryParse(arg.Substring(AppHelper.RestartParentPidArgumentPrefix.Length), out int parentPid))
+                {
+                    try
+                    {
+                        using (Process parent = Process.GetProcessById(parentPid))
+                        {
+                            parent.WaitForExit(RestartParentWaitTimeoutMilliseconds);
+                        }
+                    }
+                    catch (ArgumentException)
+                    {
+                        // The parent process has already exited.
+                    }
+                }
+            }
+
+            new SingleInstanceAppWrpper().Run(args);
+        }
     }
 
 }

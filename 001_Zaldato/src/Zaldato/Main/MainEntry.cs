@@ -1,4 +1,3 @@
-using DispatchProcessor.Model;
 using Imo.Dispatcher;
 using Imo.Dispatcher.Base;
 

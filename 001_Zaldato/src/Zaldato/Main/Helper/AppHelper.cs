@@ -8,10 +8,10 @@ using Zaldato.Main.Notification;
 using Zaldato.Main.Search;
 using Zaldato.Main.ViewModels;
 using Zaldato.Main.Views;
-using MediaKit.Model.Controls.NewSignIn;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq.Expressions;
 using System.Reflection.Emit;
 using System.Windows;
@@ -29,12 +29,18 @@ namespace Zaldato.Main.Helper
         /// <summary>
         /// 异常计数防止大量重复异常
         /// </summary>
-        static ConcurrentDictionary<string, int> ExceptionDic = new ConcurrentDictionary<string, int>();
+        internal static ConcurrentDictionary<string, int> ExceptionDic = new ConcurrentDictionary<string, int>();
 
         /// <summary>
         /// A single shared worker held for the lifetime of the application.
         /// </summary>
         static AppServiveTimeWorker timeWorker = new AppServiveTimeWorker();
+
+        /// <summary>
+        /// The app's data folder in the user's roaming AppData, the folder that LocalDumpsHelper
+        /// also gives Windows Error Reporting for dumps.
+        /// </summary>
+        internal static readonly string AppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "imo");
 
         #region Reboot program with specified PID as argument
 
@@ -168,6 +174,11 @@ namespace Zaldato.Main.Helper
     /// </summary>
     internal class RepairDllHelper
     {
+        /// <summary>
+        /// The running App, set by App.CheckRepairDll once the App is initialized.
+        /// </summary>
+        public static App RetryApp;
+
         /// <summary>
         /// Feed文件路径
         /// </summary>

@@ -1,7 +1,5 @@
 using Imo.CommonHelper;
 using Imo.Dispatcher;
-using Imo.Dispatcher.CommonHelper;
-using log4net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -18,4 +16,15 @@ public partial class NormalNotificationControl : UserControl
     /// </summary>
     public static readonly DependencyProperty CloseCommandProperty = DependencyProperty.Register(nameof(CloseCommand), typeof(ICommand),
             typeof(NormalNotificationControl));
+
+    public NormalNotificationControl()
+    {
+        InitializeComponent();
+    }
+
+    public ICommand CloseCommand
+    {
+        get { return (ICommand)GetValue(CloseCommandProperty); }
+        set { SetValue(CloseCommandProperty, value); }
+    }
 }

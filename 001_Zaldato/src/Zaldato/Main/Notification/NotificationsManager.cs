@@ -1,7 +1,5 @@
-using Dispatcher.Interfaces.Model;
 using Imo.CommonHelper;
 using Imo.Dispatcher;
-using Imo.Dispatcher.CommonModel;
 using Zaldato.Main.Search;
 using System;
 using System.Collections.Concurrent;

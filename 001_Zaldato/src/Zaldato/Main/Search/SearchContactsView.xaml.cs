@@ -1,6 +1,4 @@
-using DispatchProcessor.Modules.System.Networking.ChannelNetwork;
 using Imo.Dispatcher.Base;
-using Imo.Dispatcher.CommonModel;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
@@ -21,5 +19,10 @@ namespace Zaldato.Main.Search
         /// View model of the search results currently shown.
         /// </summary>
         private BaseViewModel currentVM;
+
+        public SearchContactsView()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -1,16 +1,10 @@
-using Dispatcher.Interfaces.AppCenter;
-using Dispatcher.Interfaces.IClientPlugs;
-using Dispatcher.Interfaces.Language;
-using Imo.AppCenterHelper;
 using Imo.ZensalioDataStatistics;
 using Imo.CommonHelper;
 using Imo.Dispatcher.Base;
 using NAppUpdate.Framework;
-using NAppUpdate.Framework.Common;
 using NAppUpdate.Framework.Sources;
 using System;
 using System.Threading.Tasks;
-using Imo.Dispatcher.CommonHelper;
 
 namespace Zaldato.Main.Updater
 {

@@ -1,12 +1,6 @@
-using Dispatcher.Interfaces;
-using DispatchProcessor;
 using Imo.Dispatcher;
 using Imo.Dispatcher.Base;
-using Imo.Dispatcher.CommonHelper;
-using Imo.Dispatcher.CommonModel;
 using NAppUpdate.Framework;
-using NAppUpdate.Framework.Common;
-using NAppUpdate.Framework.Model;
 using NAppUpdate.Framework.Sources;
 using System;
 

@@ -1,16 +1,9 @@
-using DispatchProcessor;
-using DispatchProcessor.Services;
 using Imo.CommonHelper;
 using Imo.Dispatcher;
 using Imo.Dispatcher.Base;
-using Imo.Dispatcher.CommonHelper;
-using Imo.Dispatcher.CommonModel;
 using Zaldato.Main.Views;
 using System.Windows.Controls;
 using System.Security.Cryptography;
-using MediaKit.Audio.Devices;
-using DispatchProcessor.Modules.System.Environment.General;
-using DispatchProcessor.Modules.System.Networking.ChannelNetwork;
 
 namespace Zaldato.Main.ViewModels
 {

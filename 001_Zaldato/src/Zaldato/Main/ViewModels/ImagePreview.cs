@@ -1,4 +1,3 @@
-using Imo.CommonHelper.LogHelpers;
 using Imo.DataModel.Models;
 using System.Windows.Media;
 using System.Windows;

@@ -1,40 +1,21 @@
 using Imo.Dispatcher.Base;
 using Imo.Dispatcher;
 using System;
-using Imo.Dispatcher.CommonHelper;
 using Zaldato.Main.Notification;
-using log4net;
-using Zaldato.Main.Authority;
-using Imo.Dispatcher.Mailbox;
-using DispatchProcessor.Services;
-using DispatchProcessor;
 using Zaldato.Main.Controls.ImoMenuControl;
 using Zaldato.Main.Controls.ImoMenuControl.Enums;
 using System.Collections.Concurrent;
-using DispatchProcessor.Utility;
 using Zaldato.Main.Controls.ImoNavigationControl;
 using Zaldato.Main.Search;
-using log4net.Repository.Hierarchy;
-using DispatchProcessor.Modules.System.Workers.Instruction;
-using DispatchProcessor.Modules.System.Environment.General;
 using System.Windows;
-using Imo.CommonHelper.LogHelpers;
-using log4net.Appender;
 using Zaldato.Main.Helper;
 using Zaldato.Main.Updater;
 using Zaldato.Main.Views;
-using DispatchProcessor.Modules.System.Logging.APP;
 using Imo.CommonHelper;
-using DispatchProcessor.Modules.System.Environment.SignIn;
-using DispatchProcessor.Modules.Infrastructure.Instruction;
 using Zaldato.Main.Views.DevTools;
-using DispatchProcessor.Modules;
-using DispatchProcessor.Modules.Infrastructure.Contract;
-using static DispatchProcessor.Modules.System.Environment.SignIn.SignInService;
 using System.Windows.Controls;
 using Zaldato.Main.ViewModels.NewSignIn;
-using static Imo.Dispatcher.Views.GradientRing;
-using DispatchProcessor.Modules.System.Environment.Core;
+using Zaldato.Main.Views.NewSignIn;
 
 namespace Zaldato.Main.ViewModels
 {
@@ -79,5 +60,28 @@ namespace Zaldato.Main.ViewModels
         /// A compile-time constant, so the branch that is not taken is never compiled in.
         /// </summary>
         private const bool USE_PHONE_LOGIN = true;
+
+        public static MainWindowViewModel Instance => lazy.Value;
+
+        /// <summary>
+        /// The main window opens on a sign-in page: the phone number page, or the QR scan page
+        /// when phone sign-in is off.
+        /// </summary>
+        private MainWindowViewModel()
+        {
+            if (USE_PHONE_LOGIN)
+            {
+                _currentContent = new SignInWithPhonePageView();
+            }
+            else
+            {
+                _currentContent = new SignInWithScanPageView();
+            }
+        }
+
+        /// <summary>
+        /// The page currently shown in the main window.
+        /// </summary>
+        public object CurrentContent => _currentContent;
     }
 }

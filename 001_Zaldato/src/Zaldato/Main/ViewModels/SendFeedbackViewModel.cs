@@ -1,12 +1,8 @@
-using DispatchProcessor.Services;
 using Imo.CommonHelper;
-using Imo.CommonHelper.LogHelpers;
 using Imo.Dispatcher;
 using Imo.Dispatcher.Base;
-using Imo.Dispatcher.CommonModel;
 using Zaldato.Main.Helper;
 using Zaldato.Main.Views;
-using log4net;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

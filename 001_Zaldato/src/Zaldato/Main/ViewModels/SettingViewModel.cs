@@ -1,26 +1,12 @@
-using DispatchProcessor.Services;
 using Imo.CommonHelper;
 using Imo.Dispatcher;
 using Imo.Dispatcher.Base;
-using Imo.Dispatcher.CommonModel;
 using Zaldato.Main.Search;
 using Zaldato.Main.Views;
-using log4net;
 using System.Collections.Generic;
-using DispatchProcessor.Modules.System.Environment.General;
 using System.Management;
-using Imo.Dispatcher.Constants;
-using DispatchProcessor.File.serivce;
-using DispatchProcessor.Modules.System.Environment.File;
-using DispatchProcessor.Model.Services.SDCardTheme;
-using DispatchProcessor.Modules.Infrastructure.Instruction;
-using DispatchProcessor.File;
-using DispatchProcessor.Modules.System.Pipe;
 using System.IO.Pipes;
 using Zaldato.Main.Controls.ImoMenuControl.Attributes;
-using DispatchProcessor.Modules.Infrastructure.Contract;
-using DispatchProcessor.Modules.System.Environment.Global;
-using DispatchProcessor.Modules.System.Environment.MusicPlayer;
 using Imo.DataModel.Models;
 
 namespace Zaldato.Main.ViewModels

@@ -1,7 +1,3 @@
-using Dispatcher.Controls.Buttons;
-using Dispatcher.Interfaces;
-using Imo.Dispatcher.Buttons;
-using Imo.Dispatcher.CommonHelper;
 using Imo.Dispatcher.CommonUserControls;
 using Imo.Dispatcher.ImoTitleBar;
 using System.Windows;
@@ -17,4 +13,9 @@ public partial class GDPRAcceptView : Window
     /// Records whether the window closed because Accept was clicked or for some other reason.
     /// </summary>
     bool acceptClicked = false;
+
+    public GDPRAcceptView()
+    {
+        InitializeComponent();
+    }
 }

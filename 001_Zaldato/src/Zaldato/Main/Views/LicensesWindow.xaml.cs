@@ -1,10 +1,5 @@
-using Dispatcher.Controls.Buttons;
-using Dispatcher.Interfaces;
 using Imo.CommonHelper.IMOResources;
 using Imo.Dispatcher;
-using Imo.Dispatcher.Buttons;
-using Imo.Dispatcher.CommonHelper;
-using Imo.Dispatcher.CommonModel;
 using Imo.Dispatcher.CommonUserControls;
 using Imo.Dispatcher.ImoTitleBar;
 using System;
@@ -23,4 +18,9 @@ public partial class LicensesWindow : Window
     /// Time of the last trigger, used to time repeated triggers of the developer-tools command.
     /// </summary>
     private DateTime lastDevToolsCommand;
+
+    public LicensesWindow()
+    {
+        InitializeComponent();
+    }
 }

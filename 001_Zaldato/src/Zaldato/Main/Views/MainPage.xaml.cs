@@ -1,26 +1,12 @@
-using Imo.CommonControls.Buttons;
 using Imo.Dispatcher;
 using Imo.Dispatcher.CommonUserControls;
 using System;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using log4net;
-using DispatchProcessor.Modules.Infrastructure.Instruction;
-using DispatchProcessor.Modules.System.Environment.SignIn;
-using Imo.Dispatcher.CommonHelper;
-using DispatchProcessor.Modules.System.Environment.General;
-using DispatchProcessor.Model.ExceptionModel;
-using DispatchProcessor.Modules.System.Logging.HandleException;
 using Zaldato.Main.Helper;
-using DispatchProcessor.Model;
 using System.Windows.Media.Effects;
 using System.Windows;
-using DispatchProcessor.Modules.System.Workers.Instruction;
 using Imo.CommonHelper;
-using DispatchProcessor.Modules.System.Environment.ProductFunction;
-using DispatchProcessor.Modules.System.Environment.SignIn.Base;
-using DispatchProcessor.Modules.System.Networking.ChannelNetwork;
-using DispatchProcessor.Modules.Infrastructure.Contract;
 
 namespace Zaldato.Main.Views;
 
@@ -37,4 +23,9 @@ public partial class MainPage : UserControl
     /// 最后一次发送在线状态的时间
     /// </summary>
     private DateTime lastSentUserActivity = DateTime.Now.AddMinutes(-5);
+
+    public MainPage()
+    {
+        InitializeComponent();
+    }
 }

@@ -1,10 +1,3 @@
-using Dispatcher.Controls.Buttons;
-using Dispatcher.Interfaces;
-using DispatchProcessor.Services;
-using Imo.ChannelNetwork;
-using Imo.Dispatcher.Buttons;
-using Imo.Dispatcher.CommonHelper;
-using Imo.Dispatcher.CommonModel;
 using Imo.Dispatcher.ImoTitleBar;
 using System.Windows;
 
@@ -15,4 +8,8 @@ namespace Zaldato.Main.Views;
 /// </summary>
 public partial class RegisterHelpWindow : Window
 {
+    public RegisterHelpWindow()
+    {
+        InitializeComponent();
+    }
 }

@@ -1,13 +1,8 @@
-using DispatchProcessor;
-using DispatchProcessor.Modules.System.Environment.General;
-using DispatchProcessor.Services;
 using Imo.CommonHelper;
 using Imo.Dispatcher;
-using Imo.Dispatcher.CommonHelper;
 using Imo.Dispatcher.CommonUserControls;
 using Imo.Dispatcher.ImoTitleBar;
 using Zaldato.Main.ViewModels;
-using Org.BouncyCastle.Tls;
 using System.Runtime.Remoting.Contexts;
 using System.Windows;
 using System.Windows.Controls;
@@ -19,4 +14,8 @@ namespace Zaldato.Main.Views;
 /// </summary>
 public partial class SendFeedbackWindow : Window
 {
+    public SendFeedbackWindow()
+    {
+        InitializeComponent();
+    }
 }

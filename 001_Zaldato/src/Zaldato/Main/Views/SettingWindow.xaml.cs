@@ -1,17 +1,9 @@
 using System.Windows;
-using Imo.AppCenterHelper;
 using Imo.Dispatcher.ImoTitleBar;
 using System.Windows.Controls;
-using Imo.Dispatcher.CommonHelper;
-using Dispatcher.Interfaces;
-using Dispatcher.Controls.Buttons;
-using Imo.Dispatcher.Buttons;
-using Imo.DataModel.Models.SD_Card_Theme;
 using System.Windows.Media.Animation;
 using Imo.Dispatcher.CommonUserControls;
-using Imo.CommonAssets.Svgs;
 using Zaldato.Main.Views.DevTools;
-using DispatchProcessor.Model;
 using System.Windows.Interop;
 using Imo.DataModel.Models;
 

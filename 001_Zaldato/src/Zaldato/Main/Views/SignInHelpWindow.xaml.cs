@@ -1,10 +1,4 @@
-using Dispatcher.Interfaces;
-using DispatchProcessor.Services;
-using Imo.ChannelNetwork;
 using Imo.CommonHelper.IMOResources;
-using Imo.Dispatcher.Buttons;
-using Imo.Dispatcher.Constants;
-using Imo.Dispatcher.CommonHelper;
 using Imo.Dispatcher.ImoTitleBar;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,5 +10,9 @@ namespace Zaldato.Main.Views
     /// </summary>
     public partial class SignInHelpWindow : Window
     {
+        public SignInHelpWindow()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -18,5 +18,10 @@ namespace Zaldato.Main.Controls.ImoMenuControl
         /// </summary>
         public static readonly DependencyProperty MenuItemsProperty = DependencyProperty.Register(
             "MenuItems", typeof(ObservableCollection<ImoMenuItem>), typeof(ImoMenu), new PropertyMetadata(new ObservableCollection<ImoMenuItem>()));
+
+        public ImoMenu()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SvgImage;
 using Svg;
 
 namespace Zaldato.Main.Controls.ImoMenuControl
@@ -32,6 +31,12 @@ namespace Zaldato.Main.Controls.ImoMenuControl
             /// </summary>
             public static readonly DependencyProperty MenuItemTemplateProperty =
                 DependencyProperty.Register(nameof(MenuItemTemplate), typeof(ControlTemplate), typeof(MenuItemConfigModel));
+
+            public ControlTemplate MenuItemTemplate
+            {
+                get { return (ControlTemplate)GetValue(MenuItemTemplateProperty); }
+                set { SetValue(MenuItemTemplateProperty, value); }
+            }
         }
         /// <summary>
         /// 菜单项配置字典
@@ -84,6 +89,54 @@ namespace Zaldato.Main.Controls.ImoMenuControl
         public static readonly RoutedEvent ClickEvent =
            EventManager.RegisterRoutedEvent(nameof(Click), RoutingStrategy.Bubble,
                typeof(RoutedEventHandler), typeof(ImoMenu));
+
+        public MenuItemConfigModel ConfigModel
+        {
+            get { return (MenuItemConfigModel)GetValue(ConfigProperty); }
+            set { SetValue(ConfigProperty, value); }
+        }
+
+        public ObservableCollection<ImoMenuItem> MenuItems
+        {
+            get { return (ObservableCollection<ImoMenuItem>)GetValue(MenuItemsProperty); }
+            set { SetValue(MenuItemsProperty, value); }
+        }
+
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+
+        public bool SpliteLine
+        {
+            get { return (bool)GetValue(SpliteLineProperty); }
+            set { SetValue(SpliteLineProperty, value); }
+        }
+
+        public bool ShowNextMenu
+        {
+            get { return (bool)GetValue(ShowNextMenuProperty); }
+            set { SetValue(ShowNextMenuProperty, value); }
+        }
+
+        public bool ShowTipPoint
+        {
+            get { return (bool)GetValue(ShowTipPointProperty); }
+            set { SetValue(ShowTipPointProperty, value); }
+        }
+
+        public Control CustomControl
+        {
+            get { return (Control)GetValue(CustomControlProperty); }
+            set { SetValue(CustomControlProperty, value); }
+        }
+
+        public event RoutedEventHandler Click
+        {
+            add { AddHandler(ClickEvent, value); }
+            remove { RemoveHandler(ClickEvent, value); }
+        }
         #endregion
 
         /// <summary>

@@ -1,9 +1,6 @@
-using Imo.CommonAssets.Svgs;
-using Imo.Dispatcher.Constants;
 using Zaldato.Main.Helper;
 using System.Windows;
 using System.Windows.Media;
-using SvgImage;
 using Svg;
 using WPFUI.Controls;
 
@@ -46,5 +43,29 @@ namespace Zaldato.Main.Controls.ImoNavigationControl
                nameof(IdleSvgPath),
                typeof(SvgElement),
                typeof(ImoNavigationItem));
+
+        public SvgElement SvgPath
+        {
+            get { return (SvgElement)GetValue(SvgPathProperty); }
+            set { SetValue(SvgPathProperty, value); }
+        }
+
+        public Brush SvgFillBrush
+        {
+            get { return (Brush)GetValue(SvgFillBrushProperty); }
+            set { SetValue(SvgFillBrushProperty, value); }
+        }
+
+        public SvgElement ActiveSvgPath
+        {
+            get { return (SvgElement)GetValue(ActiveSvgPathProperty); }
+            set { SetValue(ActiveSvgPathProperty, value); }
+        }
+
+        public SvgElement IdleSvgPath
+        {
+            get { return (SvgElement)GetValue(IdleSvgPathProperty); }
+            set { SetValue(IdleSvgPathProperty, value); }
+        }
     }
 }

@@ -1,6 +1,5 @@
 using Imo.CommonHelper;
 using Imo.CommonHelper.IMOResources;
-using Imo.CommonHelper.LogHelpers;
 using Imo.Dispatcher.Base;
 using System;
 using System.Collections.ObjectModel;
@@ -28,5 +27,10 @@ namespace Zaldato.Main.ViewModels.NewSignIn
         /// Raised when the selected country changes.
         /// </summary>
         private EventHandler onSelectedChanged;
+
+        /// <summary>
+        /// Called when the view model asks its view to close.
+        /// </summary>
+        public Action RequestCloseCallback { get; set; }
     }
 }

@@ -1,21 +1,12 @@
-using DispatchProcessor;
-using DispatchProcessor.Model;
-using DispatchProcessor.Modules.System.Environment.SignIn;
-using DispatchProcessor.Services;
-using Imo.AppCenterHelper;
 using Imo.CommonHelper;
 using Imo.CommonHelper.IMOResources;
-using Imo.CommonHelper.LogHelpers;
 using Imo.DataModel.Enums;
 using Imo.Dispatcher;
 using Imo.Dispatcher.Base;
-using Imo.Dispatcher.CommonModel;
 using Imo.Dispatcher.CommonUserControls;
 using Imo.Dispatcher.ImoTitleBar;
 using Zaldato.Main.ViewModels.NewSignIn;
 using Zaldato.Main.Views;
-using log4net;
-using Org.BouncyCastle.Bcpg;
 using System;
 using System.Linq;
 using System.Security.Cryptography;
@@ -78,5 +69,19 @@ namespace Zaldato.Main.ViewModels.NewSignIn
         /// </summary>
         private static readonly string DISCONNECTED_MESSAGE = LanguageManager.GetValueByKey(LanguageConstants.NoNetworConnection) + ", \\n" + LanguageManager.GetValueByKey(LanguageConstants.SinginUnavailable);
         private static readonly string NETWORK_ERROR_MESSAGE = LanguageManager.GetValueByKey(LanguageConstants.SinginUnavailable) + ", \\n" + LanguageManager.GetValueByKey(LanguageConstants.TryAgainLatter) + ".";
+
+        #region View Callbacks
+
+        public Action ShowStatusWhenUserScaned { get; set; }
+        public Action ShowQRCode { get; set; }
+        public Action ShowErrorWhenInitializeFailed { get; set; }
+        public Action HideErroeWhenNetworkRecovered { get; set; }
+        public Action UserScanCallback { get; set; }
+        public Action RefreshCallback { get; set; }
+        public Action BackToPhoneNumberPageCallback { get; set; }
+        public Action BackToScanPageCallback { get; set; }
+        public Action RefreshQrCodeCallback { get; set; }
+
+        #endregion
     }
 }

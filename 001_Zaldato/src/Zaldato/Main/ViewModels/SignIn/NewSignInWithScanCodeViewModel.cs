@@ -1,13 +1,6 @@
-using Zaldato.ZensalioDataStatistics;
-using Zaldato.DataModel.Constants;
 using Zaldato.DataModel.Enums;
-using Zaldato.DataModel.Helpers;
-using Zaldato.DataModel.Info;
 using Zaldato.Dispatcher.Base;
-using Zaldato.Dispatcher.CommonObjects.Loader;
 using Zaldato.Language;
-using Zaldato.Main.Manager.ManagerUI;
-using Zaldato.Main.Models;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;

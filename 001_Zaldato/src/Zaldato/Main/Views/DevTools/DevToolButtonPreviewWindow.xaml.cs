@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Imo.CommonControls;
-using Imo.Dispatcher.CommonHelper;
 using LanguageConstants = Imo.CommonHelper.IMOResources.LanguageConstants;
 using LanguageManager = Imo.CommonHelper.IMOResources.LanguageManager;
 
@@ -87,4 +86,81 @@ public partial class DevToolButtonPreviewWindow : Window
 
     public static readonly DependencyProperty IsBorderlessVisibleProperty = DependencyProperty.Register(
         nameof(IsBorderlessVisible), typeof(Visibility), typeof(DevToolButtonPreviewWindow), new PropertyMetadata(Visibility.Collapsed));
+
+    public DevToolButtonPreviewWindow()
+    {
+        InitializeComponent();
+    }
+
+    public Thickness PreviewPadding
+    {
+        get { return (Thickness)GetValue(PreviewPaddingProperty); }
+        set { SetValue(PreviewPaddingProperty, value); }
+    }
+
+    public double PreviewHeight
+    {
+        get { return (double)GetValue(PreviewHeightProperty); }
+        set { SetValue(PreviewHeightProperty, value); }
+    }
+
+    public double PreviewFontSize
+    {
+        get { return (double)GetValue(PreviewFontSizeProperty); }
+        set { SetValue(PreviewFontSizeProperty, value); }
+    }
+
+    public CornerRadius PreviewCornerRadius
+    {
+        get { return (CornerRadius)GetValue(PreviewCornerRadiusProperty); }
+        set { SetValue(PreviewCornerRadiusProperty, value); }
+    }
+
+    public double PreviewIconTextSpacing
+    {
+        get { return (double)GetValue(PreviewIconTextSpacingProperty); }
+        set { SetValue(PreviewIconTextSpacingProperty, value); }
+    }
+
+    public Uri PreviewIcon
+    {
+        get { return (Uri)GetValue(PreviewIconProperty); }
+        set { SetValue(PreviewIconProperty, value); }
+    }
+
+    public ImoButtonIconPosition PreviewIconPosition
+    {
+        get { return (ImoButtonIconPosition)GetValue(PreviewIconPositionProperty); }
+        set { SetValue(PreviewIconPositionProperty, value); }
+    }
+
+    public bool PreviewIsEnabled
+    {
+        get { return (bool)GetValue(PreviewIsEnabledProperty); }
+        set { SetValue(PreviewIsEnabledProperty, value); }
+    }
+
+    public Visibility IsFilledVisible
+    {
+        get { return (Visibility)GetValue(IsFilledVisibleProperty); }
+        set { SetValue(IsFilledVisibleProperty, value); }
+    }
+
+    public Visibility IsTonalVisible
+    {
+        get { return (Visibility)GetValue(IsTonalVisibleProperty); }
+        set { SetValue(IsTonalVisibleProperty, value); }
+    }
+
+    public Visibility IsOutlineVisible
+    {
+        get { return (Visibility)GetValue(IsOutlineVisibleProperty); }
+        set { SetValue(IsOutlineVisibleProperty, value); }
+    }
+
+    public Visibility IsBorderlessVisible
+    {
+        get { return (Visibility)GetValue(IsBorderlessVisibleProperty); }
+        set { SetValue(IsBorderlessVisibleProperty, value); }
+    }
 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Imo.CommonControls;
-using Imo.Dispatcher.CommonHelper;
 using LanguageConstants = Imo.CommonHelper.IMOResources.LanguageConstants;
 using LanguageManager = Imo.CommonHelper.IMOResources.LanguageManager;
 
@@ -100,4 +99,63 @@ public partial class DevToolDialogPreviewWindow : Window
     /// </summary>
     public static readonly DependencyProperty PreviewNormalDialogProperty = DependencyProperty.Register(
         nameof(PreviewNormalDialog), typeof(bool), typeof(DevToolDialogPreviewWindow), new PropertyMetadata(true));
+
+    public DevToolDialogPreviewWindow()
+    {
+        InitializeComponent();
+    }
+
+    public ImoDialogType PreviewDialogType
+    {
+        get { return (ImoDialogType)GetValue(PreviewDialogTypeProperty); }
+        set { SetValue(PreviewDialogTypeProperty, value); }
+    }
+
+    public string PreviewActionDirection
+    {
+        get { return (string)GetValue(PreviewActionDirectionProperty); }
+        set { SetValue(PreviewActionDirectionProperty, value); }
+    }
+
+    public string PreviewTitle
+    {
+        get { return (string)GetValue(PreviewTitleProperty); }
+        set { SetValue(PreviewTitleProperty, value); }
+    }
+
+    public string PreviewBody
+    {
+        get { return (string)GetValue(PreviewBodyProperty); }
+        set { SetValue(PreviewBodyProperty, value); }
+    }
+
+    public Uri PreviewIcon
+    {
+        get { return (Uri)GetValue(PreviewIconProperty); }
+        set { SetValue(PreviewIconProperty, value); }
+    }
+
+    public ImageSource PreviewImage
+    {
+        get { return (ImageSource)GetValue(PreviewImageProperty); }
+        set { SetValue(PreviewImageProperty, value); }
+    }
+
+    public bool PreviewShowCustomArea
+    {
+        get { return (bool)GetValue(PreviewShowCustomAreaProperty); }
+        set { SetValue(PreviewShowCustomAreaProperty, value); }
+    }
+
+    public bool PreviewActionsDisabled
+    {
+        get { return (bool)GetValue(PreviewActionsDisabledProperty); }
+        set { SetValue(PreviewActionsDisabledProperty, value); }
+    }
+
+    public bool PreviewNormalDialog
+    {
+        get { return (bool)GetValue(PreviewNormalDialogProperty); }
+        set { SetValue(PreviewNormalDialogProperty, value); }
+    }
 }

@@ -10,4 +10,8 @@ namespace Zaldato.Main.Views.DevTools;
 /// </summary>
 public partial class DevToolServerSwitchWindow : Window
 {
+    public DevToolServerSwitchWindow()
+    {
+        InitializeComponent();
+    }
 }

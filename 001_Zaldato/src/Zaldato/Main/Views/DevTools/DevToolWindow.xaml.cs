@@ -1,13 +1,9 @@
-using Imo.AppCenterHelper;
 using Imo.CommonHelper;
-using Imo.CommonHelper.LogHelpers;
 using Imo.DataModel.Models;
 using Imo.Dispatcher;
-using Imo.Dispatcher.CommonHelper;
 using Imo.Dispatcher.ImoTitleBar;
 using Zaldato.Main.Helper;
 using Zaldato.Main.Updater;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
@@ -22,4 +18,8 @@ namespace Zaldato.Main.Views.DevTools;
 /// </summary>
 public partial class DevToolWindow : Window
 {
+    public DevToolWindow()
+    {
+        InitializeComponent();
+    }
 }

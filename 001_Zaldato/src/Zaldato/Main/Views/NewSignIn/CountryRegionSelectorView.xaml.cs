@@ -1,5 +1,7 @@
 #nullable enable
 
+using System.Collections;
+using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows;
 using Zaldato.Main.ViewModels.NewSignIn;
@@ -11,7 +13,7 @@ namespace Zaldato.Main.Views.NewSignIn
     /// <summary>
     /// CountryRegionSelectorView.xaml 的交互逻辑
     /// </summary>
-    public partial class CountryRegionSelectorView : UserControl
+    public partial class CountryRegionSelectorView : UserControl, INotifyPropertyChanged
     {
         /// <summary>
         /// Builds its own view model and routes the view model's close request to OnCloseRequested,
@@ -146,6 +148,87 @@ namespace Zaldato.Main.Views.NewSignIn
                 typeof(UIElement),
                 typeof(CountryRegionSelectorView),
                 new UIPropertyMetadata(null));
+
+        #endregion
+
+        #region Properties
+
+        public string? Title
+        {
+            get { return (string?)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
+        }
+
+        public string? SearchWatermark
+        {
+            get { return (string?)GetValue(SearchWatermarkProperty); }
+            set { SetValue(SearchWatermarkProperty, value); }
+        }
+
+        public string? EmptyResultText
+        {
+            get { return (string?)GetValue(EmptyResultTextProperty); }
+            set { SetValue(EmptyResultTextProperty, value); }
+        }
+
+        public IEnumerable? ItemsSource
+        {
+            get { return (IEnumerable?)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public CountryRegion? SelectedCountry
+        {
+            get { return (CountryRegion?)GetValue(SelectedCountryProperty); }
+            set { SetValue(SelectedCountryProperty, value); }
+        }
+
+        public ICommand? CloseCommand
+        {
+            get { return (ICommand?)GetValue(CloseCommandProperty); }
+            set { SetValue(CloseCommandProperty, value); }
+        }
+
+        public bool FocusSearchOnLoaded
+        {
+            get { return (bool)GetValue(FocusSearchOnLoadedProperty); }
+            set { SetValue(FocusSearchOnLoadedProperty, value); }
+        }
+
+        #endregion
+
+        #region Property Changed
+
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        private void NotifyPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        private void OnItemsSourceChanged()
+        {
+            NotifyPropertyChanged(nameof(ItemsSource));
+        }
+
+        private void OnSelectedCountryChanged()
+        {
+            NotifyPropertyChanged(nameof(SelectedCountry));
+        }
+
+        private void OnCloseCommandChanged()
+        {
+            NotifyPropertyChanged(nameof(CloseCommand));
+        }
+
+        /// <summary>
+        /// The view model asked to close; the bound CloseCommand does the closing.
+        /// </summary>
+        private void OnCloseRequested()
+        {
+            if (CloseCommand != null && CloseCommand.CanExecute(null))
+                CloseCommand.Execute(null);
+        }
 
         #endregion
 

@@ -1,6 +1,5 @@
 using Zaldato.Dispatcher.CommonUserControls;
 using Zaldato.Main.Controls.VerifyCodeControl;
-using Zaldato.Main.Util;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;

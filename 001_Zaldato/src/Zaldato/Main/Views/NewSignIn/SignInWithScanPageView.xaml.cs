@@ -1,4 +1,3 @@
-using Zaldato.Main.Util;
 using Zaldato.Main.ViewModels.NewSignIn;
 using System.Windows;
 using System.Windows.Controls;
@@ -39,6 +38,36 @@ namespace Zaldato.Main.Views.NewSignIn
             // 而下一次构造时 ZaldatoMainWindow 构造完成（IceUri 已实始化），直接使用新连接则正常
             // 故增加下面的代码，手动再次刷新 ImageUrl
             Loaded += (sender, e) => phoneLoginPage.SetImageUri();
+        }
+
+        #endregion
+
+        #region View Model Callbacks
+
+        // The page holds only phoneLoginPage, which shows the QR code image; it has no status,
+        // error or page-switching elements of its own, so these callbacks change nothing here.
+        private void ShowStatusWhenUserScaned() { }
+
+        private void ShowQRCode() { }
+
+        private void ShowErrorWhenInitializeFailed() { }
+
+        private void HideErroeWhenNetworkRecovered() { }
+
+        private void SetupStatusUserScaned() { }
+
+        private void SetupStatusSwitch() { }
+
+        private void BackToPhoneNumberPage() { }
+
+        private void BackToScanPage() { }
+
+        /// <summary>
+        /// Loads the QR code image again.
+        /// </summary>
+        private void RefreshQrCode()
+        {
+            phoneLoginPage.SetImageUri();
         }
 
         #endregion

@@ -1,6 +1,4 @@
-using DataModel.UserModel.Info;
 using Zaldato.DataModel.Enums;
-using Zaldato.DataModel.Helpers;
 using Zaldato.Main.ViewModels.SignIn;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,5 +14,10 @@ namespace Zaldato.Main.Views.SignIn
         /// Holds null until it is assigned, so any handler that runs before then must not use it.
         /// </summary>
         private NewSignInWithScanCodeViewModel viewModel;
+
+        public NewSignInWithScanCodePage()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -22,5 +22,10 @@ namespace Zaldato.Main.Views.SignIn
         private DateTime lastComboBoxInputTimestamp = DateTime.Now;
         private const int COMBOBOX_INPUT_TIMEOUT = 2000; // 2秒无操作则重置
         private EventHandler<EventArgs> inputChanged;
+
+        public PhoneInputView()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -1,11 +1,7 @@
 using Zaldato.Dispatcher;
-using Zaldato.DataModel.Constants;
-using Zaldato.ZensalioDataStatistics;
 using System.Windows.Controls;
-using Language;
 using Zaldato.Main.ViewModels.SignIn;
 using System.Windows;
-using Zaldato.Main.Converter;
 using NLog;
 
 namespace Zaldato.Main.Views.SignIn
@@ -15,5 +11,9 @@ namespace Zaldato.Main.Views.SignIn
     /// </summary>
     public partial class SignInPage : UserControl
     {
+        public SignInPage()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -16,5 +16,11 @@ namespace Zaldato.Main.Controls.ImoMenuControl.Attributes
         /// Stays null when the template supplies its own visuals, as Profile does.
         /// </summary>
         private Uri _svgPath;
+
+        public MenuItemTypeAttribute(MenuItemTemplateEnum menuTemplet, string svgPath)
+        {
+            _menuTemplet = menuTemplet;
+            _svgPath = svgPath == null ? null : new Uri(svgPath);
+        }
     }
 }

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zaldato.Main.Updater
+{
+    /// <summary>
+    /// Arguments of LocalUpdateSource.GetFeedContentSuccessEvent.
+    /// </summary>
+    public class GetFeedContentSuccessArgs : EventArgs
+    {
+    }
+}
