@@ -24,7 +24,7 @@ namespace Zaldato.Tests
         public void AnUnhandledExceptionIsLoggedOnlyTheFirstTimeItIsSeen()
         {
             var memory = new MemoryTarget { Layout = "${exception:format=message}" };
-            LogManager.Setup().LoadConfiguration(c => c.ForLogger().WriteTo(memory));
+            LogManager.Setup().LoadConfiguration(c => c.ForLogger(nameof(ExecptionExtend)).WriteTo(memory));
             string first = "disk full " + Guid.NewGuid(), second = "network down " + Guid.NewGuid();
 
             ExecptionExtend.HandleException(Caught(first));
