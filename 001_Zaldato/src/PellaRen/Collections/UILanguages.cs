@@ -1,8 +1,5 @@
 using NLog;
-using Slapper;
 using System.Collections.Generic;
-using System.Data.Linq;
-using System.Data.SQLite;
 
 namespace PellaRen.Collections
 {
