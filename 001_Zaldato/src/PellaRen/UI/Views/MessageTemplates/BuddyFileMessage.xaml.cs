@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Diagnostics;
 using PellaRen.Storage.Models;
 using PellaRen.Helpers;
-using ZALDATO;
 using System.IO;
 using NLog;
 namespace PellaRen.UI.Views.MessageTemplates
