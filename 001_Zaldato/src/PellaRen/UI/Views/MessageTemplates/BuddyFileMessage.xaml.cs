@@ -108,8 +108,8 @@ namespace PellaRen.UI.Views.MessageTemplates
                     web.DownloadProgressChanged += WebClient_DownloadProgressChanged;
                     var url =  message.FileUrl;
                     log.Info("Downloading file: " + url);
-                    // Set before the async call; if that call throws, the catch below leaves it
-                    // set.
+                    // Set before the async call; if that call throws, the catch below clears it
+                    // again.
                     downloading = true;
                     // The chosen path goes in as user state so the completion handler knows where
                     // to write.
@@ -118,6 +118,7 @@ namespace PellaRen.UI.Views.MessageTemplates
                 catch (Exception ex)
                 {
                     log.Error(ex, "Error opening message file link");
+                    downloading = false;
                 }
 
             }

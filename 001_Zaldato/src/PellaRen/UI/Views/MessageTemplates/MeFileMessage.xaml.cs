@@ -95,8 +95,8 @@ namespace PellaRen.UI.Views.MessageTemplates
                     web.DownloadProgressChanged += WebClient_DownloadProgressChanged;
                     var url =  message.FileUrl;
                     log.Info("Downloading file: " + url);
-                    // Raised before the async call; a throw from Uri or DownloadDataAsync leaves
-                    // it raised.
+                    // Raised before the async call; a throw from Uri or DownloadDataAsync lowers
+                    // it again in the catch below.
                     downloading = true;
                     // The save path travels as user state to the completion handler.
                     web.DownloadDataAsync(new Uri(url), saveFileDlg.FileName);
@@ -104,6 +104,7 @@ namespace PellaRen.UI.Views.MessageTemplates
                 catch (Exception ex)
                 {
                     log.Error(ex, "Error opening message file link");
+                    downloading = false;
                 }
 
             }
