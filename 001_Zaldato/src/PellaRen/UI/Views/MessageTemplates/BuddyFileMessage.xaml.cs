@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Diagnostics;
 using PellaRen.Storage.Models;
 using PellaRen.Helpers;
-using ZALDATO;
 using System.IO;
 using NLog;
 namespace PellaRen.UI.Views.MessageTemplates
@@ -109,8 +108,8 @@ namespace PellaRen.UI.Views.MessageTemplates
                     web.DownloadProgressChanged += WebClient_DownloadProgressChanged;
                     var url =  message.FileUrl;
                     log.Info("Downloading file: " + url);
-                    // Set before the async call; if that call throws, the catch below leaves it
-                    // set.
+                    // Set before the async call; if that call throws, the catch below clears it
+                    // again.
                     downloading = true;
                     // The chosen path goes in as user state so the completion handler knows where
                     // to write.
@@ -119,6 +118,7 @@ namespace PellaRen.UI.Views.MessageTemplates
                 catch (Exception ex)
                 {
                     log.Error(ex, "Error opening message file link");
+                    downloading = false;
                 }
 
             }
