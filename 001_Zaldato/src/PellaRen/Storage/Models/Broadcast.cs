@@ -126,7 +126,6 @@ namespace PellaRen.Storage.Models
                 string path = Path.Combine(VideosPath, ObjectId + ".mp4");
                 File.WriteAllBytes(path, video);
                 LocalFilePath = path;
-                Store();
             });
         }
 
@@ -142,9 +141,11 @@ namespace PellaRen.Storage.Models
         {
             ZALDATO.Broadcast.GetViewers(ObjectId, buids =>
             {
-                foreach (string buid in buids)
+                List<string> added = buids.Except(viewers).ToList();
+                if (added.Count > 0)
                 {
-                    AddViewer(ZALDATO.ContactsManager.GetOrCreateContact(buid));
+                    viewers.AddRange(added);
+                    Store();
                 }
             });
         }
@@ -156,7 +157,6 @@ namespace PellaRen.Storage.Models
         public void MarkAsViewed(bool tellServer)
         {
             IsViewed = true;
-            Store();
             if (tellServer)
             {
                 ZALDATO.Broadcast.ViewBroadcast(ObjectId, ZALDATO.AccountManager.Buid);
@@ -186,6 +186,7 @@ namespace PellaRen.Storage.Models
         private void OnPropertyChanged(string name)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            Store();
         }
     }
 }
