@@ -86,9 +86,9 @@ namespace Stat.src
 
         private void triggerSend(bool force = false)
         {
-            // Offline or empty: clear the pending flag so the next report can schedule a fresh
-            // timer.
-            if (!isNetworkAvailable(this.networkState) || sendQueue.getSize() == 0)
+            // Offline, or nothing queued and no retry waiting: clear the pending flag so the next
+            // report can schedule a fresh timer.
+            if (!isNetworkAvailable(this.networkState) || (sendQueue.getSize() == 0 && sendRetryList.getSize() == 0))
             {
                 pendingTask = false;
                 return;
@@ -124,7 +124,9 @@ namespace Stat.src
             timer.Elapsed += new ElapsedEventHandler((object sender, ElapsedEventArgs e) =>
             {
                 action();
-                stopTimer();
+                // Disposes only the timer that fired: by now the worker may have started the next
+                // one, which must keep running.
+                ((System.Timers.Timer)sender).Dispose();
             });
             timer.AutoReset = false;
             timer.Enabled = true;
@@ -191,6 +193,9 @@ namespace Stat.src
                     // Runs on whatever thread the sender calls back on, not necessarily the worker
                     // thread.
                     sendRetryList.addData(new SendRetryBean(mergedEvent, currentRetryTime + 1));
+                    // Schedules the next flush, so the retry goes out even if nothing else is
+                    // reported.
+                    thread.postOp(() => triggerSend(false));
                     logger.LogD("stat", "send manager send fail, res = " + resCode + ", errCode = " + errCode + ", errMsg = " + errMsg + ", retryTime" + currentRetryTime);
                 }));
         }
