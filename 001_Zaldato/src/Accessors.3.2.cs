@@ -240,7 +240,7 @@ public partial class Accessors {
 		}
 
 		public override bool AsBoolean() {
-			return primary != null;
+			return primary.AsBoolean();
 		}
 
 		public override Type AsType() {
@@ -317,7 +317,9 @@ public partial class Accessors {
 			// Array.SetValue does not widen or narrow primitives, so the incoming value is first
 			// converted to the element type; for example an Int32 of 200 stored into a byte[]
 			// becomes (byte)200. Convert throws OverflowException when the value is out of range,
-			// such as 300 for a byte. Other element types are stored unconverted.
+			// such as 300 for a byte. A uint or ulong element takes the value's bits, since the
+			// stack holds uint.MaxValue as -1; a bool element takes nonzero as true. Other element
+			// types are stored unconverted.
 			switch (Type.GetTypeCode(array.GetType().GetElementType())) {
 			case TypeCode.Char:
 				value = Convert.ToChar(value);
@@ -344,7 +346,7 @@ public partial class Accessors {
 				break;
 
 			case TypeCode.UInt32:
-				value = Convert.ToUInt32(value);
+				value = unchecked((uint)Convert.ToInt64(value));
 				break;
 
 			case TypeCode.Int64:
@@ -352,7 +354,15 @@ public partial class Accessors {
 				break;
 
 			case TypeCode.UInt64:
-				value = Convert.ToUInt64(value);
+				value = value is ulong ? value : unchecked((ulong)Convert.ToInt64(value));
+				break;
+
+			case TypeCode.Boolean:
+				value = Convert.ToBoolean(value);
+				break;
+
+			case TypeCode.Single:
+				value = Convert.ToSingle(value);
 				break;
 			}
 			array.SetValue(value, index);

@@ -422,7 +422,7 @@ public partial class Accessors
 	}
 	public override bool ToBoolean()
 	{
-	    return this.primary != null;
+	    return this.primary.ToBoolean();
 	}
 	public override StackValue Duplicate()
 	{

@@ -42,12 +42,14 @@ public partial class Accessors
 				// Unsigned reinterprets without a check; signed throws OverflowException for
 				// negatives.
 				return unsigned ? (ulong)int64Value : checked((ulong)int64Value);
+			case TypeCode.Single:
+				return unsigned ? (float)(ulong)int64Value : (float)int64Value;
 			case TypeCode.Double:
 				// Unsigned reads -1 as 18446744073709551615.0 instead of -1.0, losing low bits
 				// beyond double's 53-bit mantissa.
 				return unsigned ? (double)(ulong)int64Value : (double)int64Value;
 			}
-			// Reached for Single, Boolean, Char, Decimal and any other type code not listed.
+			// Reached for Boolean, Char, Decimal and any other type code not listed.
 			throw new ArgumentException();
 		}
 

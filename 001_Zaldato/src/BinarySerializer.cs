@@ -131,7 +131,7 @@ public partial class BinarySerializer
 
         public override bool ToBoolean()
         {
-            return secondary != null;
+            return secondary.ToBoolean();
         }
 
         public override object GetRawValue()
@@ -215,8 +215,9 @@ public partial class BinarySerializer
         {
             // Array.SetValue only widens, so narrowing or sign-changing numeric values are
             // converted to the element type first. For example, a boxed int 200 stored into a
-            // byte[] becomes (byte)200, and 300 throws OverflowException. Other element types get
-            // the value unchanged.
+            // byte[] becomes (byte)200, and 300 throws OverflowException. A uint or ulong element
+            // takes the value's bits, since the stack holds uint.MaxValue as -1; a bool element
+            // takes nonzero as true. Other element types get the value unchanged.
             switch (Type.GetTypeCode(array.GetType().GetElementType()))
             {
                 case TypeCode.Char:
@@ -238,13 +239,19 @@ public partial class BinarySerializer
                     value = Convert.ToInt32(value);
                     break;
                 case TypeCode.UInt32:
-                    value = Convert.ToUInt32(value);
+                    value = unchecked((uint)Convert.ToInt64(value));
                     break;
                 case TypeCode.Int64:
                     value = Convert.ToInt64(value);
                     break;
                 case TypeCode.UInt64:
-                    value = Convert.ToUInt64(value);
+                    value = value is ulong ? value : unchecked((ulong)Convert.ToInt64(value));
+                    break;
+                case TypeCode.Boolean:
+                    value = Convert.ToBoolean(value);
+                    break;
+                case TypeCode.Single:
+                    value = Convert.ToSingle(value);
                     break;
             }
             array.SetValue(value, index);

@@ -200,7 +200,7 @@ public partial class BytecodeDecoder
     private bool IsValueAssignable(object value, Type type)
     {
         // A null value counts as assignable to any type, so type checks let null through.
-        // ReadPrimitive rejects null on its own.
+        // ReadPrimitive rejects null for a non-nullable value type on its own.
         if (value == null)
         {
             return true;
@@ -237,16 +237,18 @@ public partial class BytecodeDecoder
     {
         Type type = ResolveType(reader.ReadInt32());
         object value = valueStack.PopLast().GetRawValue();
-        if (value == null)
+        // Null unboxes only to a Nullable<T> or a reference type; a Nullable<T> takes a boxed T.
+        Type nullableOf = Nullable.GetUnderlyingType(type);
+        if (value == null && type.IsValueType && nullableOf == null)
         {
             throw new NullReferenceException();
         }
 
         // For a value type the runtime type must match exactly, with no widening, before it is
-        // passed to zb.
-        if (type.IsValueType)
+        // passed to zb. A reference type takes any value assignable to it, as a cast does.
+        if (type.IsValueType || IsValueAssignable(value, type))
         {
-            if (type != value.GetType())
+            if (type.IsValueType && value != null && (nullableOf ?? type) != value.GetType())
             {
                 throw new InvalidCastException();
             }
@@ -254,9 +256,9 @@ public partial class BytecodeDecoder
             return;
         }
 
-        // Only reference target types reach this switch. A primitive type code therefore only
-        // matches when the cast value is itself of that boxed primitive type; otherwise the
-        // unboxing cast throws InvalidCastException.
+        // Only a reference target type that the value is not assignable to reaches this switch. A
+        // primitive type code therefore only matches when the cast value is itself of that boxed
+        // primitive type; otherwise the unboxing cast throws InvalidCastException.
         switch (Type.GetTypeCode(type))
         {
             case TypeCode.Boolean:

@@ -346,11 +346,16 @@ public partial class CallDispatcher
 					return checked((int)singleValue);
 				case TypeCode.UInt32:
 					return checked((uint)singleValue);
+				case TypeCode.Int64:
+					return checked((long)singleValue);
 				case TypeCode.UInt64:
 					return checked((ulong)singleValue);
+				case TypeCode.Single:
+					return singleValue;
+				case TypeCode.Double:
+					return (double)singleValue;
 			}
-			// Single, Double, Int64 and all other type codes fall through here and throw
-			// ArgumentException.
+			// All other type codes fall through here and throw ArgumentException.
 			throw new ArgumentException();
 		}
 

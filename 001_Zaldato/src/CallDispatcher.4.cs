@@ -32,16 +32,23 @@ public partial class CallDispatcher
                     value = Convert.ToInt32(value);
                     break;
                 case TypeCode.UInt32:
-                    value = Convert.ToUInt32(value);
+                    value = unchecked((uint)Convert.ToInt64(value));
                     break;
                 case TypeCode.Int64:
                     value = Convert.ToInt64(value);
                     break;
                 case TypeCode.UInt64:
-                    value = Convert.ToUInt64(value);
+                    value = value is ulong ? value : unchecked((ulong)Convert.ToInt64(value));
+                    break;
+                case TypeCode.Boolean:
+                    value = Convert.ToBoolean(value);
+                    break;
+                case TypeCode.Single:
+                    value = Convert.ToSingle(value);
                     break;
             }
-            // Element types not listed above, including bool, float, double and reference types,
+            // A uint or ulong element above takes the value's bits, since the stack holds
+            // uint.MaxValue as -1. Element types not listed, including double and reference types,
             // are stored unconverted and must already match the element type.
             array.SetValue(value, index);
         }

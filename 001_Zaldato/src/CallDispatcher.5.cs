@@ -122,8 +122,8 @@ public partial class CallDispatcher
                     return (long) this.intValue;
                 case TypeCode.UInt64:
                     if (fromUnsigned)
-                        return (uint) this.intValue;
-                    return checked((uint) this.intValue);
+                        return (ulong) (uint) this.intValue;
+                    return checked((ulong) this.intValue);
                 case TypeCode.Double:
                     if (fromUnsigned)
                         return (double) (uint) this.intValue;

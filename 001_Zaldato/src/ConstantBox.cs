@@ -464,8 +464,14 @@ public partial class ConstantBox
                     return checked((int)floatValue);
                 case TypeCode.UInt32:
                     return checked((uint)floatValue);
+                case TypeCode.Int64:
+                    return checked((long)floatValue);
                 case TypeCode.UInt64:
                     return checked((ulong)floatValue);
+                case TypeCode.Single:
+                    return floatValue;
+                case TypeCode.Double:
+                    return (double)floatValue;
             }
             throw new ArgumentException();
         }

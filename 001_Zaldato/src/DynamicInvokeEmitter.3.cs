@@ -701,7 +701,7 @@ public partial class DynamicInvokeEmitter
     private sealed class HandlerBlock
     {
         private int count;
-        private System.Collections.Generic.List<ExceptionScope> items;
+        private System.Collections.Generic.List<ExceptionScope> items = new System.Collections.Generic.List<ExceptionScope>();
         private int position;
 
         public int GetCount()
@@ -720,11 +720,13 @@ public partial class DynamicInvokeEmitter
         }
 
         /// <summary>
-        /// Items are kept in insertion order; no sorting or duplicate check happens here.
+        /// Items are kept in insertion order and counted; no sorting or duplicate check happens
+        /// here.
         /// </summary>
         public void Add(byte tag, int first, int second)
         {
             this.items.Add(new ExceptionScope(tag, first, second));
+            this.count++;
         }
 
         /// <summary>

@@ -34,8 +34,8 @@ public partial class ILInterpreter
 
         public override bool AsBoolean()
         {
-            // Truthiness here depends only on whether second exists, not on the value it holds.
-            return second != null;
+            // Truthiness is that of the value second holds.
+            return second.AsBoolean();
         }
     }
 
@@ -118,8 +118,10 @@ public partial class ILInterpreter
             // Array.SetValue does not widen or narrow primitives for the caller, so a stack value
             // such as a boxed Int32 must be converted to the exact element type first, for example
             // 65 becomes the char 'A' in a char[]. Convert.ToXxx throws OverflowException when the
-            // value does not fit, for example 300 into a byte[]. Element types not listed here,
-            // including floating-point ones, are stored unconverted.
+            // value does not fit, for example 300 into a byte[]. A uint or ulong element takes the
+            // value's bits, since the stack holds uint.MaxValue as -1, and a bool element takes
+            // nonzero as true. Element types not listed here, such as double, are stored
+            // unconverted.
             switch (Type.GetTypeCode(array.GetType().GetElementType()))
             {
                 case TypeCode.Char:
@@ -141,13 +143,19 @@ public partial class ILInterpreter
                     value = Convert.ToInt32(value);
                     break;
                 case TypeCode.UInt32:
-                    value = Convert.ToUInt32(value);
+                    value = unchecked((uint)Convert.ToInt64(value));
                     break;
                 case TypeCode.Int64:
                     value = Convert.ToInt64(value);
                     break;
                 case TypeCode.UInt64:
-                    value = Convert.ToUInt64(value);
+                    value = value is ulong ? value : unchecked((ulong)Convert.ToInt64(value));
+                    break;
+                case TypeCode.Boolean:
+                    value = Convert.ToBoolean(value);
+                    break;
+                case TypeCode.Single:
+                    value = Convert.ToSingle(value);
                     break;
             }
             array.SetValue(value, index);

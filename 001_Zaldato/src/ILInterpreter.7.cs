@@ -57,23 +57,26 @@ public partial class ILInterpreter
 	{
 		Type type = GetCachedType(byteReader.ReadInt32());
 		object value = valueStack.PopItem().GetBoxedValue();
-		if (value == null)
+		// Null unboxes only to a Nullable<T> or a reference type; a Nullable<T> takes a boxed T.
+		Type nullableOf = Nullable.GetUnderlyingType(type);
+		if (value == null && type.IsValueType && nullableOf == null)
 		{
 			throw new NullReferenceException();
 		}
 		// For value types the runtime type must match exactly, so an Int32 asked as Int64 throws.
-		// Widening is not attempted.
-		if (type.IsValueType)
+		// Widening is not attempted. A reference type takes null or any instance of it, as a cast
+		// does.
+		if (type.IsValueType || value == null || type.IsInstanceOfType(value))
 		{
-			if (type != value.GetType())
+			if (type.IsValueType && value != null && (nullableOf ?? type) != value.GetType())
 			{
 				throw new InvalidCastException();
 			}
 			valueStack.AddItem(ConvertToType(value, type));
 			return;
 		}
-		// This switch is reached only when the type is a reference type, and the unboxing casts
-		// still require the exact boxed type.
+		// This switch is reached only when the type is a reference type that the value is not an
+		// instance of, and the unboxing casts still require the exact boxed type.
 		switch (Type.GetTypeCode(type))
 		{
 			case TypeCode.Boolean:
@@ -199,7 +202,7 @@ public partial class ILInterpreter
 			String = 14,
 			UIntPtr = 25,
 			MethodVariable = 30,
-			Internal = 69,
+			Internal = 33,
 			RequiredModifier = 31,
 			Reserved23 = 23,
 			Single = 12,
@@ -217,7 +220,7 @@ public partial class ILInterpreter
 			Int16 = 6,
 			IntPtr = 24,
 			Boolean = 2,
-			Pinned = 65,
+			Pinned = 69,
 			Double = 13,
 			OptionalModifier = 32,
 			Array = 20,

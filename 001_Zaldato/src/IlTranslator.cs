@@ -19,7 +19,7 @@ public partial class IlTranslator
 			this.stack.Add(ConstantExpression.CompareValues(left, right));
 			return;
 		case TypeCode.Int32:
-			this.stack.Add(Int32Value.Minimum(left, right, unsignedCompare));
+			this.stack.Add(Int32Value.Compare(left, right, unsignedCompare));
 			return;
 		case TypeCode.UInt32:
 		case TypeCode.UInt64:
@@ -41,18 +41,20 @@ public partial class IlTranslator
 
 	private void EmitBoxedValue()
 	{
-		// A null box cannot be unboxed and fails like the runtime does. A value type must match
-		// the boxed type exactly; primitives fall through to a per-type-code cast, which also
-		// throws on mismatch.
+		// A null box cannot be unboxed to a non-nullable value type and fails like the runtime
+		// does. A value type must match the boxed type exactly, and a Nullable<T> takes a boxed T
+		// or null. A reference type takes null or any instance of it, as a cast does; other
+		// values fall through to a per-type-code cast, which also throws on mismatch.
 		Type targetType = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
 		object obj = this.stack.Pop().GetBoxedValue();
-		if (obj == null)
+		Type nullableOf = Nullable.GetUnderlyingType(targetType);
+		if (obj == null && targetType.IsValueType && nullableOf == null)
 		{
 			throw new NullReferenceException();
 		}
-		if (targetType.IsValueType)
+		if (targetType.IsValueType || obj == null || targetType.IsInstanceOfType(obj))
 		{
-			if (targetType != obj.GetType())
+			if (targetType.IsValueType && obj != null && (nullableOf ?? targetType) != obj.GetType())
 			{
 				throw new InvalidCastException();
 			}

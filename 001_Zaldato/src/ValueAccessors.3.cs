@@ -473,7 +473,7 @@ public partial class ValueAccessors {
     private sealed class Bucket {
         private int rank;
 
-        private List<BasicBlock> entries;
+        private List<BasicBlock> entries = new List<BasicBlock>();
 
         private int key;
 
@@ -481,10 +481,6 @@ public partial class ValueAccessors {
             return this.entries;
         }
 
-        /// <summary>
-        /// The entries list must already exist. Only the construction code, which is not shown
-        /// here, could set it.
-        /// </summary>
         public void AddEntry(byte flags, int offset, int length) {
             this.entries.Add(new BasicBlock(flags, offset, length));
         }

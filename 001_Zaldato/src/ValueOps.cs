@@ -155,9 +155,9 @@ public partial class ValueOps {
 				return (uint)intValue;
 			case TypeCode.UInt64:
 				if (!e) {
-					return checked((uint)intValue);
+					return checked((ulong)intValue);
 				}
-				return (uint)intValue;
+				return (ulong)(uint)intValue;
 			case TypeCode.Double:
 				if (!e) {
 					return (double)intValue;

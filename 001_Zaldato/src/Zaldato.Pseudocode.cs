@@ -81,10 +81,10 @@ public partial class ValueAccessors
                 case TypeCode.Int64:
                     return isUnsigned ? (long)unchecked((uint)intValue) : intValue;
                 case TypeCode.UInt64:
-                    // Takes only the low 32 bits, so the result never exceeds uint.MaxValue. The
-                    // signed branch throws OverflowException for negatives, e.g. -1, instead of
-                    // yielding 0xFFFFFFFFFFFFFFFF.
-                    return isUnsigned ? unchecked((uint)intValue) : checked((uint)intValue);
+                    // Unsigned zero-extends the 32 bits. The signed branch throws
+                    // OverflowException for negatives, e.g. -1, instead of yielding
+                    // 0xFFFFFFFFFFFFFFFF.
+                    return isUnsigned ? (ulong)unchecked((uint)intValue) : checked((ulong)intValue);
                 case TypeCode.Double:
                     return isUnsigned ? (double)unchecked((uint)intValue) : intValue;
                 default:

@@ -41,7 +41,7 @@ public partial class MessageTextBlock : ContentControl
     /// ResourceDictionary.
     /// </summary>
     private static readonly ResourceDictionary patternsDictionary =
-            Application.LoadComponent(new Uri("pack://application:,,,/Imo.CommonAssets;component/controls/messageTextBlock/Patterns.xaml", UriKind.RelativeOrAbsolute)) as ResourceDictionary;
+            Application.LoadComponent(new Uri("/Imo.CommonAssets;component/controls/messageTextBlock/Patterns.xaml", UriKind.Relative)) as ResourceDictionary;
 
 
     /// <summary>
