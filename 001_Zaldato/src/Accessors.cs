@@ -393,6 +393,8 @@ public partial class Accessors
                     return checked((long)doubleValue);
                 case TypeCode.UInt64:
                     return checked((ulong)doubleValue);
+                case TypeCode.Single:
+                    return (float)doubleValue;
                 case TypeCode.Double:
                     return doubleValue;
             }

@@ -128,9 +128,12 @@ public partial class CallDispatcher
                     if (fromUnsigned)
                         return (double) (uint) this.intValue;
                     return (double) this.intValue;
+                case TypeCode.Single:
+                    if (fromUnsigned)
+                        return (float) (uint) this.intValue;
+                    return (float) this.intValue;
                 default:
-                    // Any target not handled above, including Single, Boolean and Char, is
-                    // rejected.
+                    // Any target not handled above, including Boolean and Char, is rejected.
                     throw new ArgumentException();
             }
         }

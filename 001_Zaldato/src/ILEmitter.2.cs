@@ -39,7 +39,7 @@ public partial class ILEmitter
                 return new UIntPtr(checked((ulong)doublePayload));
             }
 
-            // Every case below is checked, so an out-of-range value or NaN throws
+            // Every integral case below is checked, so an out-of-range value or NaN throws
             // OverflowException instead of wrapping. Add a case here before widening any target
             // type.
             switch (Type.GetTypeCode(targetType))
@@ -71,11 +71,13 @@ public partial class ILEmitter
                     return checked((long)doublePayload);
                 case TypeCode.UInt64:
                     return checked((ulong)doublePayload);
+                case TypeCode.Single:
+                    return (float)doublePayload;
                 case TypeCode.Double:
                     return doublePayload;
                 default:
-                    // Any other target, such as Single, Decimal or Boolean, is rejected rather
-                    // than converted.
+                    // Any other target, such as Decimal or Boolean, is rejected rather than
+                    // converted.
                     throw new ArgumentException();
             }
         }

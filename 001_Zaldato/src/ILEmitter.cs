@@ -298,8 +298,10 @@ public partial class ILEmitter
                 case TypeCode.Double:
                     // Large ulong values lose precision in double; 2^64-1 rounds to 2^64.
                     return treatAsUnsigned ? (double)(ulong)this.longPayload : (double)this.longPayload;
+                case TypeCode.Single:
+                    return treatAsUnsigned ? (float)(ulong)this.longPayload : (float)this.longPayload;
                 default:
-                    // Single, Char, Boolean and other type codes are not handled and throw here.
+                    // Char, Boolean and other type codes are not handled and throw here.
                     throw new ArgumentException();
             }
         }

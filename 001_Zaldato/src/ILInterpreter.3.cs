@@ -53,9 +53,11 @@ public partial class ILInterpreter
                     // An unsigned source is read as ulong, so -1 becomes about 1.8e19 rather than
                     // -1.0.
                     return sourceUnsigned ? (double)(ulong)longValue : (double)longValue;
+                case TypeCode.Single:
+                    return sourceUnsigned ? (float)(ulong)longValue : (float)longValue;
                 default:
-                    // Only pointer types and the listed TypeCodes are supported; Single, Char,
-                    // Boolean and others throw ArgumentException.
+                    // Only pointer types and the listed TypeCodes are supported; Char, Boolean
+                    // and others throw ArgumentException.
                     throw new ArgumentException();
             }
         }

@@ -87,9 +87,11 @@ public partial class ValueAccessors
                     return isUnsigned ? (ulong)unchecked((uint)intValue) : checked((ulong)intValue);
                 case TypeCode.Double:
                     return isUnsigned ? (double)unchecked((uint)intValue) : intValue;
+                case TypeCode.Single:
+                    return isUnsigned ? (float)unchecked((uint)intValue) : intValue;
                 default:
-                    // Only the integer widths up to 64 bits and Double are supported. Any other
-                    // target type, such as Single or Boolean, throws.
+                    // Only the integer widths up to 64 bits, Single and Double are supported. Any
+                    // other target type, such as Boolean, throws.
                     throw new ArgumentException();
             }
         }
