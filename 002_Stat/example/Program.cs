@@ -83,9 +83,9 @@ namespace StatExample
 
     internal class JsonEventFactory : EventFactory
     {
-        public SingleEvent createSingleEvent(string appId, string eventId, Dictionary<string, string> evnetInfo, StatInfoProvider infoProvider)
+        public SingleEvent createSingleEvent(string appId, string eventId, Dictionary<string, string> eventInfo, StatInfoProvider infoProvider)
         {
-            return new JsonEvent(eventId, evnetInfo);
+            return new JsonEvent(eventId, eventInfo);
         }
 
         public MergedEvent createMergedEvent(string appId, List<SingleEvent> eventList, StatInfoProvider infoProvider)

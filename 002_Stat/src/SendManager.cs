@@ -78,7 +78,7 @@ namespace Stat.src
         /// <summary>
         /// Runs on the worker thread because StatImpl posts it.
         /// </summary>
-        public void onNetworkStatChanged(int state)
+        public void onNetworkStateChanged(int state)
         {
             networkState = state;
             handleNetworkStateChanged(state);

@@ -55,7 +55,7 @@ namespace Stat.src
         void IStat.onNetworkStateChanged(int state)
         {   
             this.thread.postOp(()=>{
-                this.sendManager.onNetworkStatChanged(state);
+                this.sendManager.onNetworkStateChanged(state);
             });
         }
     }

@@ -73,8 +73,8 @@ namespace Stat.Tests
 
     internal class TestFactory : EventFactory
     {
-        public SingleEvent createSingleEvent(string appId, string eventId, Dictionary<string, string> evnetInfo, StatInfoProvider infoProvider)
-            => new TestEvent(eventId, evnetInfo);
+        public SingleEvent createSingleEvent(string appId, string eventId, Dictionary<string, string> eventInfo, StatInfoProvider infoProvider)
+            => new TestEvent(eventId, eventInfo);
 
         public MergedEvent createMergedEvent(string appId, List<SingleEvent> eventList, StatInfoProvider infoProvider)
             => new TestBatch(eventList);

@@ -11,10 +11,10 @@ namespace Stat.src.callback
         private Action<int> onSendSucAction;
         private Action<int, int, string> onSendFailAction;
 
-        public StatSendCallback(Action<int> onSendSucAction, Action<int, int, string> onSendFailActiom)
+        public StatSendCallback(Action<int> onSendSucAction, Action<int, int, string> onSendFailAction)
         {
             this.onSendSucAction = onSendSucAction;
-            this.onSendFailAction = onSendFailActiom;
+            this.onSendFailAction = onSendFailAction;
         }
         
         public void onSendFail(int resCode, int errCode, string errMsg)
