@@ -31,7 +31,7 @@ namespace Stat.src
         /// Batch size, and also the queue length that triggers a send without waiting for the
         /// timer.
         /// </summary>
-        private const long SEND_BATCH_COUNT = 20;
+        private const int SEND_BATCH_COUNT = 20;
 
         /// <summary>
         /// True while a delayed flush is scheduled, so a steady trickle of events does not keep
@@ -147,7 +147,7 @@ namespace Stat.src
             // Drains the whole queue in chunks of at most 20, one HTTP request per chunk.
             while (sendQueue.getSize() > 0)
             {
-                List<SingleEvent> deSendList = sendQueue.getData((int)SEND_BATCH_COUNT);
+                List<SingleEvent> deSendList = sendQueue.getData(SEND_BATCH_COUNT);
                 if (deSendList.Count == 0)
                 {
                     continue;
@@ -161,7 +161,7 @@ namespace Stat.src
             // fails is sent on the next flush, not within this loop.
             while (sendRetryList.getSize() > 0)
             {
-                List<SendRetryBean> deSendList = sendRetryList.getData((int)SEND_BATCH_COUNT);
+                List<SendRetryBean> deSendList = sendRetryList.getData(SEND_BATCH_COUNT);
                 if (deSendList.Count == 0)
                 {
                     continue;

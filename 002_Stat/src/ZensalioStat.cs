@@ -19,7 +19,7 @@ namespace Stat
     /// construction.
     /// </summary>
     public static ZensalioStat createNewInstance(string appId, string reportUrl, HttpSenderDelegate httpSendDelegate, StatInfoProvider infoProvider, EventFactory factory, Logger logger) {
-      return new ZensalioStat(Stat.src.StatImpl.newInstance(appId, reportUrl, httpSendDelegate, infoProvider, factory, logger));
+      return new ZensalioStat(StatImpl.newInstance(appId, reportUrl, httpSendDelegate, infoProvider, factory, logger));
     }
     
     public ZensalioStat(IStat statDelegate) {
@@ -27,7 +27,7 @@ namespace Stat
     }
     
     /** Report an event to Stat. */
-    public void report(String eventId, System.Collections.Generic.Dictionary<String, String> eventMap, bool immediately = false) {
+    public void report(String eventId, Dictionary<String, String> eventMap, bool immediately = false) {
       this.stat.report(eventId, eventMap, immediately);
     }
     
