@@ -298,7 +298,7 @@ namespace Zaldato.Main.Helper
         /// 操作系统主题发生变化事件；
         /// UI线程执行
         /// </summary>
-        private static EventHandler systemTheChangeEvent;
+        private static EventHandler systemThemeChangeEvent;
 
         /// <summary>
         /// 可显示主题模式

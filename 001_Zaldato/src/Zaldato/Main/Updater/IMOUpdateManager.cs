@@ -41,7 +41,7 @@ namespace Zaldato.Main.Updater
         /// <summary>
         /// 是否人工检查          
         /// </summary>
-        private static bool isMaualCheck;
+        private static bool isManualCheck;
 
         /// <summary>
         /// 是否已检测到更新并弹出的是确认窗口

@@ -21,7 +21,7 @@ namespace Zaldato.Main.ViewModels
         /// <summary>
         /// Address of the port-forwarding server used by the protocol viewer.
         /// </summary>
-        private string fowardIp;
+        private string forwardIp;
         private bool abHttpEnable;
         private bool abImoEnable;
         /// <summary>

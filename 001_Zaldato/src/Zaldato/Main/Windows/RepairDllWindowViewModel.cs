@@ -19,7 +19,7 @@ namespace Zaldato.Main.Windows
         /// Progress value with its minimum and maximum; all start at zero, so the range is empty
         /// until a real maximum is set.
         /// </summary>
-        double valueProgerss = 0;
+        double valueProgress = 0;
         double minimum = 0;
         double maximum = 0;
 

@@ -42,7 +42,7 @@ namespace Zaldato.Main.Controls.ImoMenuControl
         /// 菜单项配置字典
         /// </summary>
         private static readonly ReadOnlyDictionary<MenuItemTypeEnum, MenuItemConfigModel> MenuItemConfigDic;
-        #region promtrys        
+        #region properties
         /// <summary>
         /// Registered under the name ConfigModel, so bindings have to use that name.
         /// </summary>

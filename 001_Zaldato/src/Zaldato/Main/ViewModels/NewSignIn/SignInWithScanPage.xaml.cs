@@ -75,7 +75,7 @@ namespace Zaldato.Main.ViewModels.NewSignIn
         public Action ShowStatusWhenUserScaned { get; set; }
         public Action ShowQRCode { get; set; }
         public Action ShowErrorWhenInitializeFailed { get; set; }
-        public Action HideErroeWhenNetworkRecovered { get; set; }
+        public Action HideErrorWhenNetworkRecovered { get; set; }
         public Action UserScanCallback { get; set; }
         public Action RefreshCallback { get; set; }
         public Action BackToPhoneNumberPageCallback { get; set; }

@@ -22,7 +22,7 @@ namespace Zaldato.Main.Views.NewSignIn
                 ShowStatusWhenUserScaned = ShowStatusWhenUserScaned,
                 ShowQRCode = ShowQRCode,
                 ShowErrorWhenInitializeFailed = ShowErrorWhenInitializeFailed,
-                HideErroeWhenNetworkRecovered = HideErroeWhenNetworkRecovered,
+                HideErrorWhenNetworkRecovered = HideErrorWhenNetworkRecovered,
                 UserScanCallback = SetupStatusUserScaned,
                 RefreshCallback = SetupStatusSwitch,
                 BackToPhoneNumberPageCallback = BackToPhoneNumberPage,
@@ -52,7 +52,7 @@ namespace Zaldato.Main.Views.NewSignIn
 
         private void ShowErrorWhenInitializeFailed() { }
 
-        private void HideErroeWhenNetworkRecovered() { }
+        private void HideErrorWhenNetworkRecovered() { }
 
         private void SetupStatusUserScaned() { }
 

@@ -11,15 +11,15 @@ namespace Zaldato.Main.Controls.ImoMenuControl.Attributes
         /// <summary>
         /// Selects whether the item is drawn with the normal template or the profile template.
         /// </summary>
-        private MenuItemTemplateEnum _menuTemplet;
+        private MenuItemTemplateEnum _menuTemplate;
         /// <summary>
         /// Stays null when the template supplies its own visuals, as Profile does.
         /// </summary>
         private Uri _svgPath;
 
-        public MenuItemTypeAttribute(MenuItemTemplateEnum menuTemplet, string svgPath)
+        public MenuItemTypeAttribute(MenuItemTemplateEnum menuTemplate, string svgPath)
         {
-            _menuTemplet = menuTemplet;
+            _menuTemplate = menuTemplate;
             _svgPath = svgPath == null ? null : new Uri(svgPath);
         }
     }
