@@ -4,13 +4,14 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using PellaRen.Storage.Models;
 
 namespace PellaRen.UI.Views
 {
 	public partial class BroadcastsPlayerWindow : Window
 	{
 		private static BroadcastsPlayerWindow instance;
-		private IList<PellaRen.Storage.Models.Broadcast> broadcasts;
+		private IList<Broadcast> broadcasts;
 		private int currentBroadcastIndex;
 
 		/// <summary>
@@ -21,22 +22,19 @@ namespace PellaRen.UI.Views
 		{
 			get
 			{
-				if (BroadcastsPlayerWindow.instance is null)
+				if (instance is null)
 				{
-					var obj = new BroadcastsPlayerWindow();
-					var mainWindow = Application.Current.MainWindow;
-					obj.Owner = mainWindow;
-					BroadcastsPlayerWindow.instance = obj;
+					instance = new BroadcastsPlayerWindow { Owner = Application.Current.MainWindow };
 				}
-				return BroadcastsPlayerWindow.instance;
+				return instance;
 			}
 		}
 
-		private PellaRen.Storage.Models.Broadcast Broadcast
+		private Broadcast Broadcast
 		{
 			get
 			{
-				return (PellaRen.Storage.Models.Broadcast) base.DataContext;
+				return (Broadcast) base.DataContext;
 			}
 		}
 
@@ -45,27 +43,26 @@ namespace PellaRen.UI.Views
 			this.InitializeComponent();
 		}
 
-		internal static void Play(PellaRen.Storage.Models.Contact contact)
+		internal static void Play(Contact contact)
 		{
 			// Takes this contact's highlights in reverse of the manager's order.
-			System.Collections.Generic.List<PellaRen.Storage.Models.Broadcast> list = (from x in ZALDATO.BroadcastsManager.Broadcasts
+			List<Broadcast> list = (from x in ZALDATO.BroadcastsManager.Broadcasts
 				where x.Contact == contact
-				select x).Reverse<PellaRen.Storage.Models.Broadcast>().ToList<PellaRen.Storage.Models.Broadcast>();
+				select x).Reverse().ToList();
 			// If any highlight is unseen, only the unseen ones are played; otherwise all of them
 			// are replayed.
-			if (list.FirstOrDefault((PellaRen.Storage.Models.Broadcast x) => !x.IsViewed) != null)
+			if (list.FirstOrDefault(x => !x.IsViewed) != null)
 			{
-				List<Storage.Models.Broadcast> unviewed = (from x in list
+				list = (from x in list
 					where !x.IsViewed
-					select x).ToList<PellaRen.Storage.Models.Broadcast>();
-				list = unviewed;
+					select x).ToList();
 			}
-			BroadcastsPlayerWindow.Instance.PlayBroadcasts(list);
+			Instance.PlayBroadcasts(list);
 		}
 
-		internal static void Play(PellaRen.Storage.Models.Broadcast broadcast)
+		internal static void Play(Broadcast broadcast)
 		{
-			BroadcastsPlayerWindow.Instance.PlayBroadcasts(new List<Storage.Models.Broadcast>
+			Instance.PlayBroadcasts(new List<Broadcast>
 			{
 				broadcast
 			});
@@ -74,23 +71,23 @@ namespace PellaRen.UI.Views
 		/// <summary>
 		/// The list must hold at least one highlight, because index 0 is read unconditionally.
 		/// </summary>
-		private void PlayBroadcasts(IList<PellaRen.Storage.Models.Broadcast> broadcasts)
+		private void PlayBroadcasts(IList<Broadcast> broadcasts)
 		{
 			this.currentBroadcastIndex = 0;
 			this.broadcasts = broadcasts;
 			this.PlayBroadcast(broadcasts[0]);
 		}
 
-		private void PlayBroadcast(PellaRen.Storage.Models.Broadcast broadcast)
+		private void PlayBroadcast(Broadcast broadcast)
 		{
 			// Detach from the previous highlight so that only the current one's download can start
 			// playback.
 			if (this.Broadcast != null)
 			{
-				this.Broadcast.PropertyChanged -= new PropertyChangedEventHandler(this.Broadcast_PropertyChanged);
+				this.Broadcast.PropertyChanged -= this.Broadcast_PropertyChanged;
 			}
 			base.DataContext = broadcast;
-			broadcast.PropertyChanged += new PropertyChangedEventHandler(this.Broadcast_PropertyChanged);
+			broadcast.PropertyChanged += this.Broadcast_PropertyChanged;
 			if (broadcast.LocalFilePath != null)
 			{
 				this.PlayLoadedBroadcast(broadcast);
@@ -110,7 +107,7 @@ namespace PellaRen.UI.Views
 			}
 		}
 
-		private void PlayLoadedBroadcast(PellaRen.Storage.Models.Broadcast broadcast)
+		private void PlayLoadedBroadcast(Broadcast broadcast)
 		{
 			this.PlayVideo(new Uri(broadcast.LocalFilePath));
 			broadcast.MarkAsViewed(true);
