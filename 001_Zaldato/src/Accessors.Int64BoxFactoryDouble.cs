@@ -19,8 +19,8 @@ public partial class Accessors
 			}
 			else
 			{
-				long leftValue = left.ToInt642();
-				long rightValue = right.ToInt642();
+				long leftValue = left.ToInt64();
+				long rightValue = right.ToInt64();
 				// In the unchecked branch the product wraps modulo 2^64, so long.MaxValue * 2
 				// gives -2.
 				result = checkOverflow ? checked(leftValue * rightValue) : leftValue * rightValue;
@@ -28,7 +28,7 @@ public partial class Accessors
 			return new Int64Value(result);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)longValue;
 		}
@@ -52,7 +52,7 @@ public partial class Accessors
 			{
 				// long.MinValue / -1 throws OverflowException here, whatever the checkOverflow
 				// setting elsewhere.
-				result = left.ToInt642() / right.ToInt642();
+				result = left.ToInt64() / right.ToInt64();
 			}
 			return new Int64Value(result);
 		}
@@ -64,7 +64,7 @@ public partial class Accessors
 
 		public static ValueBase BitwiseAnd(ValueBase left, ValueBase right)
 		{
-			return new Int64Value(left.ToInt642() & right.ToInt642());
+			return new Int64Value(left.ToInt64() & right.ToInt64());
 		}
 
 		public override ushort ToUInt16()
@@ -88,7 +88,7 @@ public partial class Accessors
 			return TypeCode.Int64;
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return longValue;
 		}
@@ -102,10 +102,10 @@ public partial class Accessors
 
 		public static ValueBase ShiftLeft(ValueBase value, ValueBase shift)
 		{
-			long source = value.ToInt642();
+			long source = value.ToInt64();
 			// Masking to the low six bits keeps the count within 0..63, so a shift of 64 acts as a
 			// shift of 0.
-			int count = shift.ToInt322() & 63;
+			int count = shift.ToInt32() & 63;
 			return new Int64Value(source << count);
 		}
 
@@ -248,7 +248,7 @@ public partial class Accessors
 			return floatValue;
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return (long)floatValue;
 		}
@@ -323,7 +323,7 @@ public partial class Accessors
 			return floatValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)floatValue;
 		}
@@ -370,7 +370,7 @@ public partial class Accessors
 			return (float)doubleValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)doubleValue;
 		}
@@ -462,7 +462,7 @@ public partial class Accessors
 			return (ushort)doubleValue;
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return (long)doubleValue;
 		}

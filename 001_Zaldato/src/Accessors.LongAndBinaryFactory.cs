@@ -26,8 +26,8 @@ public partial class Accessors
             }
             else
             {
-                long a = left.ToInt642();
-                long b = right.ToInt642();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
                 result = overflowCheck ? checked(a * b) : a * b;
             }
 
@@ -36,8 +36,8 @@ public partial class Accessors
 
         public static StackValue ShiftLeft(StackValue left, StackValue right)
         {
-            long value = left.ToInt642();
-            int shift = right.ToInt322();
+            long value = left.ToInt64();
+            int shift = right.ToInt32();
             // Masking the count with 63 matches how C# already treats a shift count for a 64-bit
             // value, so a count of 65 shifts by 1 and a negative count never throws.
             return new LongValue(value << (shift & 63));
@@ -45,15 +45,15 @@ public partial class Accessors
 
         public static StackValue Xor(StackValue left, StackValue right)
         {
-            long a = left.ToInt642();
-            long b = right.ToInt642();
+            long a = left.ToInt64();
+            long b = right.ToInt64();
             return new LongValue(a ^ b);
         }
 
         public static StackValue And(StackValue left, StackValue right)
         {
-            long a = left.ToInt642();
-            long b = right.ToInt642();
+            long a = left.ToInt64();
+            long b = right.ToInt64();
             return new LongValue(a & b);
         }
 
@@ -62,15 +62,15 @@ public partial class Accessors
             if (isUnsigned)
             {
                 ulong unsignedValue = left.ToUInt64();
-                int unsignedShift = right.ToInt322();
+                int unsignedShift = right.ToInt32();
                 // The shift runs on the ulong so zeros fill from the left. Then the bits are
                 // stored back unchanged as a long, so -1 shifted right by 60 gives 15 rather than
                 // -1.
                 return new LongValue((long)(unsignedValue >> (unsignedShift & 63)));
             }
 
-            long value = left.ToInt642();
-            int shift = right.ToInt322();
+            long value = left.ToInt64();
+            int shift = right.ToInt32();
             return new LongValue(value >> (shift & 63));
         }
 
@@ -198,7 +198,7 @@ public partial class Accessors
             return singleValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)singleValue;
         }
@@ -278,7 +278,7 @@ public partial class Accessors
             return Convert.ToBoolean(singleValue);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)singleValue;
         }
@@ -427,7 +427,7 @@ public partial class Accessors
             return Convert.ToBoolean(doubleValue);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)doubleValue;
         }
@@ -452,7 +452,7 @@ public partial class Accessors
             return (uint)doubleValue;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)doubleValue;
         }

@@ -36,8 +36,8 @@ public partial class Accessors
 		}
 		else
 		{
-		    int d2 = left.ToInt322();
-		    int e2 = right.ToInt322();
+		    int d2 = left.ToInt32();
+		    int e2 = right.ToInt32();
 		    int value = isChecked ? checked(d2 + e2) : (d2 + e2);
 		    return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(value).ToPointer(), pointer.ToType()), pointer.ToType());
 		}
@@ -52,8 +52,8 @@ public partial class Accessors
 		    long value = (long)num;
 		    return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(value).ToPointer(), pointer.ToType()), pointer.ToType());
 		}
-		long d3 = left.ToInt642();
-		long e3 = right.ToInt642();
+		long d3 = left.ToInt64();
+		long e3 = right.ToInt64();
 		long num2 = (isChecked ? checked(d3 + e3) : (d3 + e3));
 		long value2 = num2;
 		return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(value2).ToPointer(), pointer.ToType()), pointer.ToType());
@@ -82,8 +82,8 @@ public partial class Accessors
 		}
 		else
 		{
-		    long num7 = left.ToInt642();
-		    long num8 = right.ToInt642();
+		    long num7 = left.ToInt64();
+		    long num8 = right.ToInt64();
 		    if (num7 == num8)
 		    {
 			return new Int32Value(8);
@@ -103,8 +103,8 @@ public partial class Accessors
 	    }
 	    else
 	    {
-		int num5 = left.ToInt322();
-		int num6 = right.ToInt322();
+		int num5 = left.ToInt32();
+		int num6 = right.ToInt32();
 		if (num5 == num6)
 		{
 		    return new Int32Value(8);
@@ -132,9 +132,9 @@ public partial class Accessors
 	{
 	    return this.aaw.ToNativeUInt();
 	}
-	public override long ToInt642()
+	public override long ToInt64()
 	{
-	    return (long)this.aaw.ToInt642();
+	    return (long)this.aaw.ToInt64();
 	}
 	private static unsafe StackValue FromPointer(object boxed)
 	{
@@ -302,9 +302,9 @@ public partial class Accessors
 	    System.Threading.Thread.MemoryBarrier();
 	    return result;
 	}
-	public override long ToInt642()
+	public override long ToInt64()
 	{
-	    long result = this.inner.ToInt642();
+	    long result = this.inner.ToInt64();
 	    System.Threading.Thread.MemoryBarrier();
 	    return result;
 	}
@@ -390,9 +390,9 @@ public partial class Accessors
 	    System.Threading.Thread.MemoryBarrier();
 	    return result;
 	}
-	public override int ToInt322()
+	public override int ToInt32()
 	{
-	    int result = this.inner.ToInt322();
+	    int result = this.inner.ToInt32();
 	    System.Threading.Thread.MemoryBarrier();
 	    return result;
 	}

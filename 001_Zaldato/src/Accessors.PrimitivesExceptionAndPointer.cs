@@ -70,7 +70,7 @@ public partial class Accessors
         /// <summary>
         /// Widening to int keeps the sign, e.g. -1 stays -1.
         /// </summary>
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return shortValue;
         }
@@ -88,7 +88,7 @@ public partial class Accessors
         }
         public override CellBase AsPrimitive()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
         public override Type ToType()
         {
@@ -161,9 +161,9 @@ public partial class Accessors
         }
         public override CellBase AsPrimitive()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // A ushort always fits in int, so this widening never changes the value.
             return ushortValue;
@@ -193,13 +193,13 @@ public partial class Accessors
         }
         public override CellBase AsPrimitive()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
         public override object GetValue()
         {
             return boolValue;
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // True maps to 1 and false to 0, the integer form the primitive view uses.
             return boolValue ? 1 : 0;
@@ -223,7 +223,7 @@ public partial class Accessors
             // Code units above 255 lose their high byte, e.g. 0x0141 becomes 0x41.
             return (byte)charValue;
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // Yields the UTF-16 code unit, e.g. 'A' gives 65.
             return charValue;
@@ -238,7 +238,7 @@ public partial class Accessors
         }
         public override CellBase AsPrimitive()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
         public override sbyte ToSByte()
         {
@@ -266,7 +266,7 @@ public partial class Accessors
         {
             return byteValue;
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return byteValue;
         }
@@ -280,7 +280,7 @@ public partial class Accessors
         }
         public override CellBase AsPrimitive()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
         public override short ToInt16()
         {
@@ -319,13 +319,13 @@ public partial class Accessors
         }
         public override CellBase AsPrimitive()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
         public override object GetValue()
         {
             return sbyteValue;
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return sbyteValue;
         }
@@ -368,7 +368,7 @@ public partial class Accessors
         {
             return uintValue;
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // Values above int.MaxValue wrap negative, e.g. 4294967295 becomes -1.
             return (int)uintValue;
@@ -383,7 +383,7 @@ public partial class Accessors
         }
         public override CellBase AsPrimitive()
         {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
         public override Type ToType()
         {
@@ -428,7 +428,7 @@ public partial class Accessors
         {
             return new ULongValue(ulongValue);
         }
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)ulongValue;
         }
@@ -440,7 +440,7 @@ public partial class Accessors
         {
             return (short)ulongValue;
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)ulongValue;
         }
@@ -455,7 +455,7 @@ public partial class Accessors
         public override CellBase AsPrimitive()
         {
             // Values above long.MaxValue wrap negative, e.g. ulong.MaxValue becomes -1.
-            return new LongValue(ToInt642());
+            return new LongValue(ToInt64());
         }
         public override ulong ToUInt64()
         {
@@ -569,8 +569,8 @@ public partial class Accessors
                 }
                 else
                 {
-                    int lhsInt32 = left.ToInt322();
-                    int rhsInt32 = right.ToInt322();
+                    int lhsInt32 = left.ToInt32();
+                    int rhsInt32 = right.ToInt32();
                     // Checked signed subtraction throws when the result leaves the int range, e.g.
                     // int.MinValue - 1; unchecked it wraps to int.MaxValue.
                     result = checkOverflow ? checked(lhsInt32 - rhsInt32) : lhsInt32 - rhsInt32;
@@ -591,8 +591,8 @@ public partial class Accessors
                 }
                 else
                 {
-                    long lhsInt64 = left.ToInt642();
-                    long rhsInt64 = right.ToInt642();
+                    long lhsInt64 = left.ToInt64();
+                    long rhsInt64 = right.ToInt64();
                     result = checkOverflow ? checked(lhsInt64 - rhsInt64) : lhsInt64 - rhsInt64;
                 }
                 // On a 32-bit process this IntPtr constructor throws OverflowException when the
@@ -621,9 +621,9 @@ public partial class Accessors
         {
             return inner.ToInt16();
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return inner.ToInt322();
+            return inner.ToInt32();
         }
         public override IntPtr ToNativeInt()
         {

@@ -82,7 +82,7 @@ public partial class Accessors
 		/// </summary>
 		public override ValueBase2 ToEmptyValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override uint ToUInt32()
@@ -111,7 +111,7 @@ public partial class Accessors
 			return (byte)this.shortValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.shortValue;
 		}
@@ -136,7 +136,7 @@ public partial class Accessors
 	{
 		private ushort ushortValue;
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.ushortValue;
 		}
@@ -185,7 +185,7 @@ public partial class Accessors
 		{
 			// ushort always fits in int, so the widened value keeps its number, e.g. 65535 stays
 			// 65535.
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public UInt16Value(ushort value)
@@ -198,7 +198,7 @@ public partial class Accessors
 	{
 		private bool boolValue;
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			// Maps true to 1 and false to 0, the same form used when a flag is widened to
 			// Int32Value.
@@ -217,7 +217,7 @@ public partial class Accessors
 
 		public override ValueBase2 ToEmptyValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override ValueBase Dereference()
@@ -237,10 +237,10 @@ public partial class Accessors
 
 		public override ValueBase2 ToEmptyValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			// Yields the UTF-16 code unit, e.g. 'A' gives 65.
 			return this.charValue;
@@ -296,7 +296,7 @@ public partial class Accessors
 	{
 		private byte byteValue;
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.byteValue;
 		}
@@ -318,7 +318,7 @@ public partial class Accessors
 
 		public override ValueBase2 ToEmptyValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override uint ToUInt32()
@@ -358,7 +358,7 @@ public partial class Accessors
 
 		public override ValueBase2 ToEmptyValue()
 		{
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override ushort ToUInt16()
@@ -397,7 +397,7 @@ public partial class Accessors
 			return (uint)this.sbyteValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.sbyteValue;
 		}
@@ -440,7 +440,7 @@ public partial class Accessors
 		public override ValueBase2 ToEmptyValue()
 		{
 			// Values above int.MaxValue wrap negative when widened, e.g. 4294967295 becomes -1.
-			return new Int32Value(this.ToInt322());
+			return new Int32Value(this.ToInt32());
 		}
 
 		public override short ToInt16()
@@ -458,7 +458,7 @@ public partial class Accessors
 			return (ushort)this.uintValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)this.uintValue;
 		}
@@ -488,7 +488,7 @@ public partial class Accessors
 			return this.ulongValue;
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			// Reinterprets the bits, so values above long.MaxValue come out negative; ToEmptyValue
 			// widens through this same conversion.
@@ -532,10 +532,10 @@ public partial class Accessors
 
 		public override ValueBase2 ToEmptyValue()
 		{
-			return new Int64Value(this.ToInt642());
+			return new Int64Value(this.ToInt64());
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)this.ulongValue;
 		}
@@ -642,8 +642,8 @@ public partial class Accessors
 				}
 				else
 				{
-					int leftValue = left.ToInt322();
-					int rightValue = right.ToInt322();
+					int leftValue = left.ToInt32();
+					int rightValue = right.ToInt32();
 					// Signed overflow only throws when checkOverflow is set, e.g. int.MinValue - 1
 					// throws; otherwise it wraps to int.MaxValue.
 					offset = checkOverflow ? checked(leftValue - rightValue) : unchecked(leftValue - rightValue);
@@ -664,8 +664,8 @@ public partial class Accessors
 				}
 				else
 				{
-					long leftValue = left.ToInt642();
-					long rightValue = right.ToInt642();
+					long leftValue = left.ToInt64();
+					long rightValue = right.ToInt64();
 					offset = checkOverflow ? checked(leftValue - rightValue) : unchecked(leftValue - rightValue);
 				}
 				address = new IntPtr(offset);
@@ -682,9 +682,9 @@ public partial class Accessors
 			return this.inner.ToUInt32();
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
-			return this.inner.ToInt642();
+			return this.inner.ToInt64();
 		}
 
 		public override bool ToBoolean()

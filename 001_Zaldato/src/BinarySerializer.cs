@@ -51,9 +51,9 @@ public partial class BinarySerializer
             return value;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            int value = wrapped.ToInt322();
+            int value = wrapped.ToInt32();
             Thread.MemoryBarrier();
             return value;
         }
@@ -86,9 +86,9 @@ public partial class BinarySerializer
             wrapped.SetRawValue(value);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            long value = wrapped.ToInt642();
+            long value = wrapped.ToInt64();
             Thread.MemoryBarrier();
             return value;
         }
@@ -328,9 +328,9 @@ public partial class BinarySerializer
             return inner.ToUIntPtr();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return inner.ToInt642();
+            return inner.ToInt64();
         }
 
         public override uint ToUInt32()
@@ -393,9 +393,9 @@ public partial class BinarySerializer
             inner = CreateFromIntPtr(pointer);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return inner.ToInt322();
+            return inner.ToInt32();
         }
 
         public override ulong ToUInt64()
@@ -473,9 +473,9 @@ public partial class BinarySerializer
             return inner.ConvertTo(type, flag);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return inner.ToInt322();
+            return inner.ToInt32();
         }
 
         /// <summary>
@@ -512,9 +512,9 @@ public partial class BinarySerializer
             return inner.ToSByte();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return inner.ToInt642();
+            return inner.ToInt64();
         }
 
         public override ulong ToUInt64()
@@ -614,11 +614,11 @@ public partial class BinarySerializer
             long value;
             if (IntPtr.Size == 4)
             {
-                value = ToInt322();
+                value = ToInt32();
             }
             else
             {
-                value = ToInt642();
+                value = ToInt64();
             }
             return new IntPtr(value);
         }
@@ -718,14 +718,14 @@ public partial class BinarySerializer
             return enumValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return inner.ToInt322();
+            return inner.ToInt32();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return inner.ToInt642();
+            return inner.ToInt64();
         }
     }
 
@@ -743,7 +743,7 @@ public partial class BinarySerializer
             return Marshal.ReadByte(address);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return Marshal.ReadInt32(address);
         }

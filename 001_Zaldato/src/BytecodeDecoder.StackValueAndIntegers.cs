@@ -76,7 +76,7 @@ public partial class BytecodeDecoder
             throw new InvalidOperationException();
         }
 
-        public virtual long ToInt642()
+        public virtual long ToInt64()
         {
             return Convert.ToInt64(GetRawValue());
         }
@@ -106,7 +106,7 @@ public partial class BytecodeDecoder
             return Convert.ToByte(GetRawValue());
         }
 
-        public virtual int ToInt322()
+        public virtual int ToInt32()
         {
             return Convert.ToInt32(GetRawValue());
         }
@@ -197,12 +197,12 @@ public partial class BytecodeDecoder
 
         public static StackValue BitwiseOr(StackValue left, StackValue right)
         {
-            int a = left.ToInt322();
-            int b = right.ToInt322();
+            int a = left.ToInt32();
+            int b = right.ToInt32();
             return new Int32Value(a | b);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return intValue;
         }
@@ -226,8 +226,8 @@ public partial class BytecodeDecoder
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 flags = a == b ? CompareEqual : (a < b ? CompareLess : CompareGreater);
             }
             return new Int32Value(flags);
@@ -252,14 +252,14 @@ public partial class BytecodeDecoder
 
         public static StackValue ShiftLeft(StackValue left, StackValue right)
         {
-            int value = left.ToInt322();
+            int value = left.ToInt32();
             // Masking with 31 keeps the count in 0 to 31; for an int, C# applies the same mask to
             // the shift count itself.
-            int shift = right.ToInt322() & 31;
+            int shift = right.ToInt32() & 31;
             return new Int32Value(value << shift);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return intValue;
         }
@@ -274,8 +274,8 @@ public partial class BytecodeDecoder
                 // branch int.MinValue / -1 overflows and throws as well.
                 return new Int32Value((int)(a / b));
             }
-            int x = left.ToInt322();
-            int y = right.ToInt322();
+            int x = left.ToInt32();
+            int y = right.ToInt32();
             return new Int32Value(x / y);
         }
 
@@ -293,8 +293,8 @@ public partial class BytecodeDecoder
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = isChecked ? checked(a - b) : unchecked(a - b);
             }
             return new Int32Value(result);
@@ -326,8 +326,8 @@ public partial class BytecodeDecoder
                 // a negative value.
                 return new Int32Value((int)(a % b));
             }
-            int x = left.ToInt322();
-            int y = right.ToInt322();
+            int x = left.ToInt32();
+            int y = right.ToInt32();
             return new Int32Value(x % y);
         }
 
@@ -335,13 +335,13 @@ public partial class BytecodeDecoder
         {
             // Negating int.MinValue returns int.MinValue, because this code is not in a checked
             // context.
-            return new Int32Value(-value.ToInt322());
+            return new Int32Value(-value.ToInt32());
         }
 
         public static StackValue Xor(StackValue left, StackValue right)
         {
-            int a = left.ToInt322();
-            int b = right.ToInt322();
+            int a = left.ToInt32();
+            int b = right.ToInt32();
             return new Int32Value(a ^ b);
         }
 
@@ -394,8 +394,8 @@ public partial class BytecodeDecoder
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = isChecked ? checked(a * b) : unchecked(a * b);
             }
             return new Int32Value(result);
@@ -403,8 +403,8 @@ public partial class BytecodeDecoder
 
         public static StackValue And(StackValue left, StackValue right)
         {
-            int a = left.ToInt322();
-            int b = right.ToInt322();
+            int a = left.ToInt32();
+            int b = right.ToInt32();
             return new Int32Value(a & b);
         }
 
@@ -421,8 +421,8 @@ public partial class BytecodeDecoder
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = isChecked ? checked(a + b) : unchecked(a + b);
             }
             return new Int32Value(result);
@@ -430,7 +430,7 @@ public partial class BytecodeDecoder
 
         public static StackValue BitwiseNot(StackValue value)
         {
-            return new Int32Value(~value.ToInt322());
+            return new Int32Value(~value.ToInt32());
         }
 
         public override short ToInt16()
@@ -450,13 +450,13 @@ public partial class BytecodeDecoder
                 uint value = left.ToUInt32();
                 // The count is masked to its low five bits, so a shift of 33 acts as a shift of 1
                 // and a negative count still yields 0 to 31.
-                int shift = right.ToInt322() & 31;
+                int shift = right.ToInt32() & 31;
                 // The unsigned branch fills with zeros: 0x80000000 >> 4 gives 0x08000000. The
                 // signed branch below copies the sign bit and gives 0xF8000000.
                 return new Int32Value((int)(value >> shift));
             }
-            int signedValue = left.ToInt322();
-            int signedShift = right.ToInt322() & 31;
+            int signedValue = left.ToInt32();
+            int signedShift = right.ToInt32() & 31;
             return new Int32Value(signedValue >> signedShift);
         }
     }
@@ -468,13 +468,13 @@ public partial class BytecodeDecoder
         public static StackValue Negate(StackValue value)
         {
             // Negating long.MinValue returns long.MinValue without an exception.
-            return new LongValue(-value.ToInt642());
+            return new LongValue(-value.ToInt64());
         }
 
         public static StackValue And(StackValue left, StackValue right)
         {
-            long a = left.ToInt642();
-            long b = right.ToInt642();
+            long a = left.ToInt64();
+            long b = right.ToInt64();
             return new LongValue(a & b);
         }
 
@@ -488,8 +488,8 @@ public partial class BytecodeDecoder
                 // long, so values above long.MaxValue become negative.
                 return new LongValue((long)(a % b));
             }
-            long x = left.ToInt642();
-            long y = right.ToInt642();
+            long x = left.ToInt64();
+            long y = right.ToInt64();
             return new LongValue(x % y);
         }
 
@@ -506,8 +506,8 @@ public partial class BytecodeDecoder
             }
             else
             {
-                long a = left.ToInt642();
-                long b = right.ToInt642();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
                 result = isChecked ? checked(a * b) : unchecked(a * b);
             }
             return new LongValue(result);
@@ -525,11 +525,11 @@ public partial class BytecodeDecoder
                 ulong value = left.ToUInt64();
                 // 64-bit shifts mask the count to 0 to 63, reading only the low 32 bits of the
                 // right operand.
-                int shift = right.ToInt322() & 63;
+                int shift = right.ToInt32() & 63;
                 return new LongValue((long)(value >> shift));
             }
-            long signedValue = left.ToInt642();
-            int signedShift = right.ToInt322() & 63;
+            long signedValue = left.ToInt64();
+            int signedShift = right.ToInt32() & 63;
             return new LongValue(signedValue >> signedShift);
         }
 
@@ -544,8 +544,8 @@ public partial class BytecodeDecoder
             }
             else
             {
-                long a = left.ToInt642();
-                long b = right.ToInt642();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
                 result = isChecked ? checked(a + b) : unchecked(a + b);
             }
             return new LongValue(result);

@@ -149,7 +149,7 @@ public partial class BytecodeDecoder
 		/// </summary>
 		public override AccessorBase AsNumeric()
 		{
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 
 		public override object GetRawValue()
@@ -170,7 +170,7 @@ public partial class BytecodeDecoder
 			return (uint)int16Value;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return int16Value;
 		}
@@ -222,11 +222,11 @@ public partial class BytecodeDecoder
 		}
 
 		/// <summary>
-		/// Zero-extends through ToInt322, so 65535 stays 65535 as an Int32Value.
+		/// Zero-extends through ToInt32, so 65535 stays 65535 as an Int32Value.
 		/// </summary>
 		public override AccessorBase AsNumeric()
 		{
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 
 		public override Type GetValueType()
@@ -262,7 +262,7 @@ public partial class BytecodeDecoder
 			return uint16Value;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return uint16Value;
 		}
@@ -299,10 +299,10 @@ public partial class BytecodeDecoder
 
 		public override AccessorBase AsNumeric()
 		{
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			// true maps to 1 and false to 0 when used numerically.
 			return booleanValue ? 1 : 0;
@@ -338,7 +338,7 @@ public partial class BytecodeDecoder
 			return charValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return charValue;
 		}
@@ -355,7 +355,7 @@ public partial class BytecodeDecoder
 
 		public override AccessorBase AsNumeric()
 		{
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 
 		public override short ToInt16()
@@ -404,7 +404,7 @@ public partial class BytecodeDecoder
 			return new ByteNode(byteValue);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return byteValue;
 		}
@@ -421,7 +421,7 @@ public partial class BytecodeDecoder
 
 		public override AccessorBase AsNumeric()
 		{
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 	}
 
@@ -457,7 +457,7 @@ public partial class BytecodeDecoder
 
 		public override AccessorBase AsNumeric()
 		{
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 
 		public override object GetRawValue()
@@ -470,7 +470,7 @@ public partial class BytecodeDecoder
 			return new SByteNode(sbyteValue);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return sbyteValue;
 		}
@@ -503,7 +503,7 @@ public partial class BytecodeDecoder
 		/// <summary>
 		/// Values above int.MaxValue become negative. AsNumeric then gives a negative Int32Value.
 		/// </summary>
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)uint32Value;
 		}
@@ -535,7 +535,7 @@ public partial class BytecodeDecoder
 
 		public override AccessorBase AsNumeric()
 		{
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 
 		public override uint ToUInt32()
@@ -553,10 +553,10 @@ public partial class BytecodeDecoder
 		/// </summary>
 		public override AccessorBase AsNumeric()
 		{
-			return new LongValue(ToInt642());
+			return new LongValue(ToInt64());
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)uint64Value;
 		}
@@ -607,7 +607,7 @@ public partial class BytecodeDecoder
 			return (byte)uint64Value;
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return (long)uint64Value;
 		}
@@ -714,8 +714,8 @@ public partial class BytecodeDecoder
 				}
 				else
 				{
-					int leftValue = left.ToInt322();
-					int rightValue = right.ToInt322();
+					int leftValue = left.ToInt32();
+					int rightValue = right.ToInt32();
 					if (checkOverflow)
 					{
 						// Signed overflow throws here, for example int.MinValue - 1. Unchecked,
@@ -752,8 +752,8 @@ public partial class BytecodeDecoder
 			}
 			else
 			{
-				long leftValue = left.ToInt642();
-				long rightValue = right.ToInt642();
+				long leftValue = left.ToInt64();
+				long rightValue = right.ToInt64();
 				if (checkOverflow)
 				{
 					wideOffset = checked(leftValue - rightValue);

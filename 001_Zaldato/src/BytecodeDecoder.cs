@@ -58,7 +58,7 @@ public partial class BytecodeDecoder
         {
             throw new ArgumentException();
         }
-        valueStack.AddClone(new ArrayElementAccessor(array, index.ToInt322()));
+        valueStack.AddClone(new ArrayElementAccessor(array, index.ToInt32()));
     }
 
     private void ReadTypedValues()

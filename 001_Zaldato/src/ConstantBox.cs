@@ -6,8 +6,8 @@ public partial class ConstantBox
     {
         public static StackValue ShiftLeft(StackValue value, StackValue count)
         {
-            int left = value.ToInt322();
-            int shift = count.ToInt322();
+            int left = value.ToInt32();
+            int shift = count.ToInt32();
             // Only the low 5 bits of the count are used, so a count of 33 shifts by 1.
             return new Int32Value(left << (shift & 31));
         }
@@ -17,7 +17,7 @@ public partial class ConstantBox
         /// </summary>
         public static StackValue Negate(StackValue value)
         {
-            return new Int32Value(-value.ToInt322());
+            return new Int32Value(-value.ToInt32());
         }
 
         public override float ToSingle()
@@ -51,8 +51,8 @@ public partial class ConstantBox
                 ulong b = right.ToUInt64();
                 return new Int64Value((long)(a % b));
             }
-            long x = left.ToInt642();
-            long y = right.ToInt642();
+            long x = left.ToInt64();
+            long y = right.ToInt64();
             return new Int64Value(x % y);
         }
 
@@ -78,8 +78,8 @@ public partial class ConstantBox
             }
             else
             {
-                long a = left.ToInt642();
-                long b = right.ToInt642();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
                 result = overflowCheck ? checked(a - b) : a - b;
             }
             return new Int64Value(result);
@@ -87,8 +87,8 @@ public partial class ConstantBox
 
         public static StackValue And(StackValue left, StackValue right)
         {
-            long a = left.ToInt642();
-            long b = right.ToInt642();
+            long a = left.ToInt64();
+            long b = right.ToInt64();
             return new Int64Value(a & b);
         }
 
@@ -108,8 +108,8 @@ public partial class ConstantBox
             }
             else
             {
-                long a = left.ToInt642();
-                long b = right.ToInt642();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
                 result = overflowCheck ? checked(a + b) : a + b;
             }
             return new Int64Value(result);
@@ -168,8 +168,8 @@ public partial class ConstantBox
             }
             else
             {
-                long a = left.ToInt642();
-                long b = right.ToInt642();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
                 result = a / b;
             }
             return new Int64Value(result);
@@ -201,19 +201,19 @@ public partial class ConstantBox
             if (unsigned)
             {
                 ulong a = value.ToUInt64();
-                int shift = count.ToInt322();
+                int shift = count.ToInt32();
                 // Only the low 6 bits of the count are used, so a count of 65 shifts by 1.
                 return new Int64Value((long)(a >> (shift & 63)));
             }
-            long b = value.ToInt642();
-            int signedShift = count.ToInt322();
+            long b = value.ToInt64();
+            int signedShift = count.ToInt32();
             return new Int64Value(b >> (signedShift & 63));
         }
 
         public static StackValue Xor(StackValue left, StackValue right)
         {
-            long a = left.ToInt642();
-            long b = right.ToInt642();
+            long a = left.ToInt64();
+            long b = right.ToInt64();
             return new Int64Value(a ^ b);
         }
 
@@ -237,8 +237,8 @@ public partial class ConstantBox
 
         public static StackValue Or(StackValue left, StackValue right)
         {
-            long a = left.ToInt642();
-            long b = right.ToInt642();
+            long a = left.ToInt64();
+            long b = right.ToInt64();
             return new Int64Value(a | b);
         }
 
@@ -247,7 +247,7 @@ public partial class ConstantBox
             return longValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)longValue;
         }
@@ -292,8 +292,8 @@ public partial class ConstantBox
 
         public static StackValue ShiftLeft(StackValue value, StackValue count)
         {
-            long a = value.ToInt642();
-            int shift = count.ToInt322();
+            long a = value.ToInt64();
+            int shift = count.ToInt32();
             // Only the low 6 bits of the count are used, so a count of 64 leaves the value
             // unchanged.
             return new Int64Value(a << (shift & 63));
@@ -301,7 +301,7 @@ public partial class ConstantBox
 
         public static StackValue OnesComplement(StackValue value)
         {
-            return new Int64Value(~value.ToInt642());
+            return new Int64Value(~value.ToInt64());
         }
 
         public override bool ToBoolean()
@@ -315,7 +315,7 @@ public partial class ConstantBox
         /// </summary>
         public static StackValue NegateLong(StackValue value)
         {
-            long a = value.ToInt642();
+            long a = value.ToInt64();
             return new Int64Value(-a);
         }
 
@@ -335,14 +335,14 @@ public partial class ConstantBox
             }
             else
             {
-                long a = left.ToInt642();
-                long b = right.ToInt642();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
                 result = overflowCheck ? checked(a * b) : a * b;
             }
             return new Int64Value(result);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return longValue;
         }
@@ -374,8 +374,8 @@ public partial class ConstantBox
             }
             else
             {
-                long a = left.ToInt642();
-                long b = right.ToInt642();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
                 if (a == b)
                 {
                     flags = 8;
@@ -489,7 +489,7 @@ public partial class ConstantBox
         /// These casts are unchecked, so NaN or an out-of-range value gives an unspecified result
         /// instead of throwing.
         /// </summary>
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)floatValue;
         }
@@ -502,7 +502,7 @@ public partial class ConstantBox
             return (char)(ushort)floatValue;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)floatValue;
         }

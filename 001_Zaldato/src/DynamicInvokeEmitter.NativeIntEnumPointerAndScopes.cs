@@ -106,9 +106,9 @@ public partial class DynamicInvokeEmitter
             return this.inner.ToSByte();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return this.inner.ToInt642();
+            return this.inner.ToInt64();
         }
 
         public override double ToDouble()
@@ -155,9 +155,9 @@ public partial class DynamicInvokeEmitter
             return new IntPtrWrapper(this.address);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return this.inner.ToInt322();
+            return this.inner.ToInt32();
         }
     }
 
@@ -222,9 +222,9 @@ public partial class DynamicInvokeEmitter
             return this.inner.ToInt16();
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return this.inner.ToInt322();
+            return this.inner.ToInt32();
         }
 
         public override unsafe void* ToPointer2()
@@ -258,9 +258,9 @@ public partial class DynamicInvokeEmitter
             return this.address != System.UIntPtr.Zero;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return this.inner.ToInt642();
+            return this.inner.ToInt64();
         }
 
         public override IValue Clone()
@@ -317,11 +317,11 @@ public partial class DynamicInvokeEmitter
             long wide;
             if (System.IntPtr.Size == 8)
             {
-                wide = this.ToInt642();
+                wide = this.ToInt64();
             }
             else
             {
-                int narrow = this.ToInt322();
+                int narrow = this.ToInt32();
                 wide = (long)narrow;
             }
             return new System.IntPtr(wide);
@@ -332,9 +332,9 @@ public partial class DynamicInvokeEmitter
             return this.inner.ToUInt16();
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return this.inner.ToInt322();
+            return this.inner.ToInt32();
         }
 
         public override object ConvertTo(System.Type type, bool exact)
@@ -342,9 +342,9 @@ public partial class DynamicInvokeEmitter
             return this.inner.ConvertTo(type, exact);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return this.inner.ToInt642();
+            return this.inner.ToInt64();
         }
 
         public override object GetObject()
@@ -547,7 +547,7 @@ public partial class DynamicInvokeEmitter
             return System.Runtime.InteropServices.Marshal.ReadInt16(this.pointer);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return System.Runtime.InteropServices.Marshal.ReadInt64(this.pointer);
         }
@@ -649,7 +649,7 @@ public partial class DynamicInvokeEmitter
             return System.BitConverter.ToDouble(System.BitConverter.GetBytes(raw), 0);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return System.Runtime.InteropServices.Marshal.ReadInt32(this.pointer);
         }

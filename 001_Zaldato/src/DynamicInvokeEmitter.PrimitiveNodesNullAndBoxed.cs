@@ -59,7 +59,7 @@ public partial class DynamicInvokeEmitter
 		{
 			// All the narrow numeric nodes build their result from the int widening, so
 			// CompareResult always receives an int.
-			return new CompareResult(ToInt322());
+			return new CompareResult(ToInt32());
 		}
 
 		public override ushort ToUInt16()
@@ -90,7 +90,7 @@ public partial class DynamicInvokeEmitter
 			return new Int16Node(shortValue);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return shortValue;
 		}
@@ -113,7 +113,7 @@ public partial class DynamicInvokeEmitter
 
 		public override ValueBase ToEmptyValue()
 		{
-			return new CompareResult(ToInt322());
+			return new CompareResult(ToInt32());
 		}
 
 		public override byte ToByte()
@@ -151,7 +151,7 @@ public partial class DynamicInvokeEmitter
 			return (sbyte)ushortValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return ushortValue;
 		}
@@ -166,7 +166,7 @@ public partial class DynamicInvokeEmitter
 	{
 		private bool boolValue;
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			// True maps to 1 and false to 0; ToEmptyValue builds its result from this.
 			return boolValue ? 1 : 0;
@@ -189,7 +189,7 @@ public partial class DynamicInvokeEmitter
 
 		public override ValueBase ToEmptyValue()
 		{
-			return new CompareResult(ToInt322());
+			return new CompareResult(ToInt32());
 		}
 
 		public BoolNode(bool value)
@@ -229,7 +229,7 @@ public partial class DynamicInvokeEmitter
 
 		public override ValueBase ToEmptyValue()
 		{
-			return new CompareResult(ToInt322());
+			return new CompareResult(ToInt32());
 		}
 
 		public override short ToInt16()
@@ -237,7 +237,7 @@ public partial class DynamicInvokeEmitter
 			return (short)charValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return charValue;
 		}
@@ -277,7 +277,7 @@ public partial class DynamicInvokeEmitter
 			return byteValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return byteValue;
 		}
@@ -309,7 +309,7 @@ public partial class DynamicInvokeEmitter
 
 		public override ValueBase ToEmptyValue()
 		{
-			return new CompareResult(ToInt322());
+			return new CompareResult(ToInt32());
 		}
 
 		public override void SetObject(object value)
@@ -324,7 +324,7 @@ public partial class DynamicInvokeEmitter
 
 		public override ValueBase ToEmptyValue()
 		{
-			return new CompareResult(ToInt322());
+			return new CompareResult(ToInt32());
 		}
 
 		public override byte ToByte()
@@ -342,7 +342,7 @@ public partial class DynamicInvokeEmitter
 			return sbyteValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return sbyteValue;
 		}
@@ -390,7 +390,7 @@ public partial class DynamicInvokeEmitter
 
 		public override ValueBase ToEmptyValue()
 		{
-			return new CompareResult(ToInt322());
+			return new CompareResult(ToInt32());
 		}
 
 		public override sbyte ToSByte()
@@ -408,7 +408,7 @@ public partial class DynamicInvokeEmitter
 			return uintValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			// This is an unchecked reinterpretation: 0xFFFFFFFF becomes -1, and values of 2^31 and
 			// above turn negative.
@@ -484,7 +484,7 @@ public partial class DynamicInvokeEmitter
 		{
 			// A 64-bit value cannot fit the int held by CompareResult, so it goes to Int64Value.
 			// Values above long.MaxValue wrap negative; for example, ulong.MaxValue becomes -1.
-			return new Int64Value(ToInt642());
+			return new Int64Value(ToInt64());
 		}
 
 		public override Type ResolveType()
@@ -497,7 +497,7 @@ public partial class DynamicInvokeEmitter
 			return (sbyte)ulongValue;
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return (long)ulongValue;
 		}
@@ -512,7 +512,7 @@ public partial class DynamicInvokeEmitter
 			return new UInt64Node(ulongValue);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)ulongValue;
 		}
@@ -603,8 +603,8 @@ public partial class DynamicInvokeEmitter
 				}
 				else
 				{
-					int leftValue = left.ToInt322();
-					int rightValue = right.ToInt322();
+					int leftValue = left.ToInt32();
+					int rightValue = right.ToInt32();
 					difference = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
 				}
 				address = new IntPtr(difference);
@@ -623,8 +623,8 @@ public partial class DynamicInvokeEmitter
 				}
 				else
 				{
-					long leftValue = left.ToInt642();
-					long rightValue = right.ToInt642();
+					long leftValue = left.ToInt64();
+					long rightValue = right.ToInt64();
 					difference = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
 				}
 				// On a 32-bit process the IntPtr(long) constructor throws OverflowException when
@@ -654,8 +654,8 @@ public partial class DynamicInvokeEmitter
 				}
 				else
 				{
-					int leftValue = left.ToInt322();
-					int rightValue = right.ToInt322();
+					int leftValue = left.ToInt32();
+					int rightValue = right.ToInt32();
 					sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
 				}
 				address = new IntPtr(sum);
@@ -671,8 +671,8 @@ public partial class DynamicInvokeEmitter
 				}
 				else
 				{
-					long leftValue = left.ToInt642();
-					long rightValue = right.ToInt642();
+					long leftValue = left.ToInt64();
+					long rightValue = right.ToInt64();
 					sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
 				}
 				// The same 32-bit IntPtr(long) range limit as in SubtractPointers applies here.

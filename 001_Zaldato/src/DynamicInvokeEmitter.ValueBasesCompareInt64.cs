@@ -40,7 +40,7 @@ public partial class DynamicInvokeEmitter
             field.SetValue(target, value);
         }
 
-        public virtual long ToInt642()
+        public virtual long ToInt64()
         {
             return Convert.ToInt64(GetObject());
         }
@@ -50,7 +50,7 @@ public partial class DynamicInvokeEmitter
             return Convert.ToSingle(GetObject());
         }
 
-        public virtual int ToInt322()
+        public virtual int ToInt32()
         {
             object value = GetObject();
             return Convert.ToInt32(value);
@@ -130,7 +130,7 @@ public partial class DynamicInvokeEmitter
         public static IValue BitwiseNot(IValue operand)
         {
             // The complement applies to all 32 bits: ~0 is -1.
-            return new CompareResult(~operand.ToInt322());
+            return new CompareResult(~operand.ToInt32());
         }
 
         public override double ToDouble()
@@ -145,22 +145,22 @@ public partial class DynamicInvokeEmitter
 
         public static IValue BitwiseXor(IValue left, IValue right)
         {
-            return new CompareResult(left.ToInt322() ^ right.ToInt322());
+            return new CompareResult(left.ToInt32() ^ right.ToInt32());
         }
 
         public static IValue BitwiseAnd(IValue left, IValue right)
         {
-            return new CompareResult(left.ToInt322() & right.ToInt322());
+            return new CompareResult(left.ToInt32() & right.ToInt32());
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return intValue;
         }
 
         public static IValue BitwiseOr(IValue left, IValue right)
         {
-            return new CompareResult(left.ToInt322() | right.ToInt322());
+            return new CompareResult(left.ToInt32() | right.ToInt32());
         }
 
         public static IValue Divide(IValue left, IValue right, bool isUnsigned)
@@ -175,7 +175,7 @@ public partial class DynamicInvokeEmitter
             }
             else
             {
-                result = left.ToInt322() / right.ToInt322();
+                result = left.ToInt32() / right.ToInt32();
             }
             return new CompareResult(result);
         }
@@ -193,8 +193,8 @@ public partial class DynamicInvokeEmitter
 
         public static IValue ShiftLeft(IValue left, IValue right)
         {
-            int value = left.ToInt322();
-            int shift = right.ToInt322();
+            int value = left.ToInt32();
+            int shift = right.ToInt32();
             // Only the low five bits of the count are used, so a count of 33 shifts by 1 and a
             // count of -1 shifts by 31; the count is never an error.
             return new CompareResult(value << (shift & 31));
@@ -203,7 +203,7 @@ public partial class DynamicInvokeEmitter
         public static IValue Negate(IValue operand)
         {
             // Negation follows the project's default overflow context.
-            return new CompareResult(-operand.ToInt322());
+            return new CompareResult(-operand.ToInt32());
         }
 
         public override bool ToBoolean()
@@ -242,8 +242,8 @@ public partial class DynamicInvokeEmitter
             }
             else
             {
-                int first = left.ToInt322();
-                int second = right.ToInt322();
+                int first = left.ToInt32();
+                int second = right.ToInt32();
                 if (checkOverflow)
                 {
                     result = checked(first * second);
@@ -261,13 +261,13 @@ public partial class DynamicInvokeEmitter
             if (isUnsigned)
             {
                 uint value = left.ToUInt32();
-                int shift = right.ToInt322();
+                int shift = right.ToInt32();
                 // Shifting the uint form brings in zero bits from the top: -8 (0xFFFFFFF8) >> 1
                 // gives 0x7FFFFFFC, where the signed path below gives -4.
                 return new CompareResult((int)(value >> (shift & 31)));
             }
-            int signedValue = left.ToInt322();
-            int signedShift = right.ToInt322();
+            int signedValue = left.ToInt32();
+            int signedShift = right.ToInt32();
             // An arithmetic shift copies the sign bit into the vacated positions.
             return new CompareResult(signedValue >> (signedShift & 31));
         }
@@ -287,8 +287,8 @@ public partial class DynamicInvokeEmitter
                 // divisor throws DivideByZeroException.
                 return new CompareResult((int)(first % second));
             }
-            int dividend = left.ToInt322();
-            int divisor = right.ToInt322();
+            int dividend = left.ToInt32();
+            int divisor = right.ToInt32();
             // The signed remainder takes the sign of the dividend: -7 % 3 is -1.
             return new CompareResult(dividend % divisor);
         }
@@ -325,8 +325,8 @@ public partial class DynamicInvokeEmitter
             }
             else
             {
-                int first = left.ToInt322();
-                int second = right.ToInt322();
+                int first = left.ToInt32();
+                int second = right.ToInt32();
                 if (checkOverflow)
                 {
                     result = checked(first - second);
@@ -366,8 +366,8 @@ public partial class DynamicInvokeEmitter
             }
             else
             {
-                int first = left.ToInt322();
-                int second = right.ToInt322();
+                int first = left.ToInt32();
+                int second = right.ToInt32();
                 if (checkOverflow)
                 {
                     result = checked(first + second);
@@ -380,7 +380,7 @@ public partial class DynamicInvokeEmitter
             return new CompareResult(result);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return intValue;
         }
@@ -435,8 +435,8 @@ public partial class DynamicInvokeEmitter
             }
             else
             {
-                int first = left.ToInt322();
-                int second = right.ToInt322();
+                int first = left.ToInt32();
+                int second = right.ToInt32();
                 if (first == second)
                 {
                     result = Equal;
@@ -460,8 +460,8 @@ public partial class DynamicInvokeEmitter
 
         public static IValue ShiftLeft(IValue left, IValue right)
         {
-            long value = left.ToInt642();
-            int shift = right.ToInt322();
+            long value = left.ToInt64();
+            int shift = right.ToInt32();
             // A 64-bit shift keeps the low six bits of the count, so 65 shifts by 1.
             return new Int64Value(value << (shift & 63));
         }
@@ -481,12 +481,12 @@ public partial class DynamicInvokeEmitter
             if (isUnsigned)
             {
                 ulong value = left.ToUInt64();
-                int shift = right.ToInt322();
+                int shift = right.ToInt32();
                 // Zero bits come in from the top; the result is stored back as long bit for bit.
                 return new Int64Value((long)(value >> (shift & 63)));
             }
-            long signedValue = left.ToInt642();
-            int signedShift = right.ToInt322();
+            long signedValue = left.ToInt64();
+            int signedShift = right.ToInt32();
             return new Int64Value(signedValue >> (signedShift & 63));
         }
 
@@ -548,8 +548,8 @@ public partial class DynamicInvokeEmitter
             }
             else
             {
-                long first = left.ToInt642();
-                long second = right.ToInt642();
+                long first = left.ToInt64();
+                long second = right.ToInt64();
                 if (first == second)
                 {
                     result = CompareResult.Equal;
@@ -566,7 +566,7 @@ public partial class DynamicInvokeEmitter
             return new CompareResult(result);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return longValue;
         }
@@ -592,8 +592,8 @@ public partial class DynamicInvokeEmitter
                 // as long.
                 return new Int64Value((long)(first % second));
             }
-            long dividend = left.ToInt642();
-            long divisor = right.ToInt642();
+            long dividend = left.ToInt64();
+            long divisor = right.ToInt64();
             return new Int64Value(dividend % divisor);
         }
 
@@ -605,7 +605,7 @@ public partial class DynamicInvokeEmitter
 
         public static IValue Negate(IValue operand)
         {
-            long value = operand.ToInt642();
+            long value = operand.ToInt64();
             return new Int64Value(-value);
         }
 
@@ -630,8 +630,8 @@ public partial class DynamicInvokeEmitter
             }
             else
             {
-                long first = left.ToInt642();
-                long second = right.ToInt642();
+                long first = left.ToInt64();
+                long second = right.ToInt64();
                 if (checkOverflow)
                 {
                     result = checked(first - second);
@@ -644,7 +644,7 @@ public partial class DynamicInvokeEmitter
             return new Int64Value(result);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // This keeps only the low 32 bits: 4294967297 becomes 1.
             return (int)longValue;

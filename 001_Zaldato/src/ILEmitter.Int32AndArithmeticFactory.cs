@@ -6,15 +6,15 @@ public partial class ILEmitter
     {
         public static ILEmitter.StackValue BitwiseNot(ILEmitter.StackValue value)
         {
-            return new ILEmitter.Int32Number(~value.ToInt322());
+            return new ILEmitter.Int32Number(~value.ToInt32());
         }
         public static ILEmitter.StackValue BitwiseOr(ILEmitter.StackValue left, ILEmitter.StackValue right)
         {
-            return new ILEmitter.Int32Number(left.ToInt322() | right.ToInt322());
+            return new ILEmitter.Int32Number(left.ToInt32() | right.ToInt32());
         }
         public static ILEmitter.StackValue Xor(ILEmitter.StackValue left, ILEmitter.StackValue right)
         {
-            return new ILEmitter.Int32Number(left.ToInt322() ^ right.ToInt322());
+            return new ILEmitter.Int32Number(left.ToInt32() ^ right.ToInt32());
         }
         public static ILEmitter.StackValue Remainder(ILEmitter.StackValue left, ILEmitter.StackValue right, bool isUnsigned)
         {
@@ -25,11 +25,11 @@ public partial class ILEmitter
                 // either path.
                 return new ILEmitter.Int32Number((int)(left.ToUInt32() % right.ToUInt32()));
             }
-            return new ILEmitter.Int32Number(left.ToInt322() % right.ToInt322());
+            return new ILEmitter.Int32Number(left.ToInt32() % right.ToInt32());
         }
         public static ILEmitter.StackValue BitwiseAnd(ILEmitter.StackValue left, ILEmitter.StackValue right)
         {
-            return new ILEmitter.Int32Number(left.ToInt322() & right.ToInt322());
+            return new ILEmitter.Int32Number(left.ToInt32() & right.ToInt32());
         }
         public static ILEmitter.StackValue Divide(ILEmitter.StackValue left, ILEmitter.StackValue right, bool isUnsigned)
         {
@@ -39,7 +39,7 @@ public partial class ILEmitter
             }
             // A zero divisor throws DivideByZeroException; int.MinValue / -1 throws
             // OverflowException even though no checked context is used.
-            return new ILEmitter.Int32Number(left.ToInt322() / right.ToInt322());
+            return new ILEmitter.Int32Number(left.ToInt32() / right.ToInt32());
         }
         /// <summary>
         /// Three-way comparison producing 16 for equal, 1 for less than and 2 for greater than. The
@@ -58,8 +58,8 @@ public partial class ILEmitter
                 }
                 return new ILEmitter.Int32Number(leftValue < rightValue ? 1 : 2);
             }
-            int leftSigned = left.ToInt322();
-            int rightSigned = right.ToInt322();
+            int leftSigned = left.ToInt32();
+            int rightSigned = right.ToInt32();
             if (leftSigned == rightSigned)
             {
                 return new ILEmitter.Int32Number(16);
@@ -77,8 +77,8 @@ public partial class ILEmitter
                 uint product = checkOverflow ? checked(leftValue * rightValue) : leftValue * rightValue;
                 return new ILEmitter.Int32Number((int)product);
             }
-            int leftSigned = left.ToInt322();
-            int rightSigned = right.ToInt322();
+            int leftSigned = left.ToInt32();
+            int rightSigned = right.ToInt32();
             return new ILEmitter.Int32Number(checkOverflow ? checked(leftSigned * rightSigned) : leftSigned * rightSigned);
         }
         public static ILEmitter.StackValue Subtract(ILEmitter.StackValue left, ILEmitter.StackValue right, bool checkOverflow, bool isUnsigned)
@@ -92,8 +92,8 @@ public partial class ILEmitter
                 uint difference = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
                 return new ILEmitter.Int32Number((int)difference);
             }
-            int leftSigned = left.ToInt322();
-            int rightSigned = right.ToInt322();
+            int leftSigned = left.ToInt32();
+            int rightSigned = right.ToInt32();
             return new ILEmitter.Int32Number(checkOverflow ? checked(leftSigned - rightSigned) : leftSigned - rightSigned);
         }
         public static ILEmitter.StackValue Add(ILEmitter.StackValue left, ILEmitter.StackValue right, bool checkOverflow, bool isUnsigned)
@@ -105,15 +105,15 @@ public partial class ILEmitter
                 uint sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
                 return new ILEmitter.Int32Number((int)sum);
             }
-            int leftSigned = left.ToInt322();
-            int rightSigned = right.ToInt322();
+            int leftSigned = left.ToInt32();
+            int rightSigned = right.ToInt32();
             return new ILEmitter.Int32Number(checkOverflow ? checked(leftSigned + rightSigned) : leftSigned + rightSigned);
         }
         public static ILEmitter.StackValue ShiftLeft(ILEmitter.StackValue value, ILEmitter.StackValue shift)
         {
             // Only the low five bits of the shift count are used, so a shift of 33 acts as a shift
             // of 1.
-            return new ILEmitter.Int32Number(value.ToInt322() << (shift.ToInt322() & 31));
+            return new ILEmitter.Int32Number(value.ToInt32() << (shift.ToInt32() & 31));
         }
         public static ILEmitter.StackValue ShiftRight(ILEmitter.StackValue value, ILEmitter.StackValue shift, bool isUnsigned)
         {
@@ -121,9 +121,9 @@ public partial class ILEmitter
             {
                 // The unsigned path fills with zeros: -8 shifted right by 1 gives 2147483644,
                 // while the signed path keeps the sign and gives -4.
-                return new ILEmitter.Int32Number((int)(value.ToUInt32() >> (shift.ToInt322() & 31)));
+                return new ILEmitter.Int32Number((int)(value.ToUInt32() >> (shift.ToInt32() & 31)));
             }
-            return new ILEmitter.Int32Number(value.ToInt322() >> (shift.ToInt322() & 31));
+            return new ILEmitter.Int32Number(value.ToInt32() >> (shift.ToInt32() & 31));
         }
         public override sbyte ToSByte()
         {
@@ -148,10 +148,10 @@ public partial class ILEmitter
         public override ulong __n45f1264aeda4552360bfaab0()
         {
             // The value is zero-extended through uint, so -1 becomes 4294967295 rather than
-            // ulong.MaxValue; ToInt642 sign-extends instead.
+            // ulong.MaxValue; ToInt64 sign-extends instead.
             return (uint)this.aex;
         }
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)this.aex;
         }
@@ -168,7 +168,7 @@ public partial class ILEmitter
             // Conversion to float can round values above 2^24; 16777217 becomes 16777216.
             return (float)this.aex;
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return this.aex;
         }
@@ -211,9 +211,9 @@ public partial class ILEmitter
                 ulong unsignedValue = value.__n45f1264aeda4552360bfaab0();
                 // Shift counts are masked to six bits for 64-bit values, so 65 acts as 1. The
                 // unsigned path zero-fills from the top.
-                return new ILEmitter.ArithmeticFactory((long)(unsignedValue >> (shift.ToInt322() & 63)));
+                return new ILEmitter.ArithmeticFactory((long)(unsignedValue >> (shift.ToInt32() & 63)));
             }
-            return new ILEmitter.ArithmeticFactory(value.ToInt642() >> (shift.ToInt322() & 63));
+            return new ILEmitter.ArithmeticFactory(value.ToInt64() >> (shift.ToInt32() & 63));
         }
         public static ILEmitter.StackValue AddLong(ILEmitter.StackValue left, ILEmitter.StackValue right, bool checkOverflow, bool isUnsigned)
         {
@@ -226,17 +226,17 @@ public partial class ILEmitter
                 ulong sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
                 return new ILEmitter.ArithmeticFactory((long)sum);
             }
-            long leftSigned = left.ToInt642();
-            long rightSigned = right.ToInt642();
+            long leftSigned = left.ToInt64();
+            long rightSigned = right.ToInt64();
             return new ILEmitter.ArithmeticFactory(checkOverflow ? checked(leftSigned + rightSigned) : leftSigned + rightSigned);
         }
         public static ILEmitter.StackValue BitwiseNotLong(ILEmitter.StackValue value)
         {
-            return new ILEmitter.ArithmeticFactory(~value.ToInt642());
+            return new ILEmitter.ArithmeticFactory(~value.ToInt64());
         }
         public static ILEmitter.StackValue BitwiseOrLong(ILEmitter.StackValue left, ILEmitter.StackValue right)
         {
-            return new ILEmitter.ArithmeticFactory(left.ToInt642() | right.ToInt642());
+            return new ILEmitter.ArithmeticFactory(left.ToInt64() | right.ToInt64());
         }
         public override object GetValue()
         {
@@ -246,7 +246,7 @@ public partial class ILEmitter
         {
             return (uint)this.longPayload;
         }
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)this.longPayload;
         }

@@ -139,7 +139,7 @@ public partial class ILEmitter
             return TypeCode.Double;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)doublePayload;
         }
@@ -206,7 +206,7 @@ public partial class ILEmitter
             return new Int16Value(shortValue);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return shortValue;
         }
@@ -220,7 +220,7 @@ public partial class ILEmitter
         {
             // Small integer types are widened to a 32-bit number when taken as a reference. A
             // short keeps its sign, so -1 stays -1.
-            return new Int32Number(ToInt322());
+            return new Int32Number(ToInt32());
         }
 
         public override ushort ToUInt16()
@@ -298,7 +298,7 @@ public partial class ILEmitter
 
         public override ConvertibleBase AsReference()
         {
-            return new Int32Number(ToInt322());
+            return new Int32Number(ToInt32());
         }
 
         public override sbyte ToSByte()
@@ -311,7 +311,7 @@ public partial class ILEmitter
             return ushortValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // The value is zero-extended, so 65535 stays 65535 when widened to 32 bits.
             return ushortValue;
@@ -330,7 +330,7 @@ public partial class ILEmitter
     {
         private bool boolValue;
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // true maps to 1 and false to 0, and AsReference carries that number.
             return boolValue ? 1 : 0;
@@ -353,7 +353,7 @@ public partial class ILEmitter
 
         public override ConvertibleBase AsReference()
         {
-            return new Int32Number(ToInt322());
+            return new Int32Number(ToInt32());
         }
 
         public override Type GetNativeType()
@@ -379,7 +379,7 @@ public partial class ILEmitter
             return (short)charValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return charValue;
         }
@@ -396,7 +396,7 @@ public partial class ILEmitter
 
         public override ConvertibleBase AsReference()
         {
-            return new Int32Number(ToInt322());
+            return new Int32Number(ToInt32());
         }
 
         public override void SetValue(object value)
@@ -444,7 +444,7 @@ public partial class ILEmitter
             return (sbyte)byteValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return byteValue;
         }
@@ -481,7 +481,7 @@ public partial class ILEmitter
 
         public override ConvertibleBase AsReference()
         {
-            return new Int32Number(ToInt322());
+            return new Int32Number(ToInt32());
         }
 
         public override void SetValue(object value)
@@ -504,7 +504,7 @@ public partial class ILEmitter
 
         public override ConvertibleBase AsReference()
         {
-            return new Int32Number(ToInt322());
+            return new Int32Number(ToInt32());
         }
 
         public override ushort ToUInt16()
@@ -523,7 +523,7 @@ public partial class ILEmitter
             sbyteValue = Convert.ToSByte(value);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return sbyteValue;
         }
@@ -582,7 +582,7 @@ public partial class ILEmitter
             return (ushort)uintValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // Unchecked, so values above int.MaxValue go negative. 4294967295 becomes -1, and
             // AsReference stores that -1.
@@ -611,7 +611,7 @@ public partial class ILEmitter
 
         public override ConvertibleBase AsReference()
         {
-            return new Int32Number(ToInt322());
+            return new Int32Number(ToInt32());
         }
 
         public override sbyte ToSByte()
@@ -675,8 +675,8 @@ public partial class ILEmitter
 
         public override ConvertibleBase AsReference()
         {
-            // The 64-bit value is widened through ToInt642, so ulong.MaxValue is carried as -1.
-            return new ArithmeticFactory(ToInt642());
+            // The 64-bit value is widened through ToInt64, so ulong.MaxValue is carried as -1.
+            return new ArithmeticFactory(ToInt64());
         }
 
         public override ushort ToUInt16()
@@ -689,12 +689,12 @@ public partial class ILEmitter
             return ulongValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)ulongValue;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             // Unchecked reinterpretation of the same 64 bits. Values above long.MaxValue become
             // negative.

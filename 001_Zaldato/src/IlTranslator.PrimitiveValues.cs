@@ -92,7 +92,7 @@ public partial class IlTranslator
 			return this.aaa;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)this.aaa;
 		}
@@ -140,7 +140,7 @@ public partial class IlTranslator
 			return new IlTranslator.DoubleValue(num / num2);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)this.value;
 		}
@@ -290,7 +290,7 @@ public partial class IlTranslator
 			return new IlTranslator.Int32Value(result);
 		}
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			return (long)this.value;
 		}
@@ -387,7 +387,7 @@ public partial class IlTranslator
 			this.value = value;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.value;
 		}
@@ -440,7 +440,7 @@ public partial class IlTranslator
 
 		public override IlTranslator.ConvertibleValue ToInt32Value()
 		{
-			return new IlTranslator.Int32Value(this.ToInt322());
+			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 	}
 
@@ -450,7 +450,7 @@ public partial class IlTranslator
 
 		public override IlTranslator.ConvertibleValue ToInt32Value()
 		{
-			return new IlTranslator.Int32Value(this.ToInt322());
+			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 
 		public override IlTranslator.StackValue Clone()
@@ -495,7 +495,7 @@ public partial class IlTranslator
 			this.value = Convert.ToUInt16(A_1);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.value;
 		}
@@ -521,7 +521,7 @@ public partial class IlTranslator
 			this.value = flag;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			// Booleans widen to 0 or 1, which is what ToInt32Value pushes.
 			return this.value ? 1 : 0;
@@ -534,7 +534,7 @@ public partial class IlTranslator
 
 		public override IlTranslator.ConvertibleValue ToInt32Value()
 		{
-			return new IlTranslator.Int32Value(this.ToInt322());
+			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 
 		public override IlTranslator.StackValue Clone()
@@ -552,7 +552,7 @@ public partial class IlTranslator
 	{
 		private char value;
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.value;
 		}
@@ -592,7 +592,7 @@ public partial class IlTranslator
 
 		public override IlTranslator.ConvertibleValue ToInt32Value()
 		{
-			return new IlTranslator.Int32Value(this.ToInt322());
+			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 
 		public override short ToInt16()
@@ -637,7 +637,7 @@ public partial class IlTranslator
 
 		public override IlTranslator.ConvertibleValue ToInt32Value()
 		{
-			return new IlTranslator.Int32Value(this.ToInt322());
+			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 
 		public override void SetValueObject(object A_1)
@@ -667,7 +667,7 @@ public partial class IlTranslator
 			return this.value;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.value;
 		}
@@ -693,7 +693,7 @@ public partial class IlTranslator
 			return (byte)this.value;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return this.value;
 		}
@@ -721,7 +721,7 @@ public partial class IlTranslator
 
 		public override IlTranslator.ConvertibleValue ToInt32Value()
 		{
-			return new IlTranslator.Int32Value(this.ToInt322());
+			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 
 		public override sbyte ToSByte()
@@ -755,7 +755,7 @@ public partial class IlTranslator
 			return this.value;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			// Values above int.MaxValue wrap negative, so 4294967295 becomes -1, and ToInt32Value
 			// carries that wrapped value.
@@ -769,7 +769,7 @@ public partial class IlTranslator
 
 		public override IlTranslator.ConvertibleValue ToInt32Value()
 		{
-			return new IlTranslator.Int32Value(this.ToInt322());
+			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 
 		public override void SetValueObject(object A_1)
@@ -798,7 +798,7 @@ public partial class IlTranslator
 	{
 		private ulong RawValue;
 
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			// Values above long.MaxValue wrap negative, so ulong.MaxValue becomes -1.
 			return (long)this.RawValue;

@@ -110,7 +110,7 @@ public partial class IlTranslator
 		// Nonzero filter result means this handler accepts the exception: drop its region, push
 		// the exception for the handler body and jump to its start. Zero keeps searching outer
 		// handlers.
-		if (this.stack.Pop().ToInt322() != 0)
+		if (this.stack.Pop().ToInt32() != 0)
 		{
 			this.handlerTable.Pop();
 			this.stack.Add(new ConstantExpression(this.pendingException));
@@ -129,7 +129,7 @@ public partial class IlTranslator
 		{
 			throw new ArgumentException();
 		}
-		this.stack.Add(new ArrayAccess(array2, index.ToInt322()));
+		this.stack.Add(new ArrayAccess(array2, index.ToInt32()));
 	}
 
 	private void ThrowException()
@@ -272,7 +272,7 @@ public partial class IlTranslator
 		// SetValue receives a matching boxed object.
 		StackValue converted = this.CreateStackValue(oar, type);
 		Type elementType = array2.GetType().GetElementType();
-		array3.SetValue(this.CreateStackValue(converted, elementType).GetBoxedValue(), oar2.ToInt322());
+		array3.SetValue(this.CreateStackValue(converted, elementType).GetBoxedValue(), oar2.ToInt32());
 	}
 
 	private void EmitUnbox()
@@ -287,7 +287,7 @@ public partial class IlTranslator
 		// Target offset comes from the instruction; the popped value is saved as the resume point
 		// and restored last.
 		int target = this.reader.ReadIntAtOffset();
-		this.reader.Save(this.stack.Pop().ToInt322());
+		this.reader.Save(this.stack.Pop().ToInt32());
 		List<int> finallyStarts = new List<int>();
 		// Pop every protected region whose key is below the target, since leaving jumps out of
 		// them; each finally handler found must run before reaching the target.
@@ -351,7 +351,7 @@ public partial class IlTranslator
 	{
 		Type elementType = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
 		// Array length is the popped value; a negative length makes Array.CreateInstance throw.
-		this.stack.Add(new ArrayValue(Array.CreateInstance(elementType, this.stack.Pop().ToInt322())));
+		this.stack.Add(new ArrayValue(Array.CreateInstance(elementType, this.stack.Pop().ToInt32())));
 	}
 
 	private void EmitConvert()

@@ -63,8 +63,8 @@ public partial class ValueAccessors
 				}
 				else
 				{
-					int leftValue = left.ToInt322();
-					int rightValue = right.ToInt322();
+					int leftValue = left.ToInt32();
+					int rightValue = right.ToInt32();
 					num = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
 				}
 				difference = new System.IntPtr(num);
@@ -138,10 +138,10 @@ public partial class ValueAccessors
 		{
 			return inner.ToByte();
 		}
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			ArrayElementValue obj = this;
-			return obj.inner.ToInt322();
+			return obj.inner.ToInt32();
 		}
 	}
 	private sealed partial class HandleToken : AccessorBase
@@ -380,9 +380,9 @@ public partial class ValueAccessors
 			Thread.MemoryBarrier();
 			return result;
 		}
-		public override int ToInt322()
+		public override int ToInt32()
 		{
-			int result = inner.ToInt322();
+			int result = inner.ToInt32();
 			Thread.MemoryBarrier();
 			return result;
 		}

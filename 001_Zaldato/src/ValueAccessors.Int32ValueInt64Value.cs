@@ -20,8 +20,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int tmp1 = left.ToInt322();
-                int tmp2 = right.ToInt322();
+                int tmp1 = left.ToInt32();
+                int tmp2 = right.ToInt32();
                 val = checkOverflow ? checked(tmp1 - tmp2) : tmp1 - tmp2;
             }
 
@@ -60,8 +60,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = checkOverflow ? checked(a + b) : a + b;
             }
             return new ValueAccessors.Int32Value(result);
@@ -81,14 +81,14 @@ public partial class ValueAccessors
                 uint p = x % y;
                 return new ValueAccessors.Int32Value((int)p);
             }
-            int a = left.ToInt322();
-            int b = right.ToInt322();
+            int a = left.ToInt32();
+            int b = right.ToInt32();
             return new ValueAccessors.Int32Value(a % b);
         }
 
         public static ValueAccessors.ValueBox ComputeAnd(ValueAccessors.ValueBox left, ValueAccessors.ValueBox right)
         {
-            return new ValueAccessors.Int32Value(left.ToInt322() & right.ToInt322());
+            return new ValueAccessors.Int32Value(left.ToInt32() & right.ToInt32());
         }
 
         public override void SetValue(object value)
@@ -119,8 +119,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int xa = left.ToInt322();
-                int xb = right.ToInt322();
+                int xa = left.ToInt32();
+                int xb = right.ToInt32();
                 mul = checkOverflow ? checked(xa * xb) : xa * xb;
             }
             return new ValueAccessors.Int32Value(mul);
@@ -128,10 +128,10 @@ public partial class ValueAccessors
 
         public static ValueAccessors.ValueBox ComputeOr(ValueAccessors.ValueBox left, ValueAccessors.ValueBox right)
         {
-            return new ValueAccessors.Int32Value(left.ToInt322() | right.ToInt322());
+            return new ValueAccessors.Int32Value(left.ToInt32() | right.ToInt32());
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return this.intValue;
         }
@@ -139,7 +139,7 @@ public partial class ValueAccessors
         public static ValueAccessors.ValueBox ComputeNegation(ValueAccessors.ValueBox operand)
         {
             ValueAccessors.ValueBox n = operand;
-            int outVal = -n.ToInt322();
+            int outVal = -n.ToInt32();
             return new ValueAccessors.Int32Value(outVal);
         }
 
@@ -180,8 +180,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int t = left.ToInt322();
-                int u = right.ToInt322();
+                int t = left.ToInt32();
+                int u = right.ToInt32();
                 s = (t == u) ? 8 : (t <= u ? 2 : 64);
             }
             return new ValueAccessors.Int32Value(s);
@@ -189,7 +189,7 @@ public partial class ValueAccessors
 
         public static ValueAccessors.ValueBox ComputeExclusiveOr(ValueAccessors.ValueBox left, ValueAccessors.ValueBox right)
         {
-            return new ValueAccessors.Int32Value(left.ToInt322() ^ right.ToInt322());
+            return new ValueAccessors.Int32Value(left.ToInt32() ^ right.ToInt32());
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ public partial class ValueAccessors
             }
             else
             {
-                outVal = left.ToInt322() / right.ToInt322();
+                outVal = left.ToInt32() / right.ToInt32();
             }
             return new ValueAccessors.Int32Value(outVal);
         }
@@ -234,7 +234,7 @@ public partial class ValueAccessors
             if (isUnsigned)
             {
                 uint a = left.ToUInt32();
-                int b = right.ToInt322();
+                int b = right.ToInt32();
                 // Only the low five bits of the count are used, which matches C# int shift
                 // semantics. A count of 33 shifts by 1, and -1 shifts by 31.
                 int shifted = b & 0x1F;
@@ -243,8 +243,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 int shifted = b & 0x1F;
                 int result = a >> shifted;
                 return new ValueAccessors.Int32Value(result);
@@ -282,7 +282,7 @@ public partial class ValueAccessors
         public static ValueAccessors.ValueBox ComputeComplement(ValueAccessors.ValueBox operand)
         {
             ValueAccessors.ValueBox n = operand;
-            int inVal = n.ToInt322();
+            int inVal = n.ToInt32();
             return new ValueAccessors.Int32Value(~inVal);
         }
 
@@ -428,12 +428,12 @@ public partial class ValueAccessors
             if (isUnsigned)
             {
                 ulong a = left.ToUInt64();
-                int b = right.ToInt322();
+                int b = right.ToInt32();
                 int shift = b & 0x3F;
                 return new ValueAccessors.Int64Value((long)(a >> shift));
             }
             long value = left.ToInt64();
-            int count = right.ToInt322();
+            int count = right.ToInt32();
             return new ValueAccessors.Int64Value(value >> (count & 0x3F));
         }
 
@@ -455,7 +455,7 @@ public partial class ValueAccessors
         public static ValueAccessors.ValueBox LongShiftLeft(ValueAccessors.ValueBox left, ValueAccessors.ValueBox right)
         {
             long a = left.ToInt64();
-            int b = right.ToInt322();
+            int b = right.ToInt32();
             int shift = b & 0x3F;
             return new ValueAccessors.Int64Value(a << shift);
         }
@@ -538,7 +538,7 @@ public partial class ValueAccessors
         /// <summary>
         /// Keeps only the low 32 bits. For example, 4294967296 becomes 0.
         /// </summary>
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)this.longValue;
         }

@@ -79,7 +79,7 @@ public partial class ValueAccessors
 			return new IntPtr(value);
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)singleValue;
 		}
@@ -274,7 +274,7 @@ public partial class ValueAccessors
 			return (long)doubleValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return (int)doubleValue;
 		}
@@ -507,7 +507,7 @@ public partial class ValueAccessors
 			return (ushort)shortValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return shortValue;
 		}
@@ -526,7 +526,7 @@ public partial class ValueAccessors
 		{
 			// The value is widened to a 32-bit cell, so arithmetic on it runs through the Int32
 			// operations.
-			int value = ToInt322();
+			int value = ToInt32();
 			return new Int32Value(value);
 		}
 
@@ -580,7 +580,7 @@ public partial class ValueAccessors
 		public override ValueAccessor AsPrimitive()
 		{
 			// The value is zero-extended to int, so 65535 stays 65535 in the 32-bit cell.
-			int value = ToInt322();
+			int value = ToInt32();
 			return new Int32Value(value);
 		}
 
@@ -589,7 +589,7 @@ public partial class ValueAccessors
 			return (byte)ushortValue;
 		}
 
-		public override int ToInt322()
+		public override int ToInt32()
 		{
 			return ushortValue;
 		}
@@ -643,7 +643,7 @@ public partial class ValueAccessors
 		public override ValueAccessor AsPrimitive()
 		{
 			// The value is widened to a 32-bit cell before arithmetic.
-			int value = ToInt322();
+			int value = ToInt32();
 			return new Int32Value(value);
 		}
 	}

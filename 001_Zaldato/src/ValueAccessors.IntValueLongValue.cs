@@ -18,8 +18,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 // Signed overflow throws only when checkOverflow is set. Without it, int.MaxValue
                 // + 1 wraps to int.MinValue.
                 result = checkOverflow ? checked(a + b) : unchecked(a + b);
@@ -30,7 +30,7 @@ public partial class ValueAccessors
         public static ConvertibleValue Negate(ConvertibleValue value)
         {
             // Negation always wraps, so -int.MinValue stays int.MinValue instead of throwing.
-            return new IntValue(unchecked(-value.ToInt322()));
+            return new IntValue(unchecked(-value.ToInt32()));
         }
 
         public override long ToInt64()
@@ -114,8 +114,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = checkOverflow ? checked(a - b) : unchecked(a - b);
             }
             return new IntValue(result);
@@ -133,8 +133,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 // int.MinValue / -1 overflows and throws even without a checked context.
                 result = a / b;
             }
@@ -154,8 +154,8 @@ public partial class ValueAccessors
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = a == b ? 4 : (a < b ? 2 : 1);
             }
             return new IntValue(result);

@@ -67,8 +67,8 @@ public partial class ValueAccessors {
             return this.inner.ToInt64();
         }
 
-        public override int ToInt322() {
-            return this.inner.ToInt322();
+        public override int ToInt32() {
+            return this.inner.ToInt32();
         }
 
         public override uint ToUInt32() {
@@ -172,7 +172,7 @@ public partial class ValueAccessors {
             }
             else
             {
-                value = this.ToInt322();
+                value = this.ToInt32();
             }
             return new IntPtr(value);
         }
@@ -194,7 +194,7 @@ public partial class ValueAccessors {
 
         /// <summary>
         /// Unsigned enum bases up to 32 bits are stored as Int32, so a UInt32 enum of 4000000000
-        /// reads back negative through ToInt322. A UInt64 base is reinterpreted as Int64 the same
+        /// reads back negative through ToInt32. A UInt64 base is reinterpreted as Int64 the same
         /// way. Any other type code throws.
         /// </summary>
         private static ValueBox CreateAccessor(Enum value)
@@ -233,9 +233,9 @@ public partial class ValueAccessors {
             return this.inner.ToUInt32();
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return this.inner.ToInt322();
+            return this.inner.ToInt32();
         }
 
         public override ValueBox Dereference()
@@ -285,7 +285,7 @@ public partial class ValueAccessors {
             return TypeCode.Empty;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return Marshal.ReadInt32(this.pointer);
         }
 

@@ -62,9 +62,9 @@ public partial class ValueAccessors
             return inner.ToUInt16();
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return inner.ToInt322();
+            return inner.ToInt32();
         }
 
         public override uint ToUInt32()
@@ -185,9 +185,9 @@ public partial class ValueAccessors
             return innerAccessor.ToUInt16();
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return innerAccessor.ToInt322();
+            return innerAccessor.ToInt32();
         }
 
         public override uint ToUInt32()
@@ -338,9 +338,9 @@ public partial class ValueAccessors
             return innerAccessor.ToUInt16();
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return innerAccessor.ToInt322();
+            return innerAccessor.ToInt32();
         }
 
         public override uint ToUInt32()
@@ -379,7 +379,7 @@ public partial class ValueAccessors
             }
             else
             {
-                value = ToInt322();
+                value = ToInt32();
             }
             return new IntPtr(value);
         }
@@ -518,7 +518,7 @@ public partial class ValueAccessors
             return (ushort)Marshal.ReadInt16(pointer);
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return Marshal.ReadInt32(pointer);
         }

@@ -158,7 +158,7 @@ public partial class ValueOperations
             return Convert.ToInt16(GetValue());
         }
 
-        public virtual long ToInt642()
+        public virtual long ToInt64()
         {
             return Convert.ToInt64(GetValue());
         }
@@ -204,7 +204,7 @@ public partial class ValueOperations
             return Convert.ToChar(GetValue());
         }
 
-        public virtual int ToInt322()
+        public virtual int ToInt32()
         {
             return Convert.ToInt32(GetValue());
         }
@@ -260,7 +260,7 @@ public partial class ValueOperations
             this.value = value;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return value;
         }
@@ -306,7 +306,7 @@ public partial class ValueOperations
 
         public static ConvertibleValue BitwiseXor(ConvertibleValue left, ConvertibleValue right)
         {
-            return new Int32Value(left.ToInt322() ^ right.ToInt322());
+            return new Int32Value(left.ToInt32() ^ right.ToInt32());
         }
 
         public override UIntPtr ToNativeUInt()
@@ -326,15 +326,15 @@ public partial class ValueOperations
                 uint divisor = right.ToUInt32();
                 return new Int32Value(unchecked((int)(dividend % divisor)));
             }
-            int signedDividend = left.ToInt322();
-            int signedDivisor = right.ToInt322();
+            int signedDividend = left.ToInt32();
+            int signedDivisor = right.ToInt32();
             return new Int32Value(signedDividend % signedDivisor);
         }
 
         public static ConvertibleValue ShiftLeft(ConvertibleValue left, ConvertibleValue right)
         {
-            int operand = left.ToInt322();
-            int count = right.ToInt322();
+            int operand = left.ToInt32();
+            int count = right.ToInt32();
             // The count is masked to its low five bits, so a shift by 33 acts as a shift by 1.
             return new Int32Value(operand << (count & 31));
         }
@@ -346,7 +346,7 @@ public partial class ValueOperations
 
         public static ConvertibleValue BitwiseAnd(ConvertibleValue left, ConvertibleValue right)
         {
-            return new Int32Value(left.ToInt322() & right.ToInt322());
+            return new Int32Value(left.ToInt32() & right.ToInt32());
         }
 
         public override TypeCode GetTypeCode()
@@ -372,8 +372,8 @@ public partial class ValueOperations
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = checkOverflow ? checked(a + b) : unchecked(a + b);
             }
             return new Int32Value(result);
@@ -394,8 +394,8 @@ public partial class ValueOperations
             }
             else
             {
-                int dividend = left.ToInt322();
-                int divisor = right.ToInt322();
+                int dividend = left.ToInt32();
+                int divisor = right.ToInt32();
                 result = dividend / divisor;
             }
             return new Int32Value(result);
@@ -417,8 +417,8 @@ public partial class ValueOperations
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = checkOverflow ? checked(a * b) : unchecked(a * b);
             }
             return new Int32Value(result);
@@ -428,12 +428,12 @@ public partial class ValueOperations
         {
             // Negating int.MinValue wraps back to int.MinValue because the surrounding context is
             // unchecked by default.
-            return new Int32Value(-operand.ToInt322());
+            return new Int32Value(-operand.ToInt32());
         }
 
         public static ConvertibleValue BitwiseNot(ConvertibleValue operand)
         {
-            return new Int32Value(~operand.ToInt322());
+            return new Int32Value(~operand.ToInt32());
         }
 
         public override uint ToUInt32()
@@ -443,7 +443,7 @@ public partial class ValueOperations
 
         public static ConvertibleValue BitwiseOr(ConvertibleValue left, ConvertibleValue right)
         {
-            return new Int32Value(left.ToInt322() | right.ToInt322());
+            return new Int32Value(left.ToInt32() | right.ToInt32());
         }
 
         /// <summary>
@@ -481,8 +481,8 @@ public partial class ValueOperations
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 if (a == b)
                 {
                     result = 16;
@@ -502,13 +502,13 @@ public partial class ValueOperations
                 uint unsignedOperand = left.ToUInt32();
                 // The count is read signed but masked to 0 to 31, so negative counts still give a
                 // valid shift.
-                int unsignedCount = right.ToInt322();
+                int unsignedCount = right.ToInt32();
                 // The logical shift fills with zeros, unlike the arithmetic shift below, which
                 // copies the sign bit.
                 return new Int32Value(unchecked((int)(unsignedOperand >> (unsignedCount & 31))));
             }
-            int operand = left.ToInt322();
-            int count = right.ToInt322();
+            int operand = left.ToInt32();
+            int count = right.ToInt32();
             return new Int32Value(operand >> (count & 31));
         }
 
@@ -523,14 +523,14 @@ public partial class ValueOperations
             }
             else
             {
-                int a = left.ToInt322();
-                int b = right.ToInt322();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
                 result = checkOverflow ? checked(a - b) : unchecked(a - b);
             }
             return new Int32Value(result);
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return value;
         }
@@ -578,7 +578,7 @@ public partial class ValueOperations
         public static ConvertibleValue Negate(ConvertibleValue operand)
         {
             // Negating long.MinValue wraps to itself.
-            return new Int64Value(-operand.ToInt642());
+            return new Int64Value(-operand.ToInt64());
         }
 
         public override IntPtr ToNativeInt()
@@ -604,14 +604,14 @@ public partial class ValueOperations
                 ulong divisor = right.ToUInt64();
                 return new Int64Value(unchecked((long)(dividend % divisor)));
             }
-            long signedDividend = left.ToInt642();
-            long signedDivisor = right.ToInt642();
+            long signedDividend = left.ToInt64();
+            long signedDivisor = right.ToInt64();
             return new Int64Value(signedDividend % signedDivisor);
         }
 
         public static ConvertibleValue BitwiseOr(ConvertibleValue left, ConvertibleValue right)
         {
-            return new Int64Value(left.ToInt642() | right.ToInt642());
+            return new Int64Value(left.ToInt64() | right.ToInt64());
         }
     }
 }

@@ -25,7 +25,7 @@ public partial class ValueOperations
         {
             // The bits are reinterpreted as signed, so 0xFFFFFFFF becomes -1 in the resulting
             // Int32Value.
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override byte ToByte()
@@ -38,7 +38,7 @@ public partial class ValueOperations
             return (sbyte)storedValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)storedValue;
         }
@@ -65,7 +65,7 @@ public partial class ValueOperations
     {
         private ulong wideValue;
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)wideValue;
         }
@@ -85,7 +85,7 @@ public partial class ValueOperations
             return (uint)wideValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)wideValue;
         }
@@ -126,7 +126,7 @@ public partial class ValueOperations
         {
             // The conversion goes through the unchecked long cast, so values above long.MaxValue
             // come out negative.
-            return new Int64Value(ToInt642());
+            return new Int64Value(ToInt64());
         }
 
         public UInt64Value(ulong value)
@@ -213,8 +213,8 @@ public partial class ValueOperations
                 }
                 else
                 {
-                    int leftValue = left.ToInt322();
-                    int rightValue = right.ToInt322();
+                    int leftValue = left.ToInt32();
+                    int rightValue = right.ToInt32();
                     sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
                 }
                 address = new IntPtr(sum);
@@ -230,8 +230,8 @@ public partial class ValueOperations
                 }
                 else
                 {
-                    long leftValue = left.ToInt642();
-                    long rightValue = right.ToInt642();
+                    long leftValue = left.ToInt64();
+                    long rightValue = right.ToInt64();
                     sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
                 }
                 address = new IntPtr(sum);
@@ -259,8 +259,8 @@ public partial class ValueOperations
                 }
                 else
                 {
-                    int leftValue = left.ToInt322();
-                    int rightValue = right.ToInt322();
+                    int leftValue = left.ToInt32();
+                    int rightValue = right.ToInt32();
                     difference = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
                 }
                 address = new IntPtr(difference);
@@ -278,8 +278,8 @@ public partial class ValueOperations
                 }
                 else
                 {
-                    long leftValue = left.ToInt642();
-                    long rightValue = right.ToInt642();
+                    long leftValue = left.ToInt64();
+                    long rightValue = right.ToInt64();
                     difference = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
                 }
                 address = new IntPtr(difference);
@@ -324,9 +324,9 @@ public partial class ValueOperations
             return pointerNumber.ToUInt32();
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            return pointerNumber.ToInt322();
+            return pointerNumber.ToInt32();
         }
 
         private static unsafe ConvertibleValue PointerFromObject(object value)
@@ -337,7 +337,7 @@ public partial class ValueOperations
             if (IntPtr.Size == 4)
             {
                 // The numeric view is signed, so on a 4-byte process an address above 0x7FFFFFFF
-                // reads as negative through ToInt322.
+                // reads as negative through ToInt32.
                 return new Int32Value(address.ToInt32());
             }
             return new Int64Value(address.ToInt64());
@@ -405,9 +405,9 @@ public partial class ValueOperations
             return pointerNumber.ToSingle();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return pointerNumber.ToInt642();
+            return pointerNumber.ToInt64();
         }
 
         public override short ToInt16()
@@ -433,8 +433,8 @@ public partial class ValueOperations
                 }
                 else
                 {
-                    int leftValue = left.ToInt322();
-                    int rightValue = right.ToInt322();
+                    int leftValue = left.ToInt32();
+                    int rightValue = right.ToInt32();
                     result = leftValue == rightValue ? 16 : (leftValue <= rightValue ? 64 : 4);
                 }
             }
@@ -448,8 +448,8 @@ public partial class ValueOperations
                 }
                 else
                 {
-                    long leftValue = left.ToInt642();
-                    long rightValue = right.ToInt642();
+                    long leftValue = left.ToInt64();
+                    long rightValue = right.ToInt64();
                     result = leftValue == rightValue ? 16 : (leftValue <= rightValue ? 64 : 4);
                 }
             }

@@ -26,7 +26,7 @@ public partial class ValueOps
 			double num3 = num + num2;
 			return new ComplexEntry(num3);
 		}
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			// Casting a double truncates toward zero, so 2.9 gives 2 and -2.9 gives -2. A value
 			// outside the target range gives a result that is not specified unless the context is
@@ -597,7 +597,7 @@ public partial class ValueOps
 		/// </summary>
 		public override AccessorBase Unwrap()
 		{
-			long result = this.ToInt642();
+			long result = this.ToInt64();
 			return new BranchOperands(result);
 		}
 		public override void SetValue(object obj)
@@ -614,7 +614,7 @@ public partial class ValueOps
 			ulong num = this.value;
 			return new UInt64Node(num);
 		}
-		public override long ToInt642()
+		public override long ToInt64()
 		{
 			// Reinterprets the bits: ulong.MaxValue becomes -1.
 			return (long)this.value;

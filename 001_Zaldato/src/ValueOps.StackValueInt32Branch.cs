@@ -38,7 +38,7 @@ public partial class ValueOps {
 			return Convert.ToDouble(__n3636d1e54be2d2640ffae38b());
 		}
 
-		public virtual long ToInt642() {
+		public virtual long ToInt64() {
 			return Convert.ToInt64(__n3636d1e54be2d2640ffae38b());
 		}
 
@@ -285,7 +285,7 @@ public partial class ValueOps {
 			return new Int32Value(num);
 		}
 
-		public override long ToInt642() {
+		public override long ToInt64() {
 			return intValue;
 		}
 
@@ -467,11 +467,11 @@ public partial class ValueOps {
 		private long longValue;
 
 		/// <summary>
-		/// Reads the operand through ToInt642, so any value type that overrides it can be inverted
+		/// Reads the operand through ToInt64, so any value type that overrides it can be inverted
 		/// into a 64-bit result.
 		/// </summary>
 		public static StackValue BitwiseNot(StackValue d) {
-			return new BranchOperands(~d.ToInt642());
+			return new BranchOperands(~d.ToInt64());
 		}
 
 		public override sbyte ToSByte() {
@@ -483,8 +483,8 @@ public partial class ValueOps {
 		}
 
 		public static StackValue BitwiseXor(StackValue left, StackValue right) {
-			long num = left.ToInt642();
-			long num2 = right.ToInt642();
+			long num = left.ToInt64();
+			long num2 = right.ToInt64();
 			return new BranchOperands(num ^ num2);
 		}
 
@@ -513,8 +513,8 @@ public partial class ValueOps {
 				}
 			}
 			else {
-				long num3 = left.ToInt642();
-				long num4 = right.ToInt642();
+				long num3 = left.ToInt64();
+				long num4 = right.ToInt64();
 				if (flag1) {
 					num = checked(num3 * num4);
 				}

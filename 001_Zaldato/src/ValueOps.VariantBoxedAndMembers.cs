@@ -48,8 +48,8 @@ public partial class ValueOps
                 }
                 else
                 {
-                    long a = left.ToInt642();
-                    long b = right.ToInt642();
+                    long a = left.ToInt64();
+                    long b = right.ToInt64();
                     sum = checkOverflow ? checked(a + b) : a + b;
                 }
                 result = new IntPtr(sum);
@@ -96,8 +96,8 @@ public partial class ValueOps
                 }
                 else
                 {
-                    long a = left.ToInt642();
-                    long b = right.ToInt642();
+                    long a = left.ToInt64();
+                    long b = right.ToInt64();
                     difference = checkOverflow ? checked(a - b) : a - b;
                 }
                 result = new IntPtr(difference);
@@ -139,8 +139,8 @@ public partial class ValueOps
                 }
                 else
                 {
-                    long a = left.ToInt642();
-                    long b = right.ToInt642();
+                    long a = left.ToInt64();
+                    long b = right.ToInt64();
                     result = a == b ? 0 : (a <= b ? -1 : 1);
                 }
             }
@@ -172,7 +172,7 @@ public partial class ValueOps
 
         public override Type GetNativeType() => aav;
 
-        public override long ToInt642() => aau.ToInt642();
+        public override long ToInt64() => aau.ToInt64();
 
         public override float AsSingle() => aau.AsSingle();
 
