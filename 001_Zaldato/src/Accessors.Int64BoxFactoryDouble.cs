@@ -2,7 +2,7 @@ using System;
 
 public partial class Accessors
 {
-	private sealed partial class Int64Value : ValueBase2
+	private sealed partial class Int64Value : AccessorBase
 	{
 		public static ValueBase Combine(ValueBase left, ValueBase right, bool checkOverflow, bool unsigned)
 		{
@@ -115,7 +115,7 @@ public partial class Accessors
 		}
 	}
 
-	private sealed partial class BoxOperandFactory : ValueBase2
+	private sealed partial class BoxOperandFactory : AccessorBase
 	{
 		private float floatValue;
 
@@ -329,7 +329,7 @@ public partial class Accessors
 		}
 	}
 
-	private sealed partial class DoubleValue : ValueBase2
+	private sealed partial class DoubleValue : AccessorBase
 	{
 		private double doubleValue;
 

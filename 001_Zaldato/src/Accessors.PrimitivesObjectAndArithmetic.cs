@@ -3,7 +3,7 @@ using System.Reflection;
 
 public partial class Accessors
 {
-	private sealed partial class DoubleValue : ValueBase2
+	private sealed partial class DoubleValue : AccessorBase
 	{
 		/// <summary>
 		/// Multiplies in double precision whatever the operand types. checkOverflow is never read,
@@ -22,7 +22,7 @@ public partial class Accessors
 		}
 	}
 
-	private sealed class StringItem : ValueBase2
+	private sealed class StringItem : AccessorBase
 	{
 		private string text;
 
@@ -80,7 +80,7 @@ public partial class Accessors
 		/// Widening to Int32Value follows the usual promotion of small integers to int; a negative
 		/// short stays negative.
 		/// </summary>
-		public override ValueBase2 ToEmptyValue()
+		public override AccessorBase ToEmptyValue()
 		{
 			return new Int32Value(this.ToInt32());
 		}
@@ -181,7 +181,7 @@ public partial class Accessors
 			return this.ushortValue;
 		}
 
-		public override ValueBase2 ToEmptyValue()
+		public override AccessorBase ToEmptyValue()
 		{
 			// ushort always fits in int, so the widened value keeps its number, e.g. 65535 stays
 			// 65535.
@@ -215,7 +215,7 @@ public partial class Accessors
 			return this.boolValue;
 		}
 
-		public override ValueBase2 ToEmptyValue()
+		public override AccessorBase ToEmptyValue()
 		{
 			return new Int32Value(this.ToInt32());
 		}
@@ -235,7 +235,7 @@ public partial class Accessors
 			return typeof(char);
 		}
 
-		public override ValueBase2 ToEmptyValue()
+		public override AccessorBase ToEmptyValue()
 		{
 			return new Int32Value(this.ToInt32());
 		}
@@ -316,7 +316,7 @@ public partial class Accessors
 			return new ByteValue(this.byteValue);
 		}
 
-		public override ValueBase2 ToEmptyValue()
+		public override AccessorBase ToEmptyValue()
 		{
 			return new Int32Value(this.ToInt32());
 		}
@@ -356,7 +356,7 @@ public partial class Accessors
 	{
 		private sbyte sbyteValue;
 
-		public override ValueBase2 ToEmptyValue()
+		public override AccessorBase ToEmptyValue()
 		{
 			return new Int32Value(this.ToInt32());
 		}
@@ -437,7 +437,7 @@ public partial class Accessors
 			return this.uintValue;
 		}
 
-		public override ValueBase2 ToEmptyValue()
+		public override AccessorBase ToEmptyValue()
 		{
 			// Values above int.MaxValue wrap negative when widened, e.g. 4294967295 becomes -1.
 			return new Int32Value(this.ToInt32());
@@ -530,7 +530,7 @@ public partial class Accessors
 			return (short)this.ulongValue;
 		}
 
-		public override ValueBase2 ToEmptyValue()
+		public override AccessorBase ToEmptyValue()
 		{
 			return new Int64Value(this.ToInt64());
 		}
@@ -546,7 +546,7 @@ public partial class Accessors
 		}
 	}
 
-	private sealed partial class ObjectValue : ValueBase2
+	private sealed partial class ObjectValue : AccessorBase
 	{
 		private object boxed;
 
@@ -601,7 +601,7 @@ public partial class Accessors
 		}
 	}
 
-	private sealed partial class ArithmeticFactory : ValueBase2
+	private sealed partial class ArithmeticFactory : AccessorBase
 	{
 		private ValueBase inner;
 

@@ -51,7 +51,7 @@ public partial class BytecodeDecoder
             return false;
         }
 
-        public virtual unsafe void* ToPointer2()
+        public virtual unsafe void* ToPointer()
         {
             throw new InvalidOperationException();
         }
@@ -567,7 +567,7 @@ public partial class BytecodeDecoder
             return new UInt64Value((ulong)longValue);
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return ToIntPtr().ToPointer();
         }

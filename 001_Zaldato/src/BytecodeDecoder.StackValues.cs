@@ -673,7 +673,7 @@ public partial class BytecodeDecoder
 
 		private object boxedPointer;
 
-		public unsafe override void* ToPointer2()
+		public unsafe override void* ToPointer()
 		{
 			// Pointer.Unbox requires the box to be a System.Reflection.Pointer, so boxedPointer
 			// must come from Pointer.Box.

@@ -255,7 +255,7 @@ public partial class CallDispatcher
 		throw new InvalidOperationException();
 	}
 
-	private void PushFieldReference2()
+	private void PushFieldReference()
 	{
 		FieldInfo field = this.GetCachedField(this.Reader.ReadInt32());
 		CallDispatcher.StackValue ca = this.Stack.RemoveLast();

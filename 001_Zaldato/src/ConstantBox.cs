@@ -56,7 +56,7 @@ public partial class ConstantBox
             return new Int64Value(x % y);
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             IntPtr pointer = ToIntPtr();
             return pointer.ToPointer();

@@ -66,7 +66,7 @@ public partial class DynamicInvokeEmitter
 
         /// <summary>
         /// address and inner must be set together; every numeric conversion reads inner, while
-        /// GetObject, ToIntPtr and ToPointer2 read address.
+        /// GetObject, ToIntPtr and ToPointer read address.
         /// </summary>
         public override void SetObject(object value)
         {
@@ -96,7 +96,7 @@ public partial class DynamicInvokeEmitter
             return this.address != System.IntPtr.Zero;
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return ((System.IntPtr)this.address).ToPointer();
         }
@@ -227,7 +227,7 @@ public partial class DynamicInvokeEmitter
             return this.inner.ToInt32();
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return ((System.UIntPtr)this.address).ToPointer();
         }
@@ -750,7 +750,7 @@ public partial class DynamicInvokeEmitter
         }
     }
 
-    private sealed partial class FieldAccessor2 : BaseAccessor
+    private sealed partial class FieldAccessor : BaseAccessor
     {
         private object instance;
         private System.Reflection.FieldInfo field;

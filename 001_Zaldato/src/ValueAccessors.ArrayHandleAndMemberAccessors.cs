@@ -7,7 +7,7 @@ public partial class ValueAccessors
 {
 	private sealed partial class ArrayElementValue : AccessorBase
 	{
-		public unsafe override void* ToPointer2()
+		public unsafe override void* ToPointer()
 		{
 			object obj = rawValue;
 			return Pointer.Unbox(obj);

@@ -97,7 +97,7 @@ public partial class ValueAccessors
             return inner.ReadUIntPtr();
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return handle.ToPointer();
         }
@@ -225,7 +225,7 @@ public partial class ValueAccessors
             return rawValue;
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return rawValue.ToPointer();
         }
@@ -658,14 +658,14 @@ public partial class ValueAccessors
         }
     }
 
-    private sealed partial class FieldAccessor2 : MemberAccessor
+    private sealed partial class FieldHolderAccessor : MemberAccessor
     {
         private object boundValue;
         private FieldInfo field;
 
         public override ConvertibleValue Copy()
         {
-            return new FieldAccessor2(field, boundValue);
+            return new FieldHolderAccessor(field, boundValue);
         }
 
         public override void SetValue(object value)

@@ -219,7 +219,7 @@ public partial class ValueOperations
             throw new InvalidOperationException();
         }
 
-        public virtual unsafe void* ToPointer2()
+        public virtual unsafe void* ToPointer()
         {
             throw new InvalidOperationException();
         }

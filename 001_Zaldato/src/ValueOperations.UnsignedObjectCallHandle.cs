@@ -387,7 +387,7 @@ public partial class ValueOperations
             return pointerNumber.ToUInt16();
         }
 
-        public override unsafe void* ToPointer2()
+        public override unsafe void* ToPointer()
         {
             return Pointer.Unbox(pointerAddress);
         }
