@@ -219,7 +219,7 @@ public partial class BytecodeDecoder
         // values can be shifted; any other type throws.
         StackValue shift = valueStack.PopLast();
         StackValue value = valueStack.PopLast();
-        TypeCode typeCode = value.__nffa9ed429430f8466dcbd53f();
+        TypeCode typeCode = value.GetTypeCode();
         if (typeCode == TypeCode.Int32)
         {
             valueStack.AddClone(Int32Value.ShiftLeft(value, shift));

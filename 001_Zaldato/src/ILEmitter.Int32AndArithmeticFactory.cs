@@ -129,7 +129,7 @@ public partial class ILEmitter
         {
             return (sbyte)this.aex;
         }
-        public override byte __n76519d08b3e56dbed76878d0()
+        public override byte ToByte()
         {
             return (byte)this.aex;
         }
@@ -145,7 +145,7 @@ public partial class ILEmitter
         {
             return (uint)this.aex;
         }
-        public override ulong __n45f1264aeda4552360bfaab0()
+        public override ulong ToUInt64()
         {
             // The value is zero-extended through uint, so -1 becomes 4294967295 rather than
             // ulong.MaxValue; ToInt64 sign-extends instead.
@@ -208,7 +208,7 @@ public partial class ILEmitter
         {
             if (isUnsigned)
             {
-                ulong unsignedValue = value.__n45f1264aeda4552360bfaab0();
+                ulong unsignedValue = value.ToUInt64();
                 // Shift counts are masked to six bits for 64-bit values, so 65 acts as 1. The
                 // unsigned path zero-fills from the top.
                 return new ILEmitter.ArithmeticFactory((long)(unsignedValue >> (shift.ToInt32() & 63)));
@@ -219,8 +219,8 @@ public partial class ILEmitter
         {
             if (isUnsigned)
             {
-                ulong leftValue = left.__n45f1264aeda4552360bfaab0();
-                ulong rightValue = right.__n45f1264aeda4552360bfaab0();
+                ulong leftValue = left.ToUInt64();
+                ulong rightValue = right.ToUInt64();
                 // Checked unsigned addition throws when the sum exceeds ulong.MaxValue; unchecked
                 // it wraps modulo 2^64.
                 ulong sum = checkOverflow ? checked(leftValue + rightValue) : leftValue + rightValue;
@@ -321,7 +321,7 @@ public partial class ILEmitter
             // long.MaxValue) and for objects that are not IConvertible.
             this.longPayload = Convert.ToInt64(value);
         }
-        public override ulong __n45f1264aeda4552360bfaab0()
+        public override ulong ToUInt64()
         {
             return (ulong)this.longPayload;
         }

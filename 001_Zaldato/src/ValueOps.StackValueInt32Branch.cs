@@ -7,7 +7,7 @@ public partial class ValueOps {
 		/// Returns null instead of an empty string when there is no boxed value.
 		/// </summary>
 		public override string ToString() {
-			object obj = __n3636d1e54be2d2640ffae38b();
+			object obj = GetValue();
 			if (obj == null) {
 				return null;
 			}
@@ -19,15 +19,15 @@ public partial class ValueOps {
 		}
 
 		public virtual sbyte ToSByte() {
-			return Convert.ToSByte(__n3636d1e54be2d2640ffae38b());
+			return Convert.ToSByte(GetValue());
 		}
 
 		public virtual void AssignField(FieldInfo d, object e) {
-			d.SetValue(__n3636d1e54be2d2640ffae38b(), e);
+			d.SetValue(GetValue(), e);
 		}
 
 		public virtual byte ToByte() {
-			return Convert.ToByte(__n3636d1e54be2d2640ffae38b());
+			return Convert.ToByte(GetValue());
 		}
 
 		public virtual Type GetNativeType() {
@@ -35,23 +35,23 @@ public partial class ValueOps {
 		}
 
 		public virtual double ToDouble() {
-			return Convert.ToDouble(__n3636d1e54be2d2640ffae38b());
+			return Convert.ToDouble(GetValue());
 		}
 
 		public virtual long ToInt64() {
-			return Convert.ToInt64(__n3636d1e54be2d2640ffae38b());
+			return Convert.ToInt64(GetValue());
 		}
 
 		public virtual ulong ToUInt64() {
-			return Convert.ToUInt64(__n3636d1e54be2d2640ffae38b());
+			return Convert.ToUInt64(GetValue());
 		}
 
 		public virtual bool ToBoolean() {
-			return Convert.ToBoolean(__n3636d1e54be2d2640ffae38b());
+			return Convert.ToBoolean(GetValue());
 		}
 
 		public virtual char ToChar() {
-			return Convert.ToChar(__n3636d1e54be2d2640ffae38b());
+			return Convert.ToChar(GetValue());
 		}
 	}
 
@@ -175,7 +175,7 @@ public partial class ValueOps {
 			return new UInt32Node((uint)intValue);
 		}
 
-		public override object __n3636d1e54be2d2640ffae38b() {
+		public override object GetValue() {
 			return intValue;
 		}
 
@@ -492,7 +492,7 @@ public partial class ValueOps {
 			longValue = Convert.ToInt64(d);
 		}
 
-		public override object __n3636d1e54be2d2640ffae38b() {
+		public override object GetValue() {
 			return longValue;
 		}
 
