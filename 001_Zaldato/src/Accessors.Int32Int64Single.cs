@@ -31,24 +31,24 @@ public partial class Accessors
 		public override IntPtr ToIntPtr()
 		{
 			// IntPtr(int) sign-extends on 64-bit, so -1 becomes an all-ones pointer value.
-			return new IntPtr(yy);
+			return new IntPtr(intValue);
 		}
 
 		public override void SetValue(object value)
 		{
 			// Convert.ToInt32 rounds fractional numbers to even, so 2.5 gives 2. It throws for
 			// values outside the int range.
-			yy = Convert.ToInt32(value);
+			intValue = Convert.ToInt32(value);
 		}
 
 		public override StackValue Clone()
 		{
-			return new Int32Value(yy);
+			return new Int32Value(intValue);
 		}
 
 		public override int AsInt32()
 		{
-			return yy;
+			return intValue;
 		}
 
 		public static StackValue SubtractUInt32(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
@@ -104,17 +104,17 @@ public partial class Accessors
 
 		public override sbyte AsSByte()
 		{
-			return (sbyte)yy;
+			return (sbyte)intValue;
 		}
 
 		public override object ToObject()
 		{
-			return yy;
+			return intValue;
 		}
 
 		public override short AsInt16()
 		{
-			return (short)yy;
+			return (short)intValue;
 		}
 
 		public static StackValue CompareUInt32(StackValue left, StackValue right, bool isUnsigned)
@@ -161,17 +161,17 @@ public partial class Accessors
 
 		public override char AsChar()
 		{
-			return (char)yy;
+			return (char)intValue;
 		}
 
 		public override ushort AsUInt16()
 		{
-			return (ushort)yy;
+			return (ushort)intValue;
 		}
 
 		public override double AsDouble()
 		{
-			return yy;
+			return intValue;
 		}
 
 		public static StackValue XorInt32(StackValue left, StackValue right)
@@ -185,17 +185,17 @@ public partial class Accessors
 		{
 			// This reinterprets the bits as unsigned rather than converting the value, so -1
 			// becomes 4294967295.
-			return new UInt32Value((uint)yy);
+			return new UInt32Value((uint)intValue);
 		}
 
 		public override bool AsBoolean()
 		{
-			return yy != 0;
+			return intValue != 0;
 		}
 
 		public Int32Value(int value)
 		{
-			yy = value;
+			intValue = value;
 		}
 	}
 

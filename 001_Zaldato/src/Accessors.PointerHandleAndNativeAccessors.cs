@@ -114,27 +114,27 @@ public partial class Accessors
 	}
 	public override byte ToByte()
 	{
-	    return (byte)this.aaw.ToByte();
+	    return (byte)this.inner.ToByte();
 	}
 	public override ushort ToUInt16()
 	{
-	    return (ushort)this.aaw.ToUInt16();
+	    return (ushort)this.inner.ToUInt16();
 	}
 	public override uint ToUInt32()
 	{
-	    return (uint)this.aaw.ToUInt32();
+	    return (uint)this.inner.ToUInt32();
 	}
 	public override ulong ToUInt64()
 	{
-	    return this.aaw.ToUInt64();
+	    return this.inner.ToUInt64();
 	}
 	public override UIntPtr ToNativeUInt()
 	{
-	    return this.aaw.ToNativeUInt();
+	    return this.inner.ToNativeUInt();
 	}
 	public override long ToInt64()
 	{
-	    return (long)this.aaw.ToInt64();
+	    return (long)this.inner.ToInt64();
 	}
 	private static unsafe StackValue FromPointer(object boxed)
 	{
@@ -150,7 +150,7 @@ public partial class Accessors
 	}
 	public override float ToSingle()
 	{
-	    return this.aaw.ToSingle();
+	    return this.inner.ToSingle();
 	}
 	public override System.TypeCode GetTypeCode()
 	{
@@ -163,11 +163,11 @@ public partial class Accessors
     }
     private sealed partial class HandleValue : CellBase
     {
-	private object abc;
+	private object boxedValue;
 
 	public override object GetValue()
 	{
-	    return this.abc;
+	    return this.boxedValue;
 	}
 	/// <summary>
 	/// Only value types or null may be stored; any reference type throws ArgumentException.
@@ -183,7 +183,7 @@ public partial class Accessors
 		    throw new System.ArgumentException();
 		}
 	    }
-	    this.abc = value;
+	    this.boxedValue = value;
 	}
 	/// <summary>
 	/// Copies every instance field, public or not, into a fresh instance, so the duplicate shares
@@ -192,9 +192,9 @@ public partial class Accessors
 	/// </summary>
 	public override StackValue Duplicate()
 	{
-	    if (this.abc != null)
+	    if (this.boxedValue != null)
 	    {
-		object value = this.abc;
+		object value = this.boxedValue;
 		System.Type type = value.GetType();
 		System.Reflection.FieldInfo[] fields = type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 		// Needs a parameterless constructor; value types always have one through Activator.
@@ -202,7 +202,7 @@ public partial class Accessors
 		for (int i = 0; i < fields.Length; i++)
 		{
 		    System.Reflection.FieldInfo fieldInfo = fields[i];
-		    fieldInfo.SetValue(obj, fieldInfo.GetValue(this.abc));
+		    fieldInfo.SetValue(obj, fieldInfo.GetValue(this.boxedValue));
 		}
 		return new HandleValue(obj);
 	    }
@@ -212,26 +212,26 @@ public partial class Accessors
     }
     private sealed partial class ArrayValue : CellBase
     {
-	private Array abd;
+	private Array array;
 
 	public override object GetValue()
 	{
-	    return this.abd;
+	    return this.array;
 	}
 	public override void SetValue(object value)
 	{
-	    this.abd = (Array)value;
+	    this.array = (Array)value;
 	}
 	public override bool ToBoolean()
 	{
-	    return this.abd != null;
+	    return this.array != null;
 	}
 	/// <summary>
 	/// Only the array reference is copied; both values see the same elements.
 	/// </summary>
 	public override StackValue Duplicate()
 	{
-	    Array value = this.abd;
+	    Array value = this.array;
 	    return new ArrayValue(value);
 	}
     }

@@ -64,7 +64,7 @@ public partial class BytecodeDecoder
     private void ReadTypedValues()
     {
         Type type = ResolveType(reader.ReadInt32());
-        valueStack.AddClone(zb(valueStack.PopLast().GetRawValue(), type));
+        valueStack.AddClone(CreateStackValue(valueStack.PopLast().GetRawValue(), type));
     }
 
     private void ReadFieldAccess()
@@ -245,14 +245,14 @@ public partial class BytecodeDecoder
         }
 
         // For a value type the runtime type must match exactly, with no widening, before it is
-        // passed to zb. A reference type takes any value assignable to it, as a cast does.
+        // passed to CreateStackValue. A reference type takes any value assignable to it, as a cast does.
         if (type.IsValueType || IsValueAssignable(value, type))
         {
             if (type.IsValueType && value != null && (nullableOf ?? type) != value.GetType())
             {
                 throw new InvalidCastException();
             }
-            valueStack.AddClone(zb(value, type));
+            valueStack.AddClone(CreateStackValue(value, type));
             return;
         }
 

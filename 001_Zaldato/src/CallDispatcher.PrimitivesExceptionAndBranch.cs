@@ -32,7 +32,7 @@ public partial class CallDispatcher
 
         public override sbyte AsSByte()
         {
-            return (sbyte)abs;
+            return (sbyte)doubleValue;
         }
 
         /// <summary>
@@ -43,10 +43,10 @@ public partial class CallDispatcher
         {
             if (IntPtr.Size == 4)
             {
-                return new UIntPtr((uint)abs);
+                return new UIntPtr((uint)doubleValue);
             }
 
-            return new UIntPtr((ulong)abs);
+            return new UIntPtr((ulong)doubleValue);
         }
 
         /// <summary>
@@ -62,44 +62,44 @@ public partial class CallDispatcher
         {
             // Narrows through ushort before char, so the value is cut to 16 bits the same way
             // AsUInt16 does.
-            return (char)(ushort)abs;
+            return (char)(ushort)doubleValue;
         }
 
         public override short AsInt16()
         {
-            return (short)abs;
+            return (short)doubleValue;
         }
 
         public override byte AsByte()
         {
-            return (byte)abs;
+            return (byte)doubleValue;
         }
 
         public override void SetValue(object value)
         {
             // Needs a boxed double exactly. Any other boxed kind, such as an int or a float,
             // throws InvalidCastException at the unboxing cast.
-            abs = (double)value;
+            doubleValue = (double)value;
         }
 
         public override uint AsUInt32()
         {
-            return (uint)abs;
+            return (uint)doubleValue;
         }
 
         public override ushort AsUInt16()
         {
-            return (ushort)abs;
+            return (ushort)doubleValue;
         }
 
         public override object GetValue()
         {
-            return abs;
+            return doubleValue;
         }
 
         public override double AsDouble()
         {
-            return abs;
+            return doubleValue;
         }
     }
 

@@ -127,70 +127,70 @@ public partial class ILEmitter
         }
         public override sbyte ToSByte()
         {
-            return (sbyte)this.aex;
+            return (sbyte)this.intValue;
         }
         public override byte ToByte()
         {
-            return (byte)this.aex;
+            return (byte)this.intValue;
         }
         public override short ToInt16()
         {
-            return (short)this.aex;
+            return (short)this.intValue;
         }
         public override ushort ToUInt16()
         {
-            return (ushort)this.aex;
+            return (ushort)this.intValue;
         }
         public override uint ToUInt32()
         {
-            return (uint)this.aex;
+            return (uint)this.intValue;
         }
         public override ulong ToUInt64()
         {
             // The value is zero-extended through uint, so -1 becomes 4294967295 rather than
             // ulong.MaxValue; ToInt64 sign-extends instead.
-            return (uint)this.aex;
+            return (uint)this.intValue;
         }
         public override long ToInt64()
         {
-            return (long)this.aex;
+            return (long)this.intValue;
         }
         public override double ToDouble()
         {
-            return (double)this.aex;
+            return (double)this.intValue;
         }
         public override char ToChar()
         {
-            return (char)this.aex;
+            return (char)this.intValue;
         }
         public override float ToSingle()
         {
             // Conversion to float can round values above 2^24; 16777217 becomes 16777216.
-            return (float)this.aex;
+            return (float)this.intValue;
         }
         public override int ToInt32()
         {
-            return this.aex;
+            return this.intValue;
         }
         public override IntPtr ToIntPtr()
         {
-            return new IntPtr(this.aex);
+            return new IntPtr(this.intValue);
         }
         public override object GetValue()
         {
-            return this.aex;
+            return this.intValue;
         }
         /// <summary>
         /// Returns a fresh copy holding the same value, not a shared reference.
         /// </summary>
         public override ILEmitter.StackValue Dereference()
         {
-            return new ILEmitter.Int32Number(this.aex);
+            return new ILEmitter.Int32Number(this.intValue);
         }
         public override ILEmitter.StackValue Unwrap()
         {
             // The same 32 bits are reinterpreted as unsigned, so -1 becomes 4294967295.
-            return new ILEmitter.UInt32Value((uint)this.aex);
+            return new ILEmitter.UInt32Value((uint)this.intValue);
         }
         public override TypeCode GetTypeCode()
         {
@@ -198,7 +198,7 @@ public partial class ILEmitter
         }
         public override bool ToBoolean()
         {
-            return this.aex != 0;
+            return this.intValue != 0;
         }
     }
     private sealed partial class ArithmeticFactory : ILEmitter.ConvertibleBase

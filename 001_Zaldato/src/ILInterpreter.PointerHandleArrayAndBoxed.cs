@@ -106,17 +106,17 @@ public partial class ILInterpreter
 
         public override byte AsByte()
         {
-            return aav.AsByte();
+            return inner.AsByte();
         }
 
         public override unsafe void* AsPointer()
         {
-            return Pointer.Unbox(aaw);
+            return Pointer.Unbox(boxed);
         }
 
         public override UIntPtr GetNativeUInt()
         {
-            return aav.GetNativeUInt();
+            return inner.GetNativeUInt();
         }
 
         public static unsafe StackValue AddPointers(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned)
@@ -167,31 +167,31 @@ public partial class ILInterpreter
 
         public override float AsSingle()
         {
-            return aav.AsSingle();
+            return inner.AsSingle();
         }
 
         public override ulong AsUInt64()
         {
-            return aav.AsUInt64();
+            return inner.AsUInt64();
         }
 
         public override int AsInt32()
         {
-            return aav.AsInt32();
+            return inner.AsInt32();
         }
 
         public override object ConvertTo(Type type, bool checkOverflow)
         {
-            return aav.ConvertTo(type, checkOverflow);
+            return inner.ConvertTo(type, checkOverflow);
         }
 
         public PointerValue(object pointer, Type type)
         {
-            // The boxed pointer is kept for AsPointer. The converted value in aav serves all
+            // The boxed pointer is kept for AsPointer. The converted value in inner serves all
             // numeric reads and conversions.
-            aaw = pointer;
-            aau = type;
-            aav = FromPointer(pointer);
+            boxed = pointer;
+            pointerType = type;
+            inner = FromPointer(pointer);
         }
     }
 

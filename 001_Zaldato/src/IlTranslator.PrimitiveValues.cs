@@ -6,12 +6,12 @@ public partial class IlTranslator
 	{
 		public SingleValue(float value)
 		{
-			this.aaa = value;
+			this.value = value;
 		}
 
 		public override ulong ToUInt64()
 		{
-			return (ulong)this.aaa;
+			return (ulong)this.value;
 		}
 
 		/// <summary>
@@ -48,12 +48,12 @@ public partial class IlTranslator
 		{
 			// Goes through ushort because char is 16 bits; the fraction is dropped, so 65.9f
 			// becomes 'A'.
-			return (char)(ushort)this.aaa;
+			return (char)(ushort)this.value;
 		}
 
 		public override double ToDouble()
 		{
-			return this.aaa;
+			return this.value;
 		}
 
 		public override IntPtr ToIntPtr()
@@ -63,23 +63,23 @@ public partial class IlTranslator
 			// more than 32 bits; 64-bit processes keep the full long.
 			if (IntPtr.Size == 4)
 			{
-				value = (int)this.aaa;
+				value = (int)this.value;
 			}
 			else
 			{
-				value = (long)this.aaa;
+				value = (long)this.value;
 			}
 			return new IntPtr(value);
 		}
 
 		public override uint ToUInt32()
 		{
-			return (uint)this.aaa;
+			return (uint)this.value;
 		}
 
 		public override ushort ToUInt16()
 		{
-			return (ushort)this.aaa;
+			return (ushort)this.value;
 		}
 
 		public override TypeCode GetTypeCode()
@@ -89,12 +89,12 @@ public partial class IlTranslator
 
 		public override object GetBoxedValue()
 		{
-			return this.aaa;
+			return this.value;
 		}
 
 		public override int ToInt32()
 		{
-			return (int)this.aaa;
+			return (int)this.value;
 		}
 
 		/// <summary>
@@ -103,7 +103,7 @@ public partial class IlTranslator
 		/// </summary>
 		public override IlTranslator.StackValue Clone()
 		{
-			return new IlTranslator.SingleValue(this.aaa);
+			return new IlTranslator.SingleValue(this.value);
 		}
 
 		public static IlTranslator.StackValue Add(IlTranslator.StackValue left, IlTranslator.StackValue right, bool checkOverflow, bool asUnsigned)
@@ -119,7 +119,7 @@ public partial class IlTranslator
 
 		public override float ToSingle()
 		{
-			return this.aaa;
+			return this.value;
 		}
 	}
 

@@ -162,45 +162,45 @@ public partial class ValueOps
         public override TypeCode GetTypeCode() =>
             IntPtr.Size != 4 ? TypeCode.UInt64 : TypeCode.UInt32;
 
-        public override double ToDouble() => aau.ToDouble();
+        public override double ToDouble() => converted.ToDouble();
 
-        public override unsafe void* AsPointer() => Pointer.Unbox(aaw);
+        public override unsafe void* AsPointer() => Pointer.Unbox(boxedValue);
 
-        public override ulong ToUInt64() => aau.ToUInt64();
+        public override ulong ToUInt64() => converted.ToUInt64();
 
-        public override object GetValue() => aaw;
+        public override object GetValue() => boxedValue;
 
-        public override Type GetNativeType() => aav;
+        public override Type GetNativeType() => targetType;
 
-        public override long ToInt64() => aau.ToInt64();
+        public override long ToInt64() => converted.ToInt64();
 
-        public override float AsSingle() => aau.AsSingle();
+        public override float AsSingle() => converted.AsSingle();
 
         public override StackValue Clone() =>
-            new ConvertedVariant(aaw, aav);
+            new ConvertedVariant(boxedValue, targetType);
 
-        public override short AsInt16() => aau.AsInt16();
+        public override short AsInt16() => converted.AsInt16();
 
         /// <summary>
         /// Truthiness depends only on whether a box is present; a boxed zero address still counts
         /// as true.
         /// </summary>
-        public override bool ToBoolean() => aaw != null;
+        public override bool ToBoolean() => boxedValue != null;
 
         public override object ConvertToType(Type type, bool strict) =>
-            aau.ConvertToType(type, strict);
+            converted.ConvertToType(type, strict);
 
-        public override ushort ToUInt16() => aau.ToUInt16();
+        public override ushort ToUInt16() => converted.ToUInt16();
 
-        public override uint AsUInt32() => aau.AsUInt32();
+        public override uint AsUInt32() => converted.AsUInt32();
 
-        public override int AsInt32() => aau.AsInt32();
+        public override int AsInt32() => converted.AsInt32();
 
-        public override byte ToByte() => aau.ToByte();
+        public override byte ToByte() => converted.ToByte();
 
-        public override IntPtr GetIntPtr() => aau.GetIntPtr();
+        public override IntPtr GetIntPtr() => converted.GetIntPtr();
 
-        public override UIntPtr AsNativeUInt() => aau.AsNativeUInt();
+        public override UIntPtr AsNativeUInt() => converted.AsNativeUInt();
     }
 
     private sealed class BoxedValueReference : AccessorBase
