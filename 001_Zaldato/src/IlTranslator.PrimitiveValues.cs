@@ -225,11 +225,11 @@ public partial class IlTranslator
 			return new IlTranslator.DoubleValue(num * num2);
 		}
 
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
-			// This is an unboxing cast, not a conversion, so A_1 must be a boxed double; a boxed
+			// This is an unboxing cast, not a conversion, so value must be a boxed double; a boxed
 			// float or int throws InvalidCastException.
-			this.value = (double)A_1;
+			this.value = (double)value;
 		}
 
 		public override ushort ToUInt16()
@@ -333,16 +333,16 @@ public partial class IlTranslator
 		/// Null is stored as null rather than passed to Convert, so a null object keeps the text
 		/// null and ToBoolean reports false.
 		/// </summary>
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
 			string s;
-			if (A_1 == null)
+			if (value == null)
 			{
 				s = null;
 			}
 			else
 			{
-				s = Convert.ToString(A_1);
+				s = Convert.ToString(value);
 			}
 			this.text = s;
 		}
@@ -419,11 +419,11 @@ public partial class IlTranslator
 			return (byte)this.value;
 		}
 
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
 			// Convert.ToInt16 throws OverflowException when the source is outside -32768..32767,
 			// and a null object gives 0.
-			short num = Convert.ToInt16(A_1);
+			short num = Convert.ToInt16(value);
 			this.value = num;
 		}
 
@@ -490,9 +490,9 @@ public partial class IlTranslator
 			return (byte)this.value;
 		}
 
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
-			this.value = Convert.ToUInt16(A_1);
+			this.value = Convert.ToUInt16(value);
 		}
 
 		public override int ToInt32()
@@ -515,9 +515,9 @@ public partial class IlTranslator
 			this.value = value;
 		}
 
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
-			bool flag = Convert.ToBoolean(A_1);
+			bool flag = Convert.ToBoolean(value);
 			this.value = flag;
 		}
 
@@ -562,11 +562,11 @@ public partial class IlTranslator
 			return (sbyte)this.value;
 		}
 
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
 			// Convert.ToChar accepts integer sources in range and one-character strings; other
 			// strings throw FormatException.
-			char c = Convert.ToChar(A_1);
+			char c = Convert.ToChar(value);
 			this.value = c;
 		}
 
@@ -640,9 +640,9 @@ public partial class IlTranslator
 			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
-			byte b = Convert.ToByte(A_1);
+			byte b = Convert.ToByte(value);
 			this.value = b;
 		}
 
@@ -729,9 +729,9 @@ public partial class IlTranslator
 			return this.value;
 		}
 
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
-			sbyte b = Convert.ToSByte(A_1);
+			sbyte b = Convert.ToSByte(value);
 			this.value = b;
 		}
 	}
@@ -772,9 +772,9 @@ public partial class IlTranslator
 			return new IlTranslator.Int32Value(this.ToInt32());
 		}
 
-		public override void SetValueObject(object A_1)
+		public override void SetValueObject(object value)
 		{
-			uint num = Convert.ToUInt32(A_1);
+			uint num = Convert.ToUInt32(value);
 			this.value = num;
 		}
 
