@@ -12,32 +12,32 @@ public partial class CallDispatcher
 	{
 		// Operands come off in reverse, so the first pop is the right operand and the second is
 		// the left.
-		CallDispatcher.StackValue ca = this.Stack.RemoveLast();
-		CallDispatcher.StackValue ca2 = this.Stack.RemoveLast();
+		CallDispatcher.StackValue right = this.Stack.RemoveLast();
+		CallDispatcher.StackValue left = this.Stack.RemoveLast();
 		byte flags = this.Reader.ReadByte();
 		// Flag bits are read from the instruction byte: bit 32 is passed as the last argument to
 		// the operation, bit 8 as the one before it.
-		bool flag2 = (flags & 32) != 0;
-		bool flag = (flags & 8) != 0;
+		bool isUnsigned = (flags & 32) != 0;
+		bool checkOverflow = (flags & 8) != 0;
 		// Both operands are brought to a common type code first; combinations with no case throw
 		// InvalidOperationException.
-		switch (CommonTypeCode(ca, ca2))
+		switch (CommonTypeCode(right, left))
 		{
 		case TypeCode.Int32:
-			this.Stack.Add(CallDispatcher.BinaryFactory.AddInt32(ca, ca2, flag, flag2));
+			this.Stack.Add(CallDispatcher.BinaryFactory.AddInt32(right, left, checkOverflow, isUnsigned));
 			return;
 		case TypeCode.Int64:
-			this.Stack.Add(CallDispatcher.ComparisonOp.AddInt64(ca, ca2, flag, flag2));
+			this.Stack.Add(CallDispatcher.ComparisonOp.AddInt64(right, left, checkOverflow, isUnsigned));
 			return;
 		case TypeCode.Single:
-			this.Stack.Add(CallDispatcher.SingleValue.Add(ca, ca2, flag, flag2));
+			this.Stack.Add(CallDispatcher.SingleValue.Add(right, left, checkOverflow, isUnsigned));
 			return;
 		case TypeCode.Double:
-			this.Stack.Add(CallDispatcher.ArithmeticOp.Add(ca, ca2, flag, flag2));
+			this.Stack.Add(CallDispatcher.ArithmeticOp.Add(right, left, checkOverflow, isUnsigned));
 			return;
 		case TypeCode.UInt32:
 		case TypeCode.UInt64:
-			this.Stack.Add(CallDispatcher.Comparer.AddOffset(ca, ca2, flag, flag2));
+			this.Stack.Add(CallDispatcher.Comparer.AddOffset(right, left, checkOverflow, isUnsigned));
 			return;
 		}
 		throw new InvalidOperationException();
@@ -50,30 +50,30 @@ public partial class CallDispatcher
 
 	private void ApplyConversion()
 	{
-		CallDispatcher.StackValue ca = this.Stack.RemoveLast();
-		CallDispatcher.StackValue ca2 = this.Stack.RemoveLast();
-		bool flag = (this.Reader.ReadByte() & 32) != 0;
+		CallDispatcher.StackValue right = this.Stack.RemoveLast();
+		CallDispatcher.StackValue left = this.Stack.RemoveLast();
+		bool isUnsigned = (this.Reader.ReadByte() & 32) != 0;
 		// The operands are passed in push order, left then right.
-		switch (CommonTypeCode(ca2, ca))
+		switch (CommonTypeCode(left, right))
 		{
 		case TypeCode.Object:
-			this.Stack.Add(CallDispatcher.NullValue.CompareValues(ca2, ca));
+			this.Stack.Add(CallDispatcher.NullValue.CompareValues(left, right));
 			return;
 		case TypeCode.Int32:
-			this.Stack.Add(CallDispatcher.BinaryFactory.SelectInt32(ca2, ca, flag));
+			this.Stack.Add(CallDispatcher.BinaryFactory.SelectInt32(left, right, isUnsigned));
 			return;
 		case TypeCode.Int64:
-			this.Stack.Add(CallDispatcher.ComparisonOp.SelectInt64(ca2, ca, flag));
+			this.Stack.Add(CallDispatcher.ComparisonOp.SelectInt64(left, right, isUnsigned));
 			return;
 		case TypeCode.Single:
-			this.Stack.Add(CallDispatcher.SingleValue.Compare(ca2, ca, flag));
+			this.Stack.Add(CallDispatcher.SingleValue.Compare(left, right, isUnsigned));
 			return;
 		case TypeCode.Double:
-			this.Stack.Add(CallDispatcher.ArithmeticOp.Compare(ca2, ca, flag));
+			this.Stack.Add(CallDispatcher.ArithmeticOp.Compare(left, right, isUnsigned));
 			return;
 		case TypeCode.UInt32:
 		case TypeCode.UInt64:
-			this.Stack.Add(CallDispatcher.Comparer.Merge(ca2, ca, flag));
+			this.Stack.Add(CallDispatcher.Comparer.Merge(left, right, isUnsigned));
 			return;
 		}
 		throw new InvalidOperationException();
@@ -97,43 +97,43 @@ public partial class CallDispatcher
 	private void CreateUninitializedValue()
 	{
 		Type type = this.GetCachedType(this.Reader.ReadInt32());
-		CallDispatcher.StackValue ca = this.Stack.RemoveLast();
-		object obj = null;
-		bool flag = type.IsValueType;
+		CallDispatcher.StackValue target = this.Stack.RemoveLast();
+		object value = null;
+		bool isValueType = type.IsValueType;
 		// Non-nullable value types get a zeroed instance without running a constructor; reference
 		// and Nullable types are assigned null.
-		if (flag)
+		if (isValueType)
 		{
 			Type underlyingType = Nullable.GetUnderlyingType(type);
 			if (underlyingType == null)
 			{
-				obj = FormatterServices.GetUninitializedObject(type);
+				value = FormatterServices.GetUninitializedObject(type);
 			}
 		}
-		ca.Assign(obj);
+		target.Assign(value);
 	}
 
 	private void CheckedCast()
 	{
 		Type type = this.GetCachedType(this.Reader.ReadInt32());
-		CallDispatcher.StackValue ca = this.Stack.RemoveLast();
-		if (!this.IsValueAssignable(ca.GetRawValue(), type))
+		CallDispatcher.StackValue value = this.Stack.RemoveLast();
+		if (!this.IsValueAssignable(value.GetRawValue(), type))
 		{
 			throw new InvalidCastException();
 		}
-		this.Stack.Add(ca);
+		this.Stack.Add(value);
 	}
 
 	private void ApplyTypeCast()
 	{
-		CallDispatcher.StackValue ca = this.Stack.RemoveLast();
-		this.Stack.Add(this.ConvertValue(ca, ca.GetValueType()));
+		CallDispatcher.StackValue value = this.Stack.RemoveLast();
+		this.Stack.Add(this.ConvertValue(value, value.GetValueType()));
 	}
 
-	public object ExecuteDispatch(object[] d, int e)
+	public object ExecuteDispatch(object[] arguments, int startOffset)
 	{
-		this.Reader.WriteInt(e);
-		this.Stack.Add(new CallDispatcher.ArgumentArray(d));
+		this.Reader.WriteInt(startOffset);
+		this.Stack.Add(new CallDispatcher.ArgumentArray(arguments));
 		object result;
 		try
 		{
@@ -178,30 +178,30 @@ public partial class CallDispatcher
 		return result;
 	}
 
-	private FieldInfo GetCachedField(int d)
+	private FieldInfo GetCachedField(int token)
 	{
-		object obj;
-		bool flag = false;
+		object cached;
+		bool lockTaken = false;
 		FieldInfo result;
 		try
 		{
 			// Fields and types share one token cache, keyed by metadata token, so every lookup and
 			// insert happens under the same lock.
-			Monitor.Enter(CallDispatcher.Constants, ref flag);
-			if (!CallDispatcher.Constants.TryGetValue(d, out obj))
+			Monitor.Enter(CallDispatcher.Constants, ref lockTaken);
+			if (!CallDispatcher.Constants.TryGetValue(token, out cached))
 			{
-				FieldInfo fieldInfo = CallDispatcher.CurrentModule.ResolveField(d);
-				CallDispatcher.Constants.Add(d, fieldInfo);
+				FieldInfo fieldInfo = CallDispatcher.CurrentModule.ResolveField(token);
+				CallDispatcher.Constants.Add(token, fieldInfo);
 				result = fieldInfo;
 			}
 			else
 			{
-				result = (FieldInfo)obj;
+				result = (FieldInfo)cached;
 			}
 		}
 		finally
 		{
-			if (flag)
+			if (lockTaken)
 			{
 				Monitor.Exit(CallDispatcher.Constants);
 			}
@@ -216,40 +216,40 @@ public partial class CallDispatcher
 
 	private void StoreValue()
 	{
-		CallDispatcher.StackValue ca = this.Stack.RemoveLast();
-		CallDispatcher.StackValue ca2 = this.Stack.RemoveLast();
+		CallDispatcher.StackValue target = this.Stack.RemoveLast();
+		CallDispatcher.StackValue source = this.Stack.RemoveLast();
 		// The popped source value is converted to the target's type before it is stored.
-		ca.Assign(this.ConvertValue(ca2, ca.GetValueType()).GetRawValue());
+		target.Assign(this.ConvertValue(source, target.GetValueType()).GetRawValue());
 	}
 
 	private void ResolveMemberHandle()
 	{
-		int num = this.Reader.ReadInt32();
+		int token = this.Reader.ReadInt32();
 		// The top byte of a metadata token is its table kind; it decides whether a type, field or
 		// method handle is resolved.
-		switch (num >> 24)
+		switch (token >> 24)
 		{
 		case 1:
 		case 2:
 		case 27:
-			this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveTypeHandle(num)));
+			this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveTypeHandle(token)));
 			return;
 		case 4:
-			this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveFieldHandle(num)));
+			this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveFieldHandle(token)));
 			return;
 		case 6:
 		case 43:
-			this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveMethodHandle(num)));
+			this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveMethodHandle(token)));
 			return;
 		case 10:
 			// This token kind can name either a method or a field, so the cached member is checked
 			// to pick the matching handle.
-			if (ResolveCachedMember(num).IsPrimitive)
+			if (ResolveCachedMember(token).IsPrimitive)
 			{
-				this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveMethodHandle(num)));
+				this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveMethodHandle(token)));
 				return;
 			}
-			this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveFieldHandle(num)));
+			this.Stack.Add(new CallDispatcher.FieldCopier(CallDispatcher.CurrentModule.ModuleHandle.ResolveFieldHandle(token)));
 			return;
 		}
 		throw new InvalidOperationException();
@@ -258,8 +258,8 @@ public partial class CallDispatcher
 	private void PushFieldReference()
 	{
 		FieldInfo field = this.GetCachedField(this.Reader.ReadInt32());
-		CallDispatcher.StackValue ca = this.Stack.RemoveLast();
-		this.Stack.Add(new CallDispatcher.FieldAccessor(field, ca));
+		CallDispatcher.StackValue instance = this.Stack.RemoveLast();
+		this.Stack.Add(new CallDispatcher.FieldAccessor(field, instance));
 	}
 
 	static CallDispatcher()
@@ -282,46 +282,46 @@ public partial class CallDispatcher
 	{
 		// The slot index is a 16-bit operand, and a copy is pushed so later stores don't change
 		// the stored slot.
-		CallDispatcher.StackValue ca = this.Stack.GetAt(this.Reader.ReadInt16());
-		this.Stack.Add(ca.Copy());
+		CallDispatcher.StackValue slot = this.Stack.GetAt(this.Reader.ReadInt16());
+		this.Stack.Add(slot.Copy());
 	}
 
 	private void PushArrayInit()
 	{
-		CallDispatcher.StackValue ca = this.Stack.RemoveLast();
+		CallDispatcher.StackValue index = this.Stack.RemoveLast();
 		// A non-array value below the index makes element access throw ArgumentException.
 		Array array = this.Stack.RemoveLast().GetRawValue() as Array;
 		if (array == null)
 		{
 			throw new ArgumentException();
 		}
-		this.Stack.Add(new CallDispatcher.ArrayElementAccessor(array, ca.ToInt32()));
+		this.Stack.Add(new CallDispatcher.ArrayElementAccessor(array, index.ToInt32()));
 	}
 
-	private Type GetCachedType(int d)
+	private Type GetCachedType(int token)
 	{
-		object obj;
-		bool flag = false;
+		object cached;
+		bool lockTaken = false;
 		Type type;
 		try
 		{
-			Monitor.Enter(CallDispatcher.Constants, ref flag);
+			Monitor.Enter(CallDispatcher.Constants, ref lockTaken);
 			Type type2;
-			if (CallDispatcher.Constants.TryGetValue(d, out obj))
+			if (CallDispatcher.Constants.TryGetValue(token, out cached))
 			{
-				type2 = (Type)obj;
+				type2 = (Type)cached;
 			}
 			else
 			{
-				Type type3 = CallDispatcher.CurrentModule.ResolveType(d);
-				CallDispatcher.Constants.Add(d, type3);
-				type2 = type3;
+				Type resolved = CallDispatcher.CurrentModule.ResolveType(token);
+				CallDispatcher.Constants.Add(token, resolved);
+				type2 = resolved;
 			}
 			type = type2;
 		}
 		finally
 		{
-			if (flag)
+			if (lockTaken)
 			{
 				Monitor.Exit(CallDispatcher.Constants);
 			}
