@@ -14,7 +14,7 @@ public partial class ValueOps {
 			return Convert.ToString(obj);
 		}
 
-		public virtual object ConvertToType(Type d, bool e) {
+		public virtual object ConvertToType(Type targetType, bool asUnsigned) {
 			throw new InvalidOperationException();
 		}
 
@@ -22,8 +22,8 @@ public partial class ValueOps {
 			return Convert.ToSByte(GetValue());
 		}
 
-		public virtual void AssignField(FieldInfo d, object e) {
-			d.SetValue(GetValue(), e);
+		public virtual void AssignField(FieldInfo field, object value) {
+			field.SetValue(GetValue(), value);
 		}
 
 		public virtual byte ToByte() {
@@ -83,24 +83,24 @@ public partial class ValueOps {
 		}
 
 		/// <summary>
-		/// When e is set, the 32 bits are read as unsigned before narrowing, and overflow checks
-		/// apply against that reading. For example, -1 with e set and target Int32 becomes
+		/// When asUnsigned is set, the 32 bits are read as unsigned before narrowing, and overflow checks
+		/// apply against that reading. For example, -1 with asUnsigned set and target Int32 becomes
 		/// 4294967295 and throws OverflowException.
 		/// </summary>
-		public override object ConvertToType(Type d, bool e) {
-			if (d == typeof(IntPtr)) {
+		public override object ConvertToType(Type targetType, bool asUnsigned) {
+			if (targetType == typeof(IntPtr)) {
 				if (IntPtr.Size == 4) {
-					return new IntPtr(e ? checked((int)(uint)intValue) : intValue);
+					return new IntPtr(asUnsigned ? checked((int)(uint)intValue) : intValue);
 				}
-				// On a 64-bit process, e zero-extends the value, so -1 becomes 4294967295 instead
+				// On a 64-bit process, asUnsigned zero-extends the value, so -1 becomes 4294967295 instead
 				// of -1.
-				return new IntPtr((!e) ? intValue : ((uint)intValue));
+				return new IntPtr((!asUnsigned) ? intValue : ((uint)intValue));
 			}
-			if (d == typeof(UIntPtr)) {
+			if (targetType == typeof(UIntPtr)) {
 				uint value;
-				// Here e skips the range check. Without e, a negative value throws
+				// Here asUnsigned skips the range check. Without it, a negative value throws
 				// OverflowException.
-				if (e) {
+				if (asUnsigned) {
 					value = (uint)intValue;
 				}
 				else {
@@ -109,9 +109,9 @@ public partial class ValueOps {
 				return new UIntPtr(value);
 			}
 			// Targets not listed below throw ArgumentException.
-			switch (Type.GetTypeCode(d)) {
+			switch (Type.GetTypeCode(targetType)) {
 			case TypeCode.SByte:
-				if (e) {
+				if (asUnsigned) {
 					checked {
 						return (sbyte)(uint)intValue;
 					}
@@ -119,47 +119,47 @@ public partial class ValueOps {
 				return checked((sbyte)intValue);
 			case TypeCode.Int16:
 				checked {
-					if (e) {
+					if (asUnsigned) {
 						return (short)(uint)intValue;
 					}
 					return (short)intValue;
 				}
 			case TypeCode.Int32:
-				if (!e) {
+				if (!asUnsigned) {
 					return intValue;
 				}
 				return checked((int)(uint)intValue);
 			case TypeCode.Int64:
-				if (!e) {
+				if (!asUnsigned) {
 					return (long)intValue;
 				}
 				return (long)(uint)intValue;
 			case TypeCode.Byte:
 				checked {
-					if (e) {
+					if (asUnsigned) {
 						return (byte)(uint)intValue;
 					}
 					return (byte)intValue;
 				}
 			case TypeCode.UInt16:
 				checked {
-					if (e) {
+					if (asUnsigned) {
 						return (ushort)(uint)intValue;
 					}
 					return (ushort)intValue;
 				}
 			case TypeCode.UInt32:
-				if (!e) {
+				if (!asUnsigned) {
 					return checked((uint)intValue);
 				}
 				return (uint)intValue;
 			case TypeCode.UInt64:
-				if (!e) {
+				if (!asUnsigned) {
 					return checked((ulong)intValue);
 				}
 				return (ulong)(uint)intValue;
 			case TypeCode.Double:
-				if (!e) {
+				if (!asUnsigned) {
 					return (double)intValue;
 				}
 				return (double)(uint)intValue;
@@ -179,8 +179,8 @@ public partial class ValueOps {
 			return intValue;
 		}
 
-		public static StackValue BitwiseAnd(StackValue f, StackValue s) {
-			return new Int32Value(f.AsInt32() & s.AsInt32());
+		public static StackValue BitwiseAnd(StackValue left, StackValue right) {
+			return new Int32Value(left.AsInt32() & right.AsInt32());
 		}
 
 		public override sbyte ToSByte() {
@@ -192,22 +192,22 @@ public partial class ValueOps {
 		}
 
 		/// <summary>
-		/// The shift count is masked to its low five bits, so a count of 33 shifts by 1. Flag
+		/// The shift count is masked to its low five bits, so a count of 33 shifts by 1. isUnsigned
 		/// selects a logical shift that fills with zeros; otherwise the shift copies the sign bit.
 		/// </summary>
-		public static StackValue ShiftRight(StackValue left, StackValue right, bool flag) {
-			int num;
-			if (flag) {
-				num = (int)(left.AsUInt32() >> (right.AsInt32() & 0x1F));
+		public static StackValue ShiftRight(StackValue left, StackValue right, bool isUnsigned) {
+			int result;
+			if (isUnsigned) {
+				result = (int)(left.AsUInt32() >> (right.AsInt32() & 0x1F));
 			}
 			else {
-				num = left.AsInt32() >> (right.AsInt32() & 0x1F);
+				result = left.AsInt32() >> (right.AsInt32() & 0x1F);
 			}
-			return new Int32Value(num);
+			return new Int32Value(result);
 		}
 
-		public override void SetValue(object d) {
-			intValue = Convert.ToInt32(d);
+		public override void SetValue(object value) {
+			intValue = Convert.ToInt32(value);
 		}
 
 		public override byte ToByte() {
@@ -250,144 +250,144 @@ public partial class ValueOps {
 		}
 
 		/// <summary>
-		/// Flag selects an unsigned comparison. The result is 32 when equal, 64 when left is
-		/// greater and 4 when left is less. With flag set, -1 (0xFFFFFFFF) compares greater than 1;
+		/// isUnsigned selects an unsigned comparison. The result is 32 when equal, 64 when left is
+		/// greater and 4 when left is less. With isUnsigned set, -1 (0xFFFFFFFF) compares greater than 1;
 		/// without it, it compares less.
 		/// </summary>
-		public static StackValue CompareUnsigned(StackValue left, StackValue right, bool flag) {
-			int num;
-			if (flag) {
-				uint num2 = left.AsUInt32();
-				uint num3 = right.AsUInt32();
-				if (num2 == num3) {
-					num = 32;
+		public static StackValue CompareUnsigned(StackValue left, StackValue right, bool isUnsigned) {
+			int result;
+			if (isUnsigned) {
+				uint leftValue = left.AsUInt32();
+				uint rightValue = right.AsUInt32();
+				if (leftValue == rightValue) {
+					result = 32;
 				}
-				else if (num2 > num3) {
-					num = 64;
+				else if (leftValue > rightValue) {
+					result = 64;
 				}
 				else {
-					num = 4;
+					result = 4;
 				}
 			}
 			else {
-				int num4 = left.AsInt32();
-				int num5 = right.AsInt32();
-				if (num4 == num5) {
-					num = 32;
+				int leftValue = left.AsInt32();
+				int rightValue = right.AsInt32();
+				if (leftValue == rightValue) {
+					result = 32;
 				}
-				else if (num4 > num5) {
-					num = 64;
+				else if (leftValue > rightValue) {
+					result = 64;
 				}
 				else {
-					num = 4;
+					result = 4;
 				}
 			}
-			return new Int32Value(num);
+			return new Int32Value(result);
 		}
 
 		public override long ToInt64() {
 			return intValue;
 		}
 
-		public static StackValue Negate(StackValue d) {
-			return new Int32Value(-d.AsInt32());
+		public static StackValue Negate(StackValue value) {
+			return new Int32Value(-value.AsInt32());
 		}
 
 		/// <summary>
 		/// A zero divisor throws DivideByZeroException on both paths. On the signed path,
-		/// int.MinValue / -1 throws OverflowException. With flag set, both operands are divided as
+		/// int.MinValue / -1 throws OverflowException. With isUnsigned set, both operands are divided as
 		/// unsigned values and the bits are stored back as an int.
 		/// </summary>
-		public static StackValue Divide(StackValue left, StackValue right, bool flag) {
-			if (flag) {
+		public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned) {
+			if (isUnsigned) {
 				return new Int32Value((int)(left.AsUInt32() / right.AsUInt32()));
 			}
 			StackValue left2 = left;
-			int num = left2.AsInt32();
+			int dividend = left2.AsInt32();
 			StackValue right2 = right;
-			int right3 = right2.AsInt32();
-			return new Int32Value(num / right3);
+			int divisor = right2.AsInt32();
+			return new Int32Value(dividend / divisor);
 		}
 
 		public static StackValue ShiftLeft(StackValue left, StackValue right) {
 			StackValue left2 = left;
-			int num = left2.AsInt32();
-			int num2 = 0x1F;
+			int value = left2.AsInt32();
+			int mask = 0x1F;
 			StackValue right2 = right;
-			int num3 = right2.AsInt32();
-			int right3 = num2 & num3;
-			return new Int32Value(num << right3);
+			int shift = right2.AsInt32();
+			int maskedShift = mask & shift;
+			return new Int32Value(value << maskedShift);
 		}
 
 		/// <summary>
-		/// Flag2 treats both operands as unsigned, and flag makes overflow throw. With both set,
+		/// isUnsigned treats both operands as unsigned, and checkOverflow makes overflow throw. With both set,
 		/// 0xFFFFFFFF + 1 throws, while the unchecked form wraps to 0.
 		/// </summary>
-		public static StackValue Add(StackValue left, StackValue right, bool flag, bool flag2) {
-			int num;
-			if (flag2) {
-				uint num2 = left.AsUInt32();
-				uint num3 = right.AsUInt32();
-				if (flag) {
+		public static StackValue Add(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned) {
+			int result;
+			if (isUnsigned) {
+				uint leftValue = left.AsUInt32();
+				uint rightValue = right.AsUInt32();
+				if (checkOverflow) {
 					// The cast back to int sits outside the checked block, so a valid unsigned sum
 					// above int.MaxValue is stored as its bit pattern and does not throw.
-					num = (int)checked(num2 + num3);
+					result = (int)checked(leftValue + rightValue);
 				}
 				else {
-					num = (int)(num2 + num3);
+					result = (int)(leftValue + rightValue);
 				}
 			}
 			else {
 				StackValue left2 = left;
-				int num4 = left2.AsInt32();
+				int leftValue = left2.AsInt32();
 				StackValue right2 = right;
-				int right3 = right2.AsInt32();
-				if (flag) {
-					num = checked(num4 + right3);
+				int rightValue = right2.AsInt32();
+				if (checkOverflow) {
+					result = checked(leftValue + rightValue);
 				}
 				else {
-					num = num4 + right3;
+					result = leftValue + rightValue;
 				}
 			}
-			return new Int32Value(num);
+			return new Int32Value(result);
 		}
 
 		public static StackValue BitwiseXor(StackValue left, StackValue right) {
-			int num = left.AsInt32();
+			int leftValue = left.AsInt32();
 			StackValue right2 = right;
-			int right3 = right2.AsInt32();
-			return new Int32Value(num ^ right3);
+			int rightValue = right2.AsInt32();
+			return new Int32Value(leftValue ^ rightValue);
 		}
 
 		/// <summary>
-		/// Uses the same flag meanings as Add. With flag2 and flag both set, 0 - 1 throws instead
+		/// Uses the same flag meanings as Add. With isUnsigned and checkOverflow both set, 0 - 1 throws instead
 		/// of wrapping.
 		/// </summary>
-		public static StackValue Subtract(StackValue left, StackValue right, bool flag, bool flag2) {
-			int num;
-			if (flag2) {
-				uint num2 = left.AsUInt32();
-				uint num3 = right.AsUInt32();
-				if (flag) {
-					num = (int)checked(num2 - num3);
+		public static StackValue Subtract(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned) {
+			int result;
+			if (isUnsigned) {
+				uint leftValue = left.AsUInt32();
+				uint rightValue = right.AsUInt32();
+				if (checkOverflow) {
+					result = (int)checked(leftValue - rightValue);
 				}
 				else {
-					num = (int)(num2 - num3);
+					result = (int)(leftValue - rightValue);
 				}
 			}
 			else {
 				StackValue left2 = left;
-				int num4 = left2.AsInt32();
+				int leftValue = left2.AsInt32();
 				StackValue right2 = right;
-				int right3 = right2.AsInt32();
-				if (flag) {
-					num = checked(num4 - right3);
+				int rightValue = right2.AsInt32();
+				if (checkOverflow) {
+					result = checked(leftValue - rightValue);
 				}
 				else {
-					num = num4 - right3;
+					result = leftValue - rightValue;
 				}
 			}
-			return new Int32Value(num);
+			return new Int32Value(result);
 		}
 
 		public override ushort AsUInt16() {
@@ -398,8 +398,8 @@ public partial class ValueOps {
 			return new IntPtr(intValue);
 		}
 
-		public static StackValue BitwiseNot(StackValue d) {
-			return new Int32Value(~d.AsInt32());
+		public static StackValue BitwiseNot(StackValue value) {
+			return new Int32Value(~value.AsInt32());
 		}
 
 		/// <summary>
@@ -414,33 +414,33 @@ public partial class ValueOps {
 		/// Uses the same flag meanings as Add. For example, 65536 * 65536 throws when checked and
 		/// gives 0 when unchecked.
 		/// </summary>
-		public static StackValue Multiply(StackValue left, StackValue right, bool flag, bool flag3) {
-			int num;
-			if (flag3) {
-				uint left2 = left.AsUInt32();
-				uint num2 = right.AsUInt32();
-				if (flag) {
-					num = (int)checked(left2 * num2);
+		public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned) {
+			int result;
+			if (isUnsigned) {
+				uint leftValue = left.AsUInt32();
+				uint rightValue = right.AsUInt32();
+				if (checkOverflow) {
+					result = (int)checked(leftValue * rightValue);
 				}
 				else {
-					num = (int)(left2 * num2);
+					result = (int)(leftValue * rightValue);
 				}
 			}
 			else {
 				StackValue left3 = left;
-				int num5 = left3.AsInt32();
+				int leftValue = left3.AsInt32();
 				StackValue right2 = right;
-				int num6 = right2.AsInt32();
-				int num7;
-				if (flag) {
-					num7 = checked(num5 * num6);
+				int rightValue = right2.AsInt32();
+				int product;
+				if (checkOverflow) {
+					product = checked(leftValue * rightValue);
 				}
 				else {
-					num7 = num5 * num6;
+					product = leftValue * rightValue;
 				}
-				num = num7;
+				result = product;
 			}
-			return new Int32Value(num);
+			return new Int32Value(result);
 		}
 
 		public override double ToDouble() {
@@ -451,15 +451,15 @@ public partial class ValueOps {
 		/// Uses the same operand and divisor rules as Divide. The signed remainder takes the sign
 		/// of the left operand, so -7 % 2 is -1.
 		/// </summary>
-		public static StackValue Remainder(StackValue left, StackValue right, bool flag) {
-			if (flag) {
-				uint num = left.AsUInt32();
-				uint num2 = right.AsUInt32();
-				return new Int32Value((int)(num % num2));
+		public static StackValue Remainder(StackValue left, StackValue right, bool isUnsigned) {
+			if (isUnsigned) {
+				uint unsignedLeft = left.AsUInt32();
+				uint unsignedRight = right.AsUInt32();
+				return new Int32Value((int)(unsignedLeft % unsignedRight));
 			}
-			int left2 = left.AsInt32();
-			int right2 = right.AsInt32();
-			return new Int32Value(left2 % right2);
+			int leftValue = left.AsInt32();
+			int rightValue = right.AsInt32();
+			return new Int32Value(leftValue % rightValue);
 		}
 	}
 
@@ -470,8 +470,8 @@ public partial class ValueOps {
 		/// Reads the operand through ToInt64, so any value type that overrides it can be inverted
 		/// into a 64-bit result.
 		/// </summary>
-		public static StackValue BitwiseNot(StackValue d) {
-			return new BranchOperands(~d.ToInt64());
+		public static StackValue BitwiseNot(StackValue value) {
+			return new BranchOperands(~value.ToInt64());
 		}
 
 		public override sbyte ToSByte() {
@@ -483,13 +483,13 @@ public partial class ValueOps {
 		}
 
 		public static StackValue BitwiseXor(StackValue left, StackValue right) {
-			long num = left.ToInt64();
-			long num2 = right.ToInt64();
-			return new BranchOperands(num ^ num2);
+			long leftValue = left.ToInt64();
+			long rightValue = right.ToInt64();
+			return new BranchOperands(leftValue ^ rightValue);
 		}
 
-		public override void SetValue(object d) {
-			longValue = Convert.ToInt64(d);
+		public override void SetValue(object value) {
+			longValue = Convert.ToInt64(value);
 		}
 
 		public override object GetValue() {
@@ -497,32 +497,32 @@ public partial class ValueOps {
 		}
 
 		/// <summary>
-		/// Flag2 multiplies the 64-bit patterns as unsigned values, and flag1 makes overflow throw.
+		/// isUnsigned multiplies the 64-bit patterns as unsigned values, and checkOverflow makes overflow throw.
 		/// The product is stored back as a long bit pattern.
 		/// </summary>
-		public static StackValue Multiply(StackValue left, StackValue right, bool flag1, bool flag2) {
-			long num;
-			if (flag2) {
-				ulong left2 = left.ToUInt64();
-				ulong num2 = right.ToUInt64();
-				if (flag1) {
-					num = (long)checked(left2 * num2);
+		public static StackValue Multiply(StackValue left, StackValue right, bool checkOverflow, bool isUnsigned) {
+			long result;
+			if (isUnsigned) {
+				ulong leftValue = left.ToUInt64();
+				ulong rightValue = right.ToUInt64();
+				if (checkOverflow) {
+					result = (long)checked(leftValue * rightValue);
 				}
 				else {
-					num = (long)(left2 * num2);
+					result = (long)(leftValue * rightValue);
 				}
 			}
 			else {
-				long num3 = left.ToInt64();
-				long num4 = right.ToInt64();
-				if (flag1) {
-					num = checked(num3 * num4);
+				long leftValue = left.ToInt64();
+				long rightValue = right.ToInt64();
+				if (checkOverflow) {
+					result = checked(leftValue * rightValue);
 				}
 				else {
-					num = num3 * num4;
+					result = leftValue * rightValue;
 				}
 			}
-			return new BranchOperands(num);
+			return new BranchOperands(result);
 		}
 
 		public override double ToDouble() {
