@@ -46,59 +46,59 @@ public partial class IlTranslator
 		// or null. A reference type takes null or any instance of it, as a cast does; other
 		// values fall through to a per-type-code cast, which also throws on mismatch.
 		Type targetType = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
-		object obj = this.stack.Pop().GetBoxedValue();
+		object value = this.stack.Pop().GetBoxedValue();
 		Type nullableOf = Nullable.GetUnderlyingType(targetType);
-		if (obj == null && targetType.IsValueType && nullableOf == null)
+		if (value == null && targetType.IsValueType && nullableOf == null)
 		{
 			throw new NullReferenceException();
 		}
-		if (targetType.IsValueType || obj == null || targetType.IsInstanceOfType(obj))
+		if (targetType.IsValueType || value == null || targetType.IsInstanceOfType(value))
 		{
-			if (targetType.IsValueType && obj != null && (nullableOf ?? targetType) != obj.GetType())
+			if (targetType.IsValueType && value != null && (nullableOf ?? targetType) != value.GetType())
 			{
 				throw new InvalidCastException();
 			}
-			this.stack.Add(this.CreateStackValue(obj, targetType));
+			this.stack.Add(this.CreateStackValue(value, targetType));
 			return;
 		}
 		TypeCode typeCode = Type.GetTypeCode(targetType);
 		switch (typeCode)
 		{
 		case TypeCode.Boolean:
-			this.stack.Add(new BoolValue((bool)obj));
+			this.stack.Add(new BoolValue((bool)value));
 			return;
 		case TypeCode.Char:
-			this.stack.Add(new CharValue((char)obj));
+			this.stack.Add(new CharValue((char)value));
 			return;
 		case TypeCode.SByte:
-			this.stack.Add(new SByteValue((sbyte)obj));
+			this.stack.Add(new SByteValue((sbyte)value));
 			return;
 		case TypeCode.Byte:
-			this.stack.Add(new ByteValue((byte)obj));
+			this.stack.Add(new ByteValue((byte)value));
 			return;
 		case TypeCode.Int16:
-			this.stack.Add(new Int16Value((short)obj));
+			this.stack.Add(new Int16Value((short)value));
 			return;
 		case TypeCode.UInt16:
-			this.stack.Add(new UInt16Value((ushort)obj));
+			this.stack.Add(new UInt16Value((ushort)value));
 			return;
 		case TypeCode.Int32:
-			this.stack.Add(new Int32Value((int)obj));
+			this.stack.Add(new Int32Value((int)value));
 			return;
 		case TypeCode.UInt32:
-			this.stack.Add(new UInt32Value((uint)obj));
+			this.stack.Add(new UInt32Value((uint)value));
 			return;
 		case TypeCode.Int64:
-			this.stack.Add(new Int64Value((long)obj));
+			this.stack.Add(new Int64Value((long)value));
 			return;
 		case TypeCode.UInt64:
-			this.stack.Add(new UInt64Value((ulong)obj));
+			this.stack.Add(new UInt64Value((ulong)value));
 			return;
 		case TypeCode.Single:
-			this.stack.Add(new SingleValue((float)obj));
+			this.stack.Add(new SingleValue((float)value));
 			return;
 		case TypeCode.Double:
-			this.stack.Add(new DoubleValue((double)obj));
+			this.stack.Add(new DoubleValue((double)value));
 			return;
 		default:
 			throw new InvalidCastException();
@@ -124,12 +124,12 @@ public partial class IlTranslator
 	private void EmitArrayFromObject()
 	{
 		StackValue index = this.stack.Pop();
-		Array array2 = this.stack.Pop().GetBoxedValue() as Array;
-		if (array2 == null)
+		Array array = this.stack.Pop().GetBoxedValue() as Array;
+		if (array == null)
 		{
 			throw new ArgumentException();
 		}
-		this.stack.Add(new ArrayAccess(array2, index.ToInt32()));
+		this.stack.Add(new ArrayAccess(array, index.ToInt32()));
 	}
 
 	private void ThrowException()
@@ -146,63 +146,63 @@ public partial class IlTranslator
 	private unsafe void EmitPointerLoad()
 	{
 		Type elementType = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
-		StackValue oar;
+		StackValue value;
 		// A null stays null; a boxed Pointer is unwrapped to its address, anything else is read as
 		// a native integer, then the element type is applied.
-		if (!(oar = this.stack.Pop()).IsNullValue())
+		if (!(value = this.stack.Pop()).IsNullValue())
 		{
-			object obj = oar.GetBoxedValue();
-			if (!(obj is Pointer))
+			object boxed = value.GetBoxedValue();
+			if (!(boxed is Pointer))
 			{
-				oar = new PointerValue(oar.ToIntPtr(), elementType);
+				value = new PointerValue(value.ToIntPtr(), elementType);
 			}
 			else
 			{
-				oar = new PointerValue(new IntPtr(Pointer.Unbox(oar.GetBoxedValue())), elementType);
+				value = new PointerValue(new IntPtr(Pointer.Unbox(value.GetBoxedValue())), elementType);
 			}
 		}
-		this.stack.Add(this.CreateStackValue(oar, elementType));
+		this.stack.Add(this.CreateStackValue(value, elementType));
 	}
 
 	private void EmitCheckedCast()
 	{
-		Type left = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
-		StackValue oar = this.stack.Pop();
+		Type targetType = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
+		StackValue value = this.stack.Pop();
 		// On success the original value is pushed back unchanged, not a converted copy.
-		if (!this.IsInstanceOfType(oar.GetBoxedValue(), left))
+		if (!this.IsInstanceOfType(value.GetBoxedValue(), targetType))
 		{
 			throw new InvalidCastException();
 		}
-		this.stack.Add(oar);
+		this.stack.Add(value);
 	}
 
 	private void EmitBinaryOp()
 	{
-		StackValue oar = this.stack.Pop();
-		StackValue other = this.stack.Pop();
+		StackValue right = this.stack.Pop();
+		StackValue left = this.stack.Pop();
 		byte flags = this.reader.ReadByte();
 		// Bit 0x40 and bit 0x20 of the flag byte are read independently, so both may be set at
 		// once.
-		bool forceUnordered = (flags & 0x40) != 0;
-		bool forceUnsigned = (flags & 0x20) != 0;
-		TypeCode typeCode = GetCommonTypeCode(oar, other);
+		bool asUnsigned = (flags & 0x40) != 0;
+		bool checkOverflow = (flags & 0x20) != 0;
+		TypeCode typeCode = GetCommonTypeCode(right, left);
 		switch (typeCode)
 		{
 		case TypeCode.Int32:
-			this.stack.Add(Int32Value.Add(oar, other, forceUnsigned, forceUnordered));
+			this.stack.Add(Int32Value.Add(right, left, checkOverflow, asUnsigned));
 			return;
 		case TypeCode.UInt32:
 		case TypeCode.UInt64:
-			this.stack.Add(CastFactory.AddValues(oar, other, forceUnsigned, forceUnordered));
+			this.stack.Add(CastFactory.AddValues(right, left, checkOverflow, asUnsigned));
 			return;
 		case TypeCode.Int64:
-			this.stack.Add(Int64Value.Add(oar, other, forceUnsigned, forceUnordered));
+			this.stack.Add(Int64Value.Add(right, left, checkOverflow, asUnsigned));
 			return;
 		case TypeCode.Single:
-			this.stack.Add(SingleValue.Add(oar, other, forceUnsigned, forceUnordered));
+			this.stack.Add(SingleValue.Add(right, left, checkOverflow, asUnsigned));
 			return;
 		case TypeCode.Double:
-			this.stack.Add(DoubleValue.Add(oar, other, forceUnsigned, forceUnordered));
+			this.stack.Add(DoubleValue.Add(right, left, checkOverflow, asUnsigned));
 			return;
 		default:
 			throw new InvalidOperationException();
@@ -222,44 +222,44 @@ public partial class IlTranslator
 	/// Cache is shared by every instance and thread, so each lookup and insert runs under the
 	/// dictionary's lock; a token resolves against the module only once.
 	/// </summary>
-	private Type ResolveTypeToken(int n)
+	private Type ResolveTypeToken(int token)
 	{
 		Dictionary<int, object> dictionary = IlTranslator.boxedConstants;
-		bool flag = false;
-		Monitor.Enter(dictionary, ref flag);
-		Type result2;
+		bool lockTaken = false;
+		Monitor.Enter(dictionary, ref lockTaken);
+		Type result;
 		try
 		{
-			object obj;
-			Type ty;
-			if (!IlTranslator.boxedConstants.TryGetValue(n, out obj))
+			object cached;
+			Type resolved;
+			if (!IlTranslator.boxedConstants.TryGetValue(token, out cached))
 			{
 				Module module = IlTranslator.module;
-				int metadataToken = n;
-				ty = module.ResolveType(metadataToken);
-				IlTranslator.boxedConstants.Add(n, ty);
-				result2 = ty;
+				int metadataToken = token;
+				resolved = module.ResolveType(metadataToken);
+				IlTranslator.boxedConstants.Add(token, resolved);
+				result = resolved;
 			}
 			else
 			{
-				result2 = (Type)obj;
+				result = (Type)cached;
 			}
 		}
 		finally
 		{
-			if (flag)
+			if (lockTaken)
 			{
 				Monitor.Exit(dictionary);
 			}
 		}
-		return result2;
+		return result;
 	}
 
 	private void EmitArrayStore()
 	{
 		Type type = this.ResolveTypeToken(this.reader.ReadIntAtOffset());
-		StackValue oar = this.stack.Pop();
-		StackValue oar2 = this.stack.Pop();
+		StackValue value = this.stack.Pop();
+		StackValue index = this.stack.Pop();
 		// Pop order is value, then index, then array, the reverse of push order.
 		Array array = this.stack.Pop().GetBoxedValue() as Array;
 		Array array2 = array;
@@ -270,9 +270,9 @@ public partial class IlTranslator
 		Array array3 = array2;
 		// Converts twice: first to the token's type, then to the array's actual element type, so
 		// SetValue receives a matching boxed object.
-		StackValue converted = this.CreateStackValue(oar, type);
+		StackValue converted = this.CreateStackValue(value, type);
 		Type elementType = array2.GetType().GetElementType();
-		array3.SetValue(this.CreateStackValue(converted, elementType).GetBoxedValue(), oar2.ToInt32());
+		array3.SetValue(this.CreateStackValue(converted, elementType).GetBoxedValue(), index.ToInt32());
 	}
 
 	private void EmitUnbox()
