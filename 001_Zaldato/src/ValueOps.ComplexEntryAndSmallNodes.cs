@@ -14,17 +14,17 @@ public partial class ValueOps
 				// one.
 				first = left.Self();
 			}
-			double num = first.ToDouble();
+			double leftValue = first.ToDouble();
 			StackValue second = right;
 			if (unsignedOperands)
 			{
 				second = right.Self();
 			}
-			double num2 = second.ToDouble();
+			double rightValue = second.ToDouble();
 			// Plain double addition, so overflowCheck has no effect here: an overflow gives
 			// infinity instead of an exception.
-			double num3 = num + num2;
-			return new ComplexEntry(num3);
+			double sum = leftValue + rightValue;
+			return new ComplexEntry(sum);
 		}
 		public override long ToInt64()
 		{
@@ -63,8 +63,8 @@ public partial class ValueOps
 		public static StackValue Negate(StackValue operand)
 		{
 			// Negation flips the sign bit, so 0.0 becomes -0.0 and NaN stays NaN.
-			double d2 = operand.ToDouble();
-			return new ComplexEntry(-d2);
+			double value = operand.ToDouble();
+			return new ComplexEntry(-value);
 		}
 		public override byte ToByte()
 		{
@@ -77,7 +77,7 @@ public partial class ValueOps
 			{
 				first = first.Self();
 			}
-			double num = first.ToDouble();
+			double dividend = first.ToDouble();
 			StackValue second;
 			if (!unsignedOperands)
 			{
@@ -87,11 +87,11 @@ public partial class ValueOps
 			{
 				second = right.Self();
 			}
-			double num2 = second.ToDouble();
+			double divisor = second.ToDouble();
 			// Floating division never throws on zero: 1.0 / 0.0 gives positive infinity and 0.0 /
 			// 0.0 gives NaN.
-			double d2 = num / num2;
-			return new ComplexEntry(d2);
+			double quotient = dividend / divisor;
+			return new ComplexEntry(quotient);
 		}
 		public override bool ToBoolean()
 		{
@@ -155,7 +155,7 @@ public partial class ValueOps
 			{
 				first = left.Self();
 			}
-			double num = first.ToDouble();
+			double leftValue = first.ToDouble();
 			StackValue second;
 			if (!unsignedOperands)
 			{
@@ -165,9 +165,9 @@ public partial class ValueOps
 			{
 				second = right.Self();
 			}
-			double num2 = second.ToDouble();
+			double rightValue = second.ToDouble();
 			// Like Add, this ignores overflowCheck; 1e200 * 1e200 gives positive infinity.
-			double result = num * num2;
+			double result = leftValue * rightValue;
 			return new ComplexEntry(result);
 		}
 		public ComplexEntry(double value)
@@ -650,17 +650,17 @@ public partial class ValueOps
 		}
 		public static StackValue Compare(StackValue left, StackValue right)
 		{
-			object obj = left.GetValue();
-			object obj2 = right.GetValue();
+			object leftValue = left.GetValue();
+			object rightValue = right.GetValue();
 			int result;
 			// Reference comparison: two boxed values that are equal but separate objects are not
 			// equal here, while two nulls are. The result codes 32, 4 and 64 are the contract with
 			// the caller and must not be renumbered.
-			if (obj == obj2)
+			if (leftValue == rightValue)
 			{
 				result = 32;
 			}
-			else if (obj2 != null)
+			else if (rightValue != null)
 			{
 				result = 4;
 			}
