@@ -26,36 +26,36 @@ public partial class Accessors
 		    // On 32-bit, 0xFFFFFFFF + 1 wraps to 0 unless isChecked, which throws
 		    // OverflowException; the sum is then reinterpreted as int so IntPtr accepts values
 		    // above int.MaxValue.
-		    uint d2 = left.ToUInt32();
-		    uint e2 = right.ToUInt32();
-		    uint num = isChecked ? checked(d2 + e2) : (d2 + e2);
-		    int value = (int)num;
+		    uint leftValue = left.ToUInt32();
+		    uint rightValue = right.ToUInt32();
+		    uint sum = isChecked ? checked(leftValue + rightValue) : (leftValue + rightValue);
+		    int value = (int)sum;
 		    // The result is re-boxed with the pointer's own type, so the sum keeps the pointer
 		    // type whichever side held it.
 		    return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(value).ToPointer(), pointer.ToType()), pointer.ToType());
 		}
 		else
 		{
-		    int d2 = left.ToInt32();
-		    int e2 = right.ToInt32();
-		    int value = isChecked ? checked(d2 + e2) : (d2 + e2);
+		    int leftValue = left.ToInt32();
+		    int rightValue = right.ToInt32();
+		    int value = isChecked ? checked(leftValue + rightValue) : (leftValue + rightValue);
 		    return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(value).ToPointer(), pointer.ToType()), pointer.ToType());
 		}
 	    default:
 		if (isUnsigned)
 		{
-		    ulong d2 = left.ToUInt64();
-		    ulong e2 = right.ToUInt64();
-		    ulong num = isChecked ? checked(d2 + e2) : (d2 + e2);
+		    ulong leftValue = left.ToUInt64();
+		    ulong rightValue = right.ToUInt64();
+		    ulong sum = isChecked ? checked(leftValue + rightValue) : (leftValue + rightValue);
 		    // Reinterprets the unsigned sum as long so IntPtr can carry it; 0xFFFFFFFFFFFFFFFF
 		    // becomes -1 with the same bits.
-		    long value = (long)num;
+		    long value = (long)sum;
 		    return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(value).ToPointer(), pointer.ToType()), pointer.ToType());
 		}
-		long d3 = left.ToInt64();
-		long e3 = right.ToInt64();
-		long num2 = (isChecked ? checked(d3 + e3) : (d3 + e3));
-		long value2 = num2;
+		long signedLeft = left.ToInt64();
+		long signedRight = right.ToInt64();
+		long signedSum = (isChecked ? checked(signedLeft + signedRight) : (signedLeft + signedRight));
+		long value2 = signedSum;
 		return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(value2).ToPointer(), pointer.ToType()), pointer.ToType());
 	    }
 	}
@@ -70,46 +70,46 @@ public partial class Accessors
 	    {
 		if (isUnsigned)
 		{
-		    ulong num = left.ToUInt64();
-		    ulong num2 = right.ToUInt64();
-		    if (num == num2)
+		    ulong leftValue = left.ToUInt64();
+		    ulong rightValue = right.ToUInt64();
+		    if (leftValue == rightValue)
 		    {
 			// Results are flag codes: 8 for equal, 32 for left greater, 64 for left smaller, on
 			// every branch below.
 			return new Int32Value(8);
 		    }
-		    return new Int32Value((num > num2) ? 32 : 64);
+		    return new Int32Value((leftValue > rightValue) ? 32 : 64);
 		}
 		else
 		{
-		    long num7 = left.ToInt64();
-		    long num8 = right.ToInt64();
-		    if (num7 == num8)
+		    long leftValue = left.ToInt64();
+		    long rightValue = right.ToInt64();
+		    if (leftValue == rightValue)
 		    {
 			return new Int32Value(8);
 		    }
-		    return new Int32Value((num7 > num8) ? 32 : 64);
+		    return new Int32Value((leftValue > rightValue) ? 32 : 64);
 		}
 	    }
 	    else if (isUnsigned)
 	    {
-		uint num3 = left.ToUInt32();
-		uint num4 = right.ToUInt32();
-		if (num3 == num4)
+		uint leftValue = left.ToUInt32();
+		uint rightValue = right.ToUInt32();
+		if (leftValue == rightValue)
 		{
 		    return new Int32Value(8);
 		}
-		return new Int32Value((num3 > num4) ? 32 : 64);
+		return new Int32Value((leftValue > rightValue) ? 32 : 64);
 	    }
 	    else
 	    {
-		int num5 = left.ToInt32();
-		int num6 = right.ToInt32();
-		if (num5 == num6)
+		int leftValue = left.ToInt32();
+		int rightValue = right.ToInt32();
+		if (leftValue == rightValue)
 		{
 		    return new Int32Value(8);
 		}
-		return new Int32Value((num5 > num6) ? 32 : 64);
+		return new Int32Value((leftValue > rightValue) ? 32 : 64);
 	    }
 	}
 	public override byte ToByte()
@@ -198,13 +198,13 @@ public partial class Accessors
 		System.Type type = value.GetType();
 		System.Reflection.FieldInfo[] fields = type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 		// Needs a parameterless constructor; value types always have one through Activator.
-		object obj = System.Activator.CreateInstance(type);
+		object copy = System.Activator.CreateInstance(type);
 		for (int i = 0; i < fields.Length; i++)
 		{
 		    System.Reflection.FieldInfo fieldInfo = fields[i];
-		    fieldInfo.SetValue(obj, fieldInfo.GetValue(this.boxedValue));
+		    fieldInfo.SetValue(copy, fieldInfo.GetValue(this.boxedValue));
 		}
-		return new HandleValue(obj);
+		return new HandleValue(copy);
 	    }
 	    object value2 = null;
 	    return new HandleValue(value2);
@@ -444,19 +444,19 @@ public partial class Accessors
 
 	public override object GetValue()
 	{
-	    object obj;
+	    object instance;
 	    // When the owner is a pointer to a struct, the struct is marshalled out of native memory
 	    // and the field is read from that copy.
 	    if (this.owner.ToType().IsPointer && this.field.DeclaringType.IsValueType)
 	    {
 		IntPtr ptr = this.owner.ToIntPtr();
-		obj = System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, this.field.DeclaringType);
+		instance = System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, this.field.DeclaringType);
 	    }
 	    else
 	    {
-		obj = this.owner.GetValue();
+		instance = this.owner.GetValue();
 	    }
-	    return this.field.GetValue(obj);
+	    return this.field.GetValue(instance);
 	}
 	public override void SetValue(object value)
 	{
