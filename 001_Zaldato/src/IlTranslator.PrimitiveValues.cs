@@ -23,17 +23,17 @@ public partial class IlTranslator
 			// The unsigned reinterpretation happens before the float conversion, so a negative
 			// integer operand is compared by its unsigned magnitude.
 			IlTranslator.StackValue first = asUnsigned ? left.ToUnsigned() : left;
-			float num = first.ToSingle();
+			float leftValue = first.ToSingle();
 			IlTranslator.StackValue second = asUnsigned ? right.ToUnsigned() : right;
-			float num2 = second.ToSingle();
+			float rightValue = second.ToSingle();
 			int result;
 			// Ordering rests on float comparison: if either operand is NaN, neither == nor >
 			// holds, so NaN falls through to 32, as does left < right.
-			if (num == num2)
+			if (leftValue == rightValue)
 			{
 				result = 16;
 			}
-			else if (num > num2)
+			else if (leftValue > rightValue)
 			{
 				result = 4;
 			}
@@ -111,10 +111,10 @@ public partial class IlTranslator
 			// With asUnsigned set, the operands are reinterpreted as unsigned before being
 			// widened, so the result is always a SingleValue.
 			IlTranslator.StackValue first = asUnsigned ? left.ToUnsigned() : left;
-			float num = first.ToSingle();
+			float leftValue = first.ToSingle();
 			IlTranslator.StackValue second = asUnsigned ? right.ToUnsigned() : right;
-			float num2 = second.ToSingle();
-			return new IlTranslator.SingleValue(num + num2);
+			float rightValue = second.ToSingle();
+			return new IlTranslator.SingleValue(leftValue + rightValue);
 		}
 
 		public override float ToSingle()
@@ -134,10 +134,10 @@ public partial class IlTranslator
 		public static IlTranslator.StackValue Divide(IlTranslator.StackValue left, IlTranslator.StackValue right, bool asUnsigned)
 		{
 			IlTranslator.StackValue first = asUnsigned ? left.ToUnsigned() : left;
-			double num = first.ToDouble();
+			double leftValue = first.ToDouble();
 			IlTranslator.StackValue second = asUnsigned ? right.ToUnsigned() : right;
-			double num2 = second.ToDouble();
-			return new IlTranslator.DoubleValue(num / num2);
+			double rightValue = second.ToDouble();
+			return new IlTranslator.DoubleValue(leftValue / rightValue);
 		}
 
 		public override int ToInt32()
@@ -186,10 +186,10 @@ public partial class IlTranslator
 		public static IlTranslator.StackValue Subtract(IlTranslator.StackValue left, IlTranslator.StackValue right, bool checkOverflow, bool asUnsigned)
 		{
 			IlTranslator.StackValue first = asUnsigned ? left.ToUnsigned() : left;
-			double num = first.ToDouble();
+			double leftValue = first.ToDouble();
 			IlTranslator.StackValue second = asUnsigned ? right.ToUnsigned() : right;
-			double num2 = second.ToDouble();
-			return new IlTranslator.DoubleValue(num - num2);
+			double rightValue = second.ToDouble();
+			return new IlTranslator.DoubleValue(leftValue - rightValue);
 		}
 
 		public override sbyte ToSByte()
@@ -200,10 +200,10 @@ public partial class IlTranslator
 		public static IlTranslator.StackValue Add(IlTranslator.StackValue left, IlTranslator.StackValue right, bool checkOverflow, bool asUnsigned)
 		{
 			IlTranslator.StackValue first = asUnsigned ? left.ToUnsigned() : left;
-			double num = first.ToDouble();
+			double leftValue = first.ToDouble();
 			IlTranslator.StackValue second = asUnsigned ? right.ToUnsigned() : right;
-			double num2 = second.ToDouble();
-			return new IlTranslator.DoubleValue(num + num2);
+			double rightValue = second.ToDouble();
+			return new IlTranslator.DoubleValue(leftValue + rightValue);
 		}
 
 		public override TypeCode GetTypeCode()
@@ -219,10 +219,10 @@ public partial class IlTranslator
 		public static IlTranslator.StackValue Multiply(IlTranslator.StackValue left, IlTranslator.StackValue right, bool checkOverflow, bool asUnsigned)
 		{
 			IlTranslator.StackValue first = asUnsigned ? left.ToUnsigned() : left;
-			double num = first.ToDouble();
+			double leftValue = first.ToDouble();
 			IlTranslator.StackValue second = asUnsigned ? right.ToUnsigned() : right;
-			double num2 = second.ToDouble();
-			return new IlTranslator.DoubleValue(num * num2);
+			double rightValue = second.ToDouble();
+			return new IlTranslator.DoubleValue(leftValue * rightValue);
 		}
 
 		public override void SetValueObject(object value)
@@ -269,17 +269,17 @@ public partial class IlTranslator
 		public static IlTranslator.StackValue Compare(IlTranslator.StackValue left, IlTranslator.StackValue right, bool asUnsigned)
 		{
 			IlTranslator.StackValue first = asUnsigned ? left.ToUnsigned() : left;
-			double num = first.ToDouble();
+			double leftValue = first.ToDouble();
 			IlTranslator.StackValue second = asUnsigned ? right.ToUnsigned() : right;
-			double num2 = second.ToDouble();
+			double rightValue = second.ToDouble();
 			int result;
 			// If either operand is NaN, both tests fail and the result is 32, the same code as
 			// left < right.
-			if (num == num2)
+			if (leftValue == rightValue)
 			{
 				result = 16;
 			}
-			else if (num > num2)
+			else if (leftValue > rightValue)
 			{
 				result = 4;
 			}
@@ -335,16 +335,16 @@ public partial class IlTranslator
 		/// </summary>
 		public override void SetValueObject(object value)
 		{
-			string s;
+			string text;
 			if (value == null)
 			{
-				s = null;
+				text = null;
 			}
 			else
 			{
-				s = Convert.ToString(value);
+				text = Convert.ToString(value);
 			}
-			this.text = s;
+			this.text = text;
 		}
 
 		public override TypeCode GetTypeCode()
