@@ -9,23 +9,23 @@ public partial class ValueAccessors
         /// </summary>
         public static ValueAccessors.ValueBox ComputeDifference(ValueAccessors.ValueBox left, ValueAccessors.ValueBox right, bool checkOverflow, bool isUnsigned)
         {
-            int val;
+            int difference;
             if (isUnsigned)
             {
-                uint tmp1 = left.ToUInt32();
-                uint tmp2 = right.ToUInt32();
+                uint leftValue = left.ToUInt32();
+                uint rightValue = right.ToUInt32();
                 // The uint result is stored back as int bits. For example, 0u - 1u unchecked gives
                 // 4294967295, which is kept as -1. Checked, the same subtraction throws.
-                val = (int)(checkOverflow ? checked(tmp1 - tmp2) : tmp1 - tmp2);
+                difference = (int)(checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue);
             }
             else
             {
-                int tmp1 = left.ToInt32();
-                int tmp2 = right.ToInt32();
-                val = checkOverflow ? checked(tmp1 - tmp2) : tmp1 - tmp2;
+                int leftValue = left.ToInt32();
+                int rightValue = right.ToInt32();
+                difference = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
             }
 
-            return new ValueAccessors.Int32Value(val);
+            return new ValueAccessors.Int32Value(difference);
         }
 
         public override System.TypeCode GetTypeCode()
@@ -110,20 +110,20 @@ public partial class ValueAccessors
         /// </summary>
         public static ValueAccessors.ValueBox ComputeProduct(ValueAccessors.ValueBox left, ValueAccessors.ValueBox right, bool checkOverflow, bool isUnsigned)
         {
-            int mul;
+            int product;
             if (isUnsigned)
             {
-                uint xa = left.ToUInt32();
-                uint xb = right.ToUInt32();
-                mul = (int)(checkOverflow ? checked(xa * xb) : xa * xb);
+                uint leftValue = left.ToUInt32();
+                uint rightValue = right.ToUInt32();
+                product = (int)(checkOverflow ? checked(leftValue * rightValue) : leftValue * rightValue);
             }
             else
             {
-                int xa = left.ToInt32();
-                int xb = right.ToInt32();
-                mul = checkOverflow ? checked(xa * xb) : xa * xb;
+                int leftValue = left.ToInt32();
+                int rightValue = right.ToInt32();
+                product = checkOverflow ? checked(leftValue * rightValue) : leftValue * rightValue;
             }
-            return new ValueAccessors.Int32Value(mul);
+            return new ValueAccessors.Int32Value(product);
         }
 
         public static ValueAccessors.ValueBox ComputeOr(ValueAccessors.ValueBox left, ValueAccessors.ValueBox right)
@@ -462,23 +462,23 @@ public partial class ValueAccessors
 
         public static ValueAccessors.ValueBox LongProduct(ValueAccessors.ValueBox left, ValueAccessors.ValueBox right, bool checkOverflow, bool isUnsigned)
         {
-            long x;
+            long product;
             if (isUnsigned)
             {
                 ulong ul1 = left.ToUInt64();
                 ulong ul2 = right.ToUInt64();
                 ulong mul = checkOverflow ? checked(ul1 * ul2) : (ul1 * ul2);
-                x = (long)mul;
+                product = (long)mul;
             }
             else
             {
                 long l1 = left.ToInt64();
                 long l2 = right.ToInt64();
                 long mul = checkOverflow ? checked(l1 * l2) : (l1 * l2);
-                x = mul;
+                product = mul;
             }
 
-            return new ValueAccessors.Int64Value(x);
+            return new ValueAccessors.Int64Value(product);
         }
 
         public override object GetValue()
