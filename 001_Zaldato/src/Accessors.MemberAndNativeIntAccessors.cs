@@ -441,8 +441,8 @@ public partial class Accessors {
 			return inner.AsDouble();
 		}
 
-		public override object ConvertTo(Type type, bool flag) {
-			return inner.ConvertTo(type, flag);
+		public override object ConvertTo(Type type, bool isUnsigned) {
+			return inner.ConvertTo(type, isUnsigned);
 		}
 
 		public override uint AsUInt32() {
@@ -578,8 +578,8 @@ public partial class Accessors {
 			return accessor.AsIntPtr();
 		}
 
-		public override object ConvertTo(Type type, bool flag) {
-			return accessor.ConvertTo(type, flag);
+		public override object ConvertTo(Type type, bool isUnsigned) {
+			return accessor.ConvertTo(type, isUnsigned);
 		}
 
 		public override long AsInt64() {
