@@ -9,8 +9,7 @@ public partial class ValueAccessors
 	{
 		public unsafe override void* ToPointer()
 		{
-			object obj = rawValue;
-			return Pointer.Unbox(obj);
+			return Pointer.Unbox(rawValue);
 		}
 		public override nuint GetNativeUInt()
 		{
@@ -106,13 +105,12 @@ public partial class ValueAccessors
 			{
 				pointer = System.IntPtr.Zero;
 			}
-			nint num = pointer;
 			if (System.IntPtr.Size == 4)
 			{
-				int value32 = ((System.IntPtr)num).ToInt32();
+				int value32 = ((System.IntPtr)pointer).ToInt32();
 				return new IntValue(value32);
 			}
-			long value64 = ((System.IntPtr)num).ToInt64();
+			long value64 = ((System.IntPtr)pointer).ToInt64();
 			return new LongValue(value64);
 		}
 		public override short ToInt16()
@@ -121,18 +119,15 @@ public partial class ValueAccessors
 		}
 		public override long ToInt64()
 		{
-			ArrayElementValue obj = this;
-			return obj.inner.ToInt64();
+			return inner.ToInt64();
 		}
 		public override ushort ToUInt16()
 		{
-			ConvertibleValue obj = inner;
-			return obj.ToUInt16();
+			return inner.ToUInt16();
 		}
 		public override sbyte ToSByte()
 		{
-			ArrayElementValue obj = this;
-			return obj.inner.ToSByte();
+			return inner.ToSByte();
 		}
 		public override byte ToByte()
 		{
@@ -140,8 +135,7 @@ public partial class ValueAccessors
 		}
 		public override int ToInt32()
 		{
-			ArrayElementValue obj = this;
-			return obj.inner.ToInt32();
+			return inner.ToInt32();
 		}
 	}
 	private sealed partial class HandleToken : AccessorBase
@@ -202,8 +196,7 @@ public partial class ValueAccessors
 		}
 		public override object GetValue()
 		{
-			ArgumentsValue obj = this;
-			return obj.array;
+			return array;
 		}
 		public override bool ToBoolean()
 		{
@@ -215,10 +208,9 @@ public partial class ValueAccessors
 		}
 		public override ConvertibleValue Copy()
 		{
-			ArgumentsValue obj = this;
 			// The copy shares the same array instance; element writes through either copy are seen
 			// by both.
-			return new ArgumentsValue(obj.array);
+			return new ArgumentsValue(array);
 		}
 	}
 	private abstract class MemberAccessor : AccessorBase
@@ -236,28 +228,23 @@ public partial class ValueAccessors
 		private ConvertibleValue target;
 		public override ConvertibleValue Copy()
 		{
-			BoxedValue obj = this;
-			return new BoxedValue(obj.target);
+			return new BoxedValue(target);
 		}
 		public override object GetValue()
 		{
-			ConvertibleValue obj = target;
-			return obj.GetValue();
+			return target.GetValue();
 		}
 		public override void SetField(FieldInfo field, object value)
 		{
-			BoxedValue obj = this;
-			obj.target.SetField(field, value);
+			target.SetField(field, value);
 		}
 		public override System.Type GetRuntimeType()
 		{
-			BoxedValue obj = this;
-			return obj.target.GetRuntimeType();
+			return target.GetRuntimeType();
 		}
 		public override void SetValue(object value)
 		{
-			ConvertibleValue obj = target;
-			obj.SetValue(value);
+			target.SetValue(value);
 		}
 		public override bool ToBoolean()
 		{
@@ -277,13 +264,11 @@ public partial class ValueAccessors
 		}
 		public override System.TypeCode GetTypeCode()
 		{
-			ConvertibleValue obj = inner;
-			return obj.GetTypeCode();
+			return inner.GetTypeCode();
 		}
 		public override bool IsNothing()
 		{
-			PopNode obj = this;
-			return obj.inner.IsNothing();
+			return inner.IsNothing();
 		}
 		public override AccessorBase ToCell()
 		{
@@ -304,8 +289,7 @@ public partial class ValueAccessors
 		public override void SetField(FieldInfo field, object value)
 		{
 			Thread.MemoryBarrier();
-			ConvertibleValue obj = inner;
-			obj.SetField(field, value);
+			inner.SetField(field, value);
 		}
 		public override bool ToBoolean()
 		{
@@ -316,9 +300,7 @@ public partial class ValueAccessors
 		public override void SetValue(object value)
 		{
 			Thread.MemoryBarrier();
-			PopNode obj = this;
-			ConvertibleValue obj2 = obj.inner;
-			obj2.SetValue(value);
+			inner.SetValue(value);
 		}
 		public override float ToSingle()
 		{
@@ -334,36 +316,31 @@ public partial class ValueAccessors
 		}
 		public override ulong ToUInt64()
 		{
-			PopNode obj = this;
-			ulong result = obj.inner.ToUInt64();
+			ulong result = inner.ToUInt64();
 			Thread.MemoryBarrier();
 			return result;
 		}
 		public override ushort ToUInt16()
 		{
-			PopNode obj = this;
-			ushort result = obj.inner.ToUInt16();
+			ushort result = inner.ToUInt16();
 			Thread.MemoryBarrier();
 			return result;
 		}
 		public override short ToInt16()
 		{
-			PopNode obj = this;
-			short result = obj.inner.ToInt16();
+			short result = inner.ToInt16();
 			Thread.MemoryBarrier();
 			return result;
 		}
 		public override uint ToUInt32()
 		{
-			ConvertibleValue obj = inner;
-			uint result = obj.ToUInt32();
+			uint result = inner.ToUInt32();
 			Thread.MemoryBarrier();
 			return result;
 		}
 		public override long ToInt64()
 		{
-			PopNode obj = this;
-			long result = obj.inner.ToInt64();
+			long result = inner.ToInt64();
 			Thread.MemoryBarrier();
 			return result;
 		}
@@ -375,8 +352,7 @@ public partial class ValueAccessors
 		}
 		public override byte ToByte()
 		{
-			PopNode obj = this;
-			byte result = obj.inner.ToByte();
+			byte result = inner.ToByte();
 			Thread.MemoryBarrier();
 			return result;
 		}
@@ -393,8 +369,7 @@ public partial class ValueAccessors
 		private ConvertibleValue second;
 		public override bool ToBoolean()
 		{
-			ConvertibleValue obj = second;
-			if (obj == null)
+			if (second == null)
 			{
 				return false;
 			}
@@ -402,19 +377,15 @@ public partial class ValueAccessors
 		}
 		public override System.Type GetRuntimeType()
 		{
-			ConvertibleValue obj = second;
-			return obj.GetRuntimeType();
+			return second.GetRuntimeType();
 		}
 		public override object GetValue()
 		{
-			ConvertibleValue obj = second;
-			return obj.GetValue();
+			return second.GetValue();
 		}
 		public override ConvertibleValue Copy()
 		{
-			ConvertibleValue obj = second;
-			ConvertibleValue obj2 = first;
-			return new ArrayElement(obj, obj2);
+			return new ArrayElement(second, first);
 		}
 		/// <summary>
 		/// Order matters: the value is written into second first, then second is read back and
@@ -422,12 +393,8 @@ public partial class ValueAccessors
 		/// </summary>
 		public override void SetValue(object value)
 		{
-			ConvertibleValue obj = second;
-			object value2 = value;
-			obj.SetValue(value2);
-			ConvertibleValue obj2 = first;
-			ArrayElement obj3 = this;
-			obj2.SetValue(obj3.second.GetValue());
+			second.SetValue(value);
+			first.SetValue(second.GetValue());
 		}
 	}
 	private sealed partial class FieldAccessor : MemberAccessor
@@ -436,9 +403,7 @@ public partial class ValueAccessors
 		private FieldInfo field;
 		public override ConvertibleValue Copy()
 		{
-			FieldInfo fieldInfo = field;
-			ConvertibleValue obj = source;
-			return new FieldAccessor(fieldInfo, obj);
+			return new FieldAccessor(field, source);
 		}
 		public override object GetValue()
 		{
@@ -458,14 +423,11 @@ public partial class ValueAccessors
 		}
 		public override System.Type GetRuntimeType()
 		{
-			FieldInfo fieldInfo = field;
-			return fieldInfo.FieldType;
+			return field.FieldType;
 		}
 		public override void SetValue(object value)
 		{
-			ConvertibleValue obj = source;
-			FieldInfo fieldInfo = field;
-			obj.SetField(fieldInfo, value);
+			source.SetField(field, value);
 		}
 	}
 	private sealed partial class ArrayElementAccessor : MemberAccessor
@@ -474,16 +436,11 @@ public partial class ValueAccessors
 		private System.Array array;
 		public override ConvertibleValue Copy()
 		{
-			ArrayElementAccessor obj = this;
-			System.Array elements = obj.array;
-			int elementIndex = index;
-			return new ArrayElementAccessor(elements, elementIndex);
+			return new ArrayElementAccessor(array, index);
 		}
 		public override object GetValue()
 		{
-			System.Array elements = array;
-			ArrayElementAccessor obj = this;
-			return elements.GetValue(obj.index);
+			return array.GetValue(index);
 		}
 		public override void SetValue(object value)
 		{
@@ -537,9 +494,7 @@ public partial class ValueAccessors
 		}
 		public override System.Type GetRuntimeType()
 		{
-			ArrayElementAccessor obj = this;
-			System.Array elements = obj.array;
-			System.Type type = elements.GetType();
+			System.Type type = array.GetType();
 			return type.GetElementType();
 		}
 	}
@@ -548,34 +503,28 @@ public partial class ValueAccessors
 		private System.Reflection.MethodBase method;
 		public override ConvertibleValue Copy()
 		{
-			System.Reflection.MethodBase methodBase = method;
-			return new MethodAccessor(methodBase);
+			return new MethodAccessor(method);
 		}
 		public override nint GetFunctionPointer()
 		{
-			System.Reflection.MethodBase obj = method;
-			RuntimeMethodHandle runtimeMethodHandle = obj.MethodHandle;
+			RuntimeMethodHandle runtimeMethodHandle = method.MethodHandle;
 			// Gives the entry point of the method's compiled code, as used by ldftn-style
 			// operations.
 			return runtimeMethodHandle.GetFunctionPointer();
 		}
 		public override bool ToBoolean()
 		{
-			System.Reflection.MethodBase obj = method;
-			return obj != (System.Reflection.MethodBase)null;
+			return method != null;
 		}
 		public override object GetValue()
 		{
-			MethodAccessor obj = this;
-			return obj.method;
+			return method;
 		}
 		public override void SetValue(object value)
 		{
-			MethodAccessor obj = this;
-			object obj2 = value;
 			// Any non-MethodBase value throws InvalidCastException; null clears the method.
-			System.Reflection.MethodBase methodBase = (System.Reflection.MethodBase)obj2;
-			obj.method = methodBase;
+			System.Reflection.MethodBase methodBase = (System.Reflection.MethodBase)value;
+			method = methodBase;
 		}
 	}
 	private sealed partial class OffsetAccessor : AccessorBase
@@ -584,13 +533,11 @@ public partial class ValueAccessors
 		private nint handle;
 		public override short ToInt16()
 		{
-			OffsetAccessor obj = this;
-			return obj.inner.ToInt16();
+			return inner.ToInt16();
 		}
 		public override double ToDouble()
 		{
-			ConvertibleValue value = inner;
-			return value.ToDouble();
+			return inner.ToDouble();
 		}
 	}
 }
