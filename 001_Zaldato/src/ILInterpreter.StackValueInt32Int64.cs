@@ -110,8 +110,7 @@ public partial class ILInterpreter
 		/// </summary>
 		public override bool AsBoolean()
 		{
-			int value = intValue;
-			return (uint)value > 0u;
+			return (uint)intValue > 0u;
 		}
 
 		public static StackValue Xor(StackValue left, StackValue right)
@@ -135,8 +134,7 @@ public partial class ILInterpreter
 		/// </summary>
 		public override float AsSingle()
 		{
-			Int32Value self = this;
-			return self.intValue;
+			return intValue;
 		}
 
 		public override short AsInt16()
@@ -149,8 +147,7 @@ public partial class ILInterpreter
 		/// </summary>
 		public override ulong AsUInt64()
 		{
-			Int32Value self = this;
-			return (uint)self.intValue;
+			return (uint)intValue;
 		}
 
 		public override uint AsUInt32()
@@ -174,9 +171,7 @@ public partial class ILInterpreter
 
 		public override object GetBoxedValue()
 		{
-			Int32Value self = this;
-			int result = self.intValue;
-			return result;
+			return intValue;
 		}
 
 		public override int AsInt32()
@@ -186,8 +181,7 @@ public partial class ILInterpreter
 
 		public override UIntPtr AsNativeUInt()
 		{
-			int value = intValue;
-			return new UIntPtr((uint)value);
+			return new UIntPtr((uint)intValue);
 		}
 
 		public static StackValue Remainder(StackValue left, StackValue right, bool isUnsigned)
@@ -342,9 +336,7 @@ public partial class ILInterpreter
 
 		public override StackValue Promote()
 		{
-			Int32Value self = this;
-			int value = self.intValue;
-			return new UInt32Value((uint)value);
+			return new UInt32Value((uint)intValue);
 		}
 
 		/// <summary>
@@ -353,29 +345,23 @@ public partial class ILInterpreter
 		/// </summary>
 		public override void SetValue(object o)
 		{
-			Int32Value self = this;
-			object source = o;
-			int value = Convert.ToInt32(source);
-			self.intValue = value;
+			int value = Convert.ToInt32(o);
+			intValue = value;
 		}
 
 		public override sbyte AsSByte()
 		{
-			Int32Value self = this;
-			return (sbyte)self.intValue;
+			return (sbyte)intValue;
 		}
 
 		public override ushort AsUInt16()
 		{
-			Int32Value self = this;
-			return (ushort)self.intValue;
+			return (ushort)intValue;
 		}
 
 		public override IntPtr AsNativeInt()
 		{
-			Int32Value self = this;
-			int value = self.intValue;
-			return new IntPtr(value);
+			return new IntPtr(intValue);
 		}
 
 		public static StackValue Negate(StackValue value)
@@ -390,9 +376,7 @@ public partial class ILInterpreter
 		/// </summary>
 		public override StackValue Copy()
 		{
-			Int32Value self = this;
-			int value = self.intValue;
-			return new Int32Value(value);
+			return new Int32Value(intValue);
 		}
 
 		public static StackValue BitwiseOr(StackValue left, StackValue right)
@@ -436,8 +420,7 @@ public partial class ILInterpreter
 
 		public override byte AsByte()
 		{
-			int value = intValue;
-			return (byte)value;
+			return (byte)intValue;
 		}
 
 		public static StackValue BitwiseAnd(StackValue left, StackValue right)
@@ -453,15 +436,12 @@ public partial class ILInterpreter
 		/// </summary>
 		public override long AsInt64()
 		{
-			Int32Value self = this;
-			return self.intValue;
+			return intValue;
 		}
 
 		public override double AsDouble()
 		{
-			Int32Value self = this;
-			int value = self.intValue;
-			return value;
+			return intValue;
 		}
 	}
 
@@ -478,15 +458,12 @@ public partial class ILInterpreter
 
 		public override double AsDouble()
 		{
-			Int64Value self = this;
-			long value = self.longValue;
-			return value;
+			return longValue;
 		}
 
 		public override uint AsUInt32()
 		{
-			long value = longValue;
-			return (uint)value;
+			return (uint)longValue;
 		}
 
 		public static StackValue Divide(StackValue left, StackValue right, bool isUnsigned)
@@ -512,13 +489,11 @@ public partial class ILInterpreter
 			long value;
 			if (size != 4)
 			{
-				Int64Value self = this;
-				value = self.longValue;
+				value = longValue;
 			}
 			else
 			{
-				long current = longValue;
-				value = (int)current;
+				value = (int)longValue;
 			}
 			return new IntPtr(value);
 		}
@@ -613,15 +588,12 @@ public partial class ILInterpreter
 
 		public override object GetBoxedValue()
 		{
-			Int64Value self = this;
-			long result = self.longValue;
-			return result;
+			return longValue;
 		}
 
 		public override ulong AsUInt64()
 		{
-			Int64Value self = this;
-			return (ulong)self.longValue;
+			return (ulong)longValue;
 		}
 
 		/// <summary>
@@ -629,8 +601,7 @@ public partial class ILInterpreter
 		/// </summary>
 		public override float AsSingle()
 		{
-			Int64Value self = this;
-			return self.longValue;
+			return longValue;
 		}
 
 		/// <summary>
