@@ -39,8 +39,7 @@ public partial class ValueOps
 		}
 		public override float AsSingle()
 		{
-			double d = this.doubleValue;
-			return (float)d;
+			return (float)this.doubleValue;
 		}
 		public override void SetValue(object obj)
 		{
@@ -95,24 +94,22 @@ public partial class ValueOps
 		}
 		public override bool ToBoolean()
 		{
-			double value = this.doubleValue;
 			// Zero, including -0.0, gives false; any other value, NaN included, gives true.
-			return System.Convert.ToBoolean(value);
+			return System.Convert.ToBoolean(this.doubleValue);
 		}
 		public override IntPtr ToIntPtr()
 		{
-			long num;
+			long value;
 			// On a 4-byte platform the double first goes through int, so the pointer value stays
 			// within 32-bit range before widening to long.
 			if (IntPtr.Size != 4)
 			{
-				num = (long)this.doubleValue;
+				value = (long)this.doubleValue;
 			}
 			else
 			{
-				num = (long)((int)this.doubleValue);
+				value = (long)((int)this.doubleValue);
 			}
-			long value = num;
 			return new IntPtr(value);
 		}
 		public override UIntPtr AsNativeUInt()
@@ -215,24 +212,20 @@ public partial class ValueOps
 		private short value;
 		public override StackValue Clone()
 		{
-			short num = this.value;
-			return new Int16Node(num);
+			return new Int16Node(this.value);
 		}
 		public override int AsInt32()
 		{
-			short num = this.value;
-			return (int)num;
+			return (int)this.value;
 		}
 		public override byte ToByte()
 		{
-			short num = this.value;
-			return (byte)num;
+			return (byte)this.value;
 		}
 		public override uint AsUInt32()
 		{
-			short num = this.value;
 			// Sign-extends before reinterpreting, so -1 becomes 0xFFFFFFFF.
-			return (uint)num;
+			return (uint)this.value;
 		}
 		public override void SetValue(object obj)
 		{
@@ -244,13 +237,11 @@ public partial class ValueOps
 		}
 		public override ushort AsUInt16()
 		{
-			short num = this.value;
-			return (ushort)num;
+			return (ushort)this.value;
 		}
 		public override object GetValue()
 		{
-			short num = this.value;
-			return num;
+			return this.value;
 		}
 		public override AccessorBase Unwrap()
 		{
@@ -260,8 +251,7 @@ public partial class ValueOps
 		}
 		public override sbyte ToSByte()
 		{
-			short num = this.value;
-			return (sbyte)num;
+			return (sbyte)this.value;
 		}
 	}
 	private sealed class UInt16Node : StackValue
@@ -282,8 +272,7 @@ public partial class ValueOps
 		}
 		public override object GetValue()
 		{
-			ushort num = this.value;
-			return num;
+			return this.value;
 		}
 		public override int AsInt32()
 		{
@@ -299,8 +288,7 @@ public partial class ValueOps
 		}
 		public override byte ToByte()
 		{
-			ushort num = this.value;
-			return (byte)num;
+			return (byte)this.value;
 		}
 		public override AccessorBase Unwrap()
 		{
@@ -330,8 +318,7 @@ public partial class ValueOps
 		}
 		public override StackValue Clone()
 		{
-			bool flag = this.value;
-			return new BoolNode(flag);
+			return new BoolNode(this.value);
 		}
 		public override void SetValue(object obj)
 		{
@@ -368,8 +355,7 @@ public partial class ValueOps
 		}
 		public override object GetValue()
 		{
-			char c = this.value;
-			return c;
+			return this.value;
 		}
 		public override AccessorBase Unwrap()
 		{
@@ -378,8 +364,7 @@ public partial class ValueOps
 		}
 		public override StackValue Clone()
 		{
-			char c = this.value;
-			return new CharNode(c);
+			return new CharNode(this.value);
 		}
 		public override byte ToByte()
 		{
@@ -411,8 +396,7 @@ public partial class ValueOps
 		}
 		public override StackValue Clone()
 		{
-			byte b = this.value;
-			return new ByteNode(b);
+			return new ByteNode(this.value);
 		}
 		public override int AsInt32()
 		{
@@ -437,9 +421,8 @@ public partial class ValueOps
 		}
 		public override sbyte ToSByte()
 		{
-			byte b = this.value;
 			// Bytes above 127 wrap negative: 200 becomes -56.
-			return (sbyte)b;
+			return (sbyte)this.value;
 		}
 		public override short AsInt16()
 		{
@@ -459,13 +442,11 @@ public partial class ValueOps
 		}
 		public override StackValue Clone()
 		{
-			sbyte b = this.value;
-			return new SByteNode(b);
+			return new SByteNode(this.value);
 		}
 		public override object GetValue()
 		{
-			sbyte b = this.value;
-			return b;
+			return this.value;
 		}
 		public override void SetValue(object obj)
 		{
@@ -486,9 +467,8 @@ public partial class ValueOps
 		}
 		public override uint AsUInt32()
 		{
-			sbyte b = this.value;
 			// Sign-extends, so -1 becomes 0xFFFFFFFF; likewise, AsUInt16 gives 0xFFFF.
-			return (uint)b;
+			return (uint)this.value;
 		}
 		public override Type GetNativeType()
 		{
@@ -512,8 +492,7 @@ public partial class ValueOps
 		}
 		public override sbyte ToSByte()
 		{
-			uint num = this.value;
-			return (sbyte)num;
+			return (sbyte)this.value;
 		}
 		public override int AsInt32()
 		{
@@ -547,8 +526,7 @@ public partial class ValueOps
 		}
 		public override StackValue Clone()
 		{
-			uint num = this.value;
-			return new UInt32Node(num);
+			return new UInt32Node(this.value);
 		}
 		public override object GetValue()
 		{
@@ -568,28 +546,23 @@ public partial class ValueOps
 		private ulong value;
 		public override byte ToByte()
 		{
-			ulong num = this.value;
-			return (byte)num;
+			return (byte)this.value;
 		}
 		public override short AsInt16()
 		{
-			ulong num = this.value;
-			return (short)num;
+			return (short)this.value;
 		}
 		public override sbyte ToSByte()
 		{
-			ulong num = this.value;
-			return (sbyte)num;
+			return (sbyte)this.value;
 		}
 		public override int AsInt32()
 		{
-			ulong num = this.value;
-			return (int)num;
+			return (int)this.value;
 		}
 		public override ushort AsUInt16()
 		{
-			ulong num = this.value;
-			return (ushort)num;
+			return (ushort)this.value;
 		}
 		/// <summary>
 		/// A 64-bit value widens to the 64-bit form, not the 32-bit form, so its bits are kept;
@@ -611,8 +584,7 @@ public partial class ValueOps
 		}
 		public override StackValue Clone()
 		{
-			ulong num = this.value;
-			return new UInt64Node(num);
+			return new UInt64Node(this.value);
 		}
 		public override long ToInt64()
 		{
@@ -645,8 +617,7 @@ public partial class ValueOps
 		}
 		public override StackValue Clone()
 		{
-			object obj = this.value;
-			return new NullEntry(obj);
+			return new NullEntry(this.value);
 		}
 		public static StackValue Compare(StackValue left, StackValue right)
 		{
