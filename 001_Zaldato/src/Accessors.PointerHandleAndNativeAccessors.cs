@@ -55,8 +55,7 @@ public partial class Accessors
 		long signedLeft = left.ToInt64();
 		long signedRight = right.ToInt64();
 		long signedSum = (isChecked ? checked(signedLeft + signedRight) : (signedLeft + signedRight));
-		long value2 = signedSum;
-		return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(value2).ToPointer(), pointer.ToType()), pointer.ToType());
+		return new PointerValue(System.Reflection.Pointer.Box(new IntPtr(signedSum).ToPointer(), pointer.ToType()), pointer.ToType());
 	    }
 	}
 	public static StackValue Compare(StackValue left, StackValue right, bool isUnsigned)
@@ -176,8 +175,7 @@ public partial class Accessors
 	{
 	    if (value != null)
 	    {
-		object obj = value;
-		System.ValueType valueType = obj as System.ValueType;
+		System.ValueType valueType = value as System.ValueType;
 		if (valueType == null)
 		{
 		    throw new System.ArgumentException();
@@ -194,8 +192,7 @@ public partial class Accessors
 	{
 	    if (this.boxedValue != null)
 	    {
-		object value = this.boxedValue;
-		System.Type type = value.GetType();
+		System.Type type = this.boxedValue.GetType();
 		System.Reflection.FieldInfo[] fields = type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 		// Needs a parameterless constructor; value types always have one through Activator.
 		object copy = System.Activator.CreateInstance(type);
@@ -231,8 +228,7 @@ public partial class Accessors
 	/// </summary>
 	public override StackValue Duplicate()
 	{
-	    Array value = this.array;
-	    return new ArrayValue(value);
+	    return new ArrayValue(this.array);
 	}
     }
     private abstract class NativeAccessor : CellBase
@@ -270,13 +266,11 @@ public partial class Accessors
 	}
 	public override StackValue Duplicate()
 	{
-	    StackValue d = this.target;
-	    return new FieldAccessor(d);
+	    return new FieldAccessor(this.target);
 	}
 	public override object GetValue()
 	{
-	    StackValue d = this.target;
-	    return d.GetValue();
+	    return this.target.GetValue();
 	}
     }
     /// <summary>
@@ -426,9 +420,7 @@ public partial class Accessors
 	}
 	public override StackValue Duplicate()
 	{
-	    StackValue node = this.primary;
-	    StackValue node2 = this.mirror;
-	    return new PairAccessor(node, node2);
+	    return new PairAccessor(this.primary, this.mirror);
 	}
 	public PairAccessor(StackValue primary, StackValue mirror)
 	{

@@ -85,8 +85,7 @@ public partial class Accessors
 
         public override StackValue Clone()
         {
-            float single = this.singleValue;
-            return new SingleValue(single);
+            return new SingleValue(this.singleValue);
         }
 
         public override int AsInt32()
@@ -144,10 +143,9 @@ public partial class Accessors
 
         public override object AsObject()
         {
-            float single = this.singleValue;
             // Assigning to object boxes a float, so callers always see System.Single and never
             // double.
-            return single;
+            return this.singleValue;
         }
     }
 
@@ -233,8 +231,7 @@ public partial class Accessors
 
         public override StackValue Clone()
         {
-            double value = this.doubleValue;
-            return new DoubleValue(value);
+            return new DoubleValue(this.doubleValue);
         }
 
         public override int AsInt32()
@@ -316,8 +313,7 @@ public partial class Accessors
 
         public override object AsObject()
         {
-            double value = this.doubleValue;
-            return value;
+            return this.doubleValue;
         }
 
         public override System.TypeCode GetTypeCode()
@@ -421,8 +417,7 @@ public partial class Accessors
 
         public override object AsObject()
         {
-            short value = this.int16Value;
-            return value;
+            return this.int16Value;
         }
 
         public override AccessorBase AsNullValue()
@@ -486,8 +481,7 @@ public partial class Accessors
 
         public override object AsObject()
         {
-            ushort value = this.uint16Value;
-            return value;
+            return this.uint16Value;
         }
 
         public override AccessorBase AsNullValue()
@@ -523,8 +517,7 @@ public partial class Accessors
 
         public override object AsObject()
         {
-            bool flag = this.booleanValue;
-            return flag;
+            return this.booleanValue;
         }
 
         public override AccessorBase AsNullValue()
@@ -557,8 +550,7 @@ public partial class Accessors
 
         public override object AsObject()
         {
-            char c = this.charValue;
-            return c;
+            return this.charValue;
         }
 
         public override void SetValue(object value)
@@ -597,8 +589,7 @@ public partial class Accessors
 
         public override StackValue Clone()
         {
-            char c = this.charValue;
-            return new CharValue(c);
+            return new CharValue(this.charValue);
         }
 
         public override int AsInt32()
@@ -618,8 +609,7 @@ public partial class Accessors
 
         public override object AsObject()
         {
-            byte value = this.byteValue;
-            return value;
+            return this.byteValue;
         }
 
         public override sbyte AsSByte()
@@ -692,8 +682,7 @@ public partial class Accessors
 
         public override StackValue Clone()
         {
-            sbyte value = this.sbyteValue;
-            return new SByteValue(value);
+            return new SByteValue(this.sbyteValue);
         }
 
         public override ushort AsUInt16()

@@ -308,13 +308,11 @@ public partial class CallDispatcher
         }
 
         public override sbyte AsSByte() {
-            long value = this.longValue;
-            return (sbyte) value;
+            return (sbyte) this.longValue;
         }
 
         public override byte AsByte() {
-            long value = this.longValue;
-            return (byte) value;
+            return (byte) this.longValue;
         }
 
         public static ValueNode Or(ValueNode left, ValueNode right) {
@@ -437,8 +435,7 @@ public partial class CallDispatcher
         }
 
         public override object GetValue() {
-            long value = this.longValue;
-            return value;
+            return this.longValue;
         }
 
         public override float AsSingle() {
