@@ -306,18 +306,16 @@ public partial class CallDispatcher
 		try
 		{
 			Monitor.Enter(CallDispatcher.Constants, ref lockTaken);
-			Type type2;
 			if (CallDispatcher.Constants.TryGetValue(token, out cached))
 			{
-				type2 = (Type)cached;
+				type = (Type)cached;
 			}
 			else
 			{
 				Type resolved = CallDispatcher.CurrentModule.ResolveType(token);
 				CallDispatcher.Constants.Add(token, resolved);
-				type2 = resolved;
+				type = resolved;
 			}
-			type = type2;
 		}
 		finally
 		{

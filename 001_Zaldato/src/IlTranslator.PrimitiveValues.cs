@@ -423,8 +423,7 @@ public partial class IlTranslator
 		{
 			// Convert.ToInt16 throws OverflowException when the source is outside -32768..32767,
 			// and a null object gives 0.
-			short num = Convert.ToInt16(value);
-			this.value = num;
+			this.value = Convert.ToInt16(value);
 		}
 
 		public override IlTranslator.StackValue Clone()
@@ -517,8 +516,7 @@ public partial class IlTranslator
 
 		public override void SetValueObject(object value)
 		{
-			bool flag = Convert.ToBoolean(value);
-			this.value = flag;
+			this.value = Convert.ToBoolean(value);
 		}
 
 		public override int ToInt32()
@@ -566,8 +564,7 @@ public partial class IlTranslator
 		{
 			// Convert.ToChar accepts integer sources in range and one-character strings; other
 			// strings throw FormatException.
-			char c = Convert.ToChar(value);
-			this.value = c;
+			this.value = Convert.ToChar(value);
 		}
 
 		public override uint ToUInt32()
@@ -642,8 +639,7 @@ public partial class IlTranslator
 
 		public override void SetValueObject(object value)
 		{
-			byte b = Convert.ToByte(value);
-			this.value = b;
+			this.value = Convert.ToByte(value);
 		}
 
 		public override sbyte ToSByte()
@@ -731,8 +727,7 @@ public partial class IlTranslator
 
 		public override void SetValueObject(object value)
 		{
-			sbyte b = Convert.ToSByte(value);
-			this.value = b;
+			this.value = Convert.ToSByte(value);
 		}
 	}
 
@@ -774,8 +769,7 @@ public partial class IlTranslator
 
 		public override void SetValueObject(object value)
 		{
-			uint num = Convert.ToUInt32(value);
-			this.value = num;
+			this.value = Convert.ToUInt32(value);
 		}
 
 		public override ushort ToUInt16()

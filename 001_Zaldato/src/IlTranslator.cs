@@ -135,12 +135,11 @@ public partial class IlTranslator
 	private void ThrowException()
 	{
 		Exception ex = this.stack.Pop().GetBoxedValue() as Exception;
-		Exception ex2 = ex;
-		if (ex2 == null)
+		if (ex == null)
 		{
 			throw new ArgumentException();
 		}
-		throw ex2;
+		throw ex;
 	}
 
 	private unsafe void EmitPointerLoad()
@@ -234,9 +233,7 @@ public partial class IlTranslator
 			Type resolved;
 			if (!IlTranslator.boxedConstants.TryGetValue(token, out cached))
 			{
-				Module module = IlTranslator.module;
-				int metadataToken = token;
-				resolved = module.ResolveType(metadataToken);
+				resolved = IlTranslator.module.ResolveType(token);
 				IlTranslator.boxedConstants.Add(token, resolved);
 				result = resolved;
 			}
@@ -262,17 +259,15 @@ public partial class IlTranslator
 		StackValue index = this.stack.Pop();
 		// Pop order is value, then index, then array, the reverse of push order.
 		Array array = this.stack.Pop().GetBoxedValue() as Array;
-		Array array2 = array;
-		if (array2 == null)
+		if (array == null)
 		{
 			throw new ArgumentException();
 		}
-		Array array3 = array2;
 		// Converts twice: first to the token's type, then to the array's actual element type, so
 		// SetValue receives a matching boxed object.
 		StackValue converted = this.CreateStackValue(value, type);
-		Type elementType = array2.GetType().GetElementType();
-		array3.SetValue(this.CreateStackValue(converted, elementType).GetBoxedValue(), index.ToInt32());
+		Type elementType = array.GetType().GetElementType();
+		array.SetValue(this.CreateStackValue(converted, elementType).GetBoxedValue(), index.ToInt32());
 	}
 
 	private void EmitUnbox()

@@ -241,8 +241,7 @@ public partial class ValueOps {
 		}
 
 		public override StackValue Clone() {
-			int num = intValue;
-			return new Int32Value(num);
+			return new Int32Value(intValue);
 		}
 
 		public override char ToChar() {
@@ -302,19 +301,15 @@ public partial class ValueOps {
 			if (isUnsigned) {
 				return new Int32Value((int)(left.AsUInt32() / right.AsUInt32()));
 			}
-			StackValue left2 = left;
-			int dividend = left2.AsInt32();
-			StackValue right2 = right;
-			int divisor = right2.AsInt32();
+			int dividend = left.AsInt32();
+			int divisor = right.AsInt32();
 			return new Int32Value(dividend / divisor);
 		}
 
 		public static StackValue ShiftLeft(StackValue left, StackValue right) {
-			StackValue left2 = left;
-			int value = left2.AsInt32();
+			int value = left.AsInt32();
 			int mask = 0x1F;
-			StackValue right2 = right;
-			int shift = right2.AsInt32();
+			int shift = right.AsInt32();
 			int maskedShift = mask & shift;
 			return new Int32Value(value << maskedShift);
 		}
@@ -338,10 +333,8 @@ public partial class ValueOps {
 				}
 			}
 			else {
-				StackValue left2 = left;
-				int leftValue = left2.AsInt32();
-				StackValue right2 = right;
-				int rightValue = right2.AsInt32();
+				int leftValue = left.AsInt32();
+				int rightValue = right.AsInt32();
 				if (checkOverflow) {
 					result = checked(leftValue + rightValue);
 				}
@@ -354,8 +347,7 @@ public partial class ValueOps {
 
 		public static StackValue BitwiseXor(StackValue left, StackValue right) {
 			int leftValue = left.AsInt32();
-			StackValue right2 = right;
-			int rightValue = right2.AsInt32();
+			int rightValue = right.AsInt32();
 			return new Int32Value(leftValue ^ rightValue);
 		}
 
@@ -376,10 +368,8 @@ public partial class ValueOps {
 				}
 			}
 			else {
-				StackValue left2 = left;
-				int leftValue = left2.AsInt32();
-				StackValue right2 = right;
-				int rightValue = right2.AsInt32();
+				int leftValue = left.AsInt32();
+				int rightValue = right.AsInt32();
 				if (checkOverflow) {
 					result = checked(leftValue - rightValue);
 				}
@@ -427,10 +417,8 @@ public partial class ValueOps {
 				}
 			}
 			else {
-				StackValue left3 = left;
-				int leftValue = left3.AsInt32();
-				StackValue right2 = right;
-				int rightValue = right2.AsInt32();
+				int leftValue = left.AsInt32();
+				int rightValue = right.AsInt32();
 				int product;
 				if (checkOverflow) {
 					product = checked(leftValue * rightValue);
