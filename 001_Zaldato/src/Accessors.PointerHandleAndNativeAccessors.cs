@@ -113,15 +113,15 @@ public partial class Accessors
 	}
 	public override byte ToByte()
 	{
-	    return (byte)this.inner.ToByte();
+	    return this.inner.ToByte();
 	}
 	public override ushort ToUInt16()
 	{
-	    return (ushort)this.inner.ToUInt16();
+	    return this.inner.ToUInt16();
 	}
 	public override uint ToUInt32()
 	{
-	    return (uint)this.inner.ToUInt32();
+	    return this.inner.ToUInt32();
 	}
 	public override ulong ToUInt64()
 	{
@@ -133,7 +133,7 @@ public partial class Accessors
 	}
 	public override long ToInt64()
 	{
-	    return (long)this.inner.ToInt64();
+	    return this.inner.ToInt64();
 	}
 	private static unsafe StackValue FromPointer(object boxed)
 	{

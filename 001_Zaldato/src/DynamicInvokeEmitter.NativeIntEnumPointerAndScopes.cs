@@ -456,7 +456,7 @@ public partial class DynamicInvokeEmitter
             }
             else
             {
-                wide = (ulong)this.ToUInt64();
+                wide = this.ToUInt64();
             }
             return new System.UIntPtr(wide);
         }
