@@ -539,15 +539,15 @@ public partial class DynamicInvokeEmitter
 			// left gives 2.
 			if (leftObject == rightObject)
 			{
-				flags = 8;
+				flags = CompareResult.Equal;
 			}
 			else if (rightObject != null)
 			{
-				flags = 32;
+				flags = CompareResult.Less;
 			}
 			else
 			{
-				flags = 2;
+				flags = CompareResult.Greater;
 			}
 			return new CompareResult(flags);
 		}
