@@ -51,46 +51,46 @@ public partial class ValueAccessors
 			nint difference;
 			if (pointerValue.GetTypeCode() == System.TypeCode.Int32)
 			{
-				int num;
+				int result;
 				if (isUnsigned)
 				{
 					uint leftValue = left.ToUInt32();
 					uint rightValue = right.ToUInt32();
 					// The unsigned difference is reinterpreted as signed, so 5u - 7u wraps to
 					// 0xFFFFFFFE and becomes -2.
-					num = checkOverflow ? (int)checked(leftValue - rightValue) : (int)(leftValue - rightValue);
+					result = checkOverflow ? (int)checked(leftValue - rightValue) : (int)(leftValue - rightValue);
 				}
 				else
 				{
 					int leftValue = left.ToInt32();
 					int rightValue = right.ToInt32();
-					num = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
+					result = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
 				}
-				difference = new System.IntPtr(num);
+				difference = new System.IntPtr(result);
 			}
 			else
 			{
-				long num;
+				long result;
 				if (isUnsigned)
 				{
 					ulong leftValue = left.ToUInt64();
 					ulong rightValue = right.ToUInt64();
-					num = checkOverflow ? (long)checked(leftValue - rightValue) : (long)(leftValue - rightValue);
+					result = checkOverflow ? (long)checked(leftValue - rightValue) : (long)(leftValue - rightValue);
 				}
 				else
 				{
 					long leftValue = left.ToInt64();
 					long rightValue = right.ToInt64();
-					num = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
+					result = checkOverflow ? checked(leftValue - rightValue) : leftValue - rightValue;
 				}
-				difference = new System.IntPtr(num);
+				difference = new System.IntPtr(result);
 			}
 			void* ptr = ((System.IntPtr)difference).ToPointer();
 			// The result is boxed back as the pointer operand's own pointer type, so the
 			// difference stays a pointer value rather than an integer.
-			object obj = Pointer.Box(ptr, pointerValue.GetRuntimeType());
+			object boxed = Pointer.Box(ptr, pointerValue.GetRuntimeType());
 			System.Type type = pointerValue.GetRuntimeType();
-			return new ArrayElementValue(obj, type);
+			return new ArrayElementValue(boxed, type);
 		}
 		private unsafe static ConvertibleValue FromObject(object value)
 		{
