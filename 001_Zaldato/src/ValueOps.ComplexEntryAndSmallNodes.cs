@@ -297,8 +297,7 @@ public partial class ValueOps
 		}
 		public override void SetValue(object obj)
 		{
-			ushort num = Convert.ToUInt16(obj);
-			this.value = num;
+			this.value = Convert.ToUInt16(obj);
 		}
 		public override uint AsUInt32()
 		{
@@ -575,8 +574,7 @@ public partial class ValueOps
 		}
 		public override void SetValue(object obj)
 		{
-			ulong num = Convert.ToUInt64(obj);
-			this.value = num;
+			this.value = Convert.ToUInt64(obj);
 		}
 		public override ulong ToUInt64()
 		{
